@@ -1,0 +1,54 @@
+using System;
+using System.Threading.Tasks;
+
+namespace Obdeno
+{
+    public class DiscountViewModel : ViewModelBase
+    {
+        string _appyButtonText;
+
+        public DiscountViewModel(Discount discount)
+        {
+            Discount = discount;
+            string amount =  MoneyHelper.FormatWithCurrency(discount.Amount);
+            Description = discount.Name + " - " + amount;
+            ApplyButtonText = Discount.IsApplied ? Localized["Remove"] : Localized["Apply"];
+        }
+
+        public Discount Discount { get; private set; }
+
+        public string Description { get; private set; }
+
+        public string ApplyButtonText
+        {
+            get => _appyButtonText;
+            set => SetProperty(ref _appyButtonText, value);
+        }
+
+        /// <summary>
+        /// Toggles the discount. The flag and button text change only after the manager call
+        /// succeeds; a failure is logged and leaves them unchanged.
+        /// </summary>
+        public async Task ApplyDiscount()
+        {
+            try
+            {
+                if (Discount.IsApplied)
+                {
+                    await DiscountManager.RemoveDiscount(Discount);
+                }
+                else
+                {
+                    await DiscountManager.ApplyDiscount(Discount);
+                }
+
+                Discount.IsApplied = !Discount.IsApplied;
+                ApplyButtonText = Discount.IsApplied ? Localized["Remove"] : Localized["Apply"];
+            }
+            catch (Exception e)
+            {
+                Logging.LogError("Error applying/removing discount", e);
+            }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Obdeno
+{
+    public interface IVersion
+    {
+        string AppVersion { get; }
+    }
+}

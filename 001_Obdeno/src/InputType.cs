@@ -1,0 +1,12 @@
+namespace Obdeno
+{
+    /// <summary>
+    /// Keyboard capitalization modes for a text input.
+    /// </summary>
+    public enum InputType
+    {
+        CapsCharacter,
+        CapsSentences,
+        NoCaps
+    }
+}

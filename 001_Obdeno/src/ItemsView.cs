@@ -1,0 +1,191 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Collections.Specialized;
+using System.Threading;
+using Xamarin.Forms;
+
+namespace Obdeno
+{
+	/// <summary>
+	/// ContentProperty lets XAML place a DataTemplate directly inside the element and have it
+	/// assigned to Template.
+	/// </summary>
+	[ContentProperty(nameof(Template))]
+	public class ItemsView<T> : StackLayout
+	{
+		public ObservableCollection<T> Source
+		{
+			get => (ObservableCollection<T>)GetValue(SourceProperty);
+			set => SetValue(SourceProperty, value);
+		}
+
+		public DataTemplate Template
+		{
+			get => (DataTemplate)GetValue(TemplateProperty);
+			set => SetValue(TemplateProperty, value);
+		}
+
+		/// <summary>
+		/// Views are cached by position and reused with a new BindingContext, so a view is created
+		/// only when the count grows past the cache size.
+		/// </summary>
+		readonly List<View> _views = new List<View>();
+
+		/// <summary>
+		/// Allows one insert at a time and is released only after the main thread has applied the
+		/// batch, so the next insert reads an up-to-date Children.Count.
+		/// </summary>
+		readonly SemaphoreSlim _semaphore = new SemaphoreSlim(1);
+
+		public static readonly BindableProperty SourceProperty = BindableProperty.Create(
+			nameof(Source),
+			typeof(ObservableCollection<T>),
+			typeof(ItemsView<T>),
+			null,
+			BindingMode.OneWay,
+			null,
+			(bindable, oldValue, newValue) =>
+				((ItemsView<T>)bindable).OnSourceChanged((ObservableCollection<T>)oldValue,
+					(ObservableCollection<T>)newValue));
+
+		public static readonly BindableProperty TemplateProperty = BindableProperty.Create(
+			nameof(Template),
+			typeof(DataTemplate),
+			typeof(ItemsView<T>),
+			null,
+			BindingMode.OneWay);
+
+		async void InsertChildren(int index, IList items)
+		{
+			if (Template == null || items == null || items.Count == 0)
+			{
+				return;
+			}
+
+			await _semaphore.WaitAsync();
+
+			// An index of -1 means append. Example: with 3 children and 2 items, index becomes 3
+			// and resultedViewsCount becomes 5.
+			if (index == -1)
+			{
+				index = Children.Count;
+			}
+
+			// SyncViews trims every child past this count, so inserting 2 items at index 1 into 5
+			// children leaves 3 children.
+			var resultedViewsCount = index + items.Count;
+
+			Device.BeginInvokeOnMainThread(() =>
+			{
+				PrepareToDisplay(items, index, resultedViewsCount);
+				SyncViews(resultedViewsCount);
+
+				_semaphore.Release();
+			});
+		}
+
+		/// <summary>
+		/// Grows the cache to the needed size first, then rebinds only positions index through
+		/// resultedViewsCount - 1.
+		/// </summary>
+		void PrepareToDisplay(IList items, int index, int resultedViewsCount)
+		{
+			for (var o = _views.Count; o < resultedViewsCount; o++)
+			{
+				var view = CreateItemView();
+				_views.Add(view);
+			}
+
+			for (var i = index; i < resultedViewsCount; i++)
+			{
+				_views[i].BindingContext = items[i - index];
+			}
+		}
+
+		/// <summary>
+		/// Adds cached views until the count is reached, then removes from the end. Removing from
+		/// the end keeps the earlier indices valid.
+		/// </summary>
+		void SyncViews(int resultedViewsCount)
+		{
+			for (var i = Children.Count; i < resultedViewsCount; i++)
+			{
+				Children.Add(_views[i]);
+			}
+
+			for (var i = Children.Count - 1; i >= resultedViewsCount; i--)
+			{
+				Children.RemoveAt(i);
+			}
+		}
+
+		View CreateItemView()
+		{
+			return (View)Template.CreateContent();
+		}
+
+		void RemoveChildren(int index, IList items)
+		{
+			foreach (T unused in items)
+			{
+				Children.RemoveAt(index++);
+			}
+		}
+
+		void OnSourceChanged(ObservableCollection<T> oldValue, ObservableCollection<T> newValue)
+		{
+			// Unhooks the old collection so its changes stop reaching this view, then shows the
+			// new collection's existing items from position 0.
+			if (oldValue != null)
+			{
+				oldValue.CollectionChanged -= SourceCollectionChanged;
+			}
+
+			if (newValue != null)
+			{
+				InsertChildren(0, newValue);
+				Source.CollectionChanged += SourceCollectionChanged;
+			}
+		}
+
+		void SourceCollectionChanged(object sender, NotifyCollectionChangedEventArgs e)
+		{
+			// Collection events can arrive on any thread, so handling moves to the main thread
+			// before Children is touched.
+			Device.BeginInvokeOnMainThread(() => OnSourceCollectionChanged(e));
+		}
+
+		void OnSourceCollectionChanged(NotifyCollectionChangedEventArgs e)
+		{
+			switch (e.Action)
+			{
+				case NotifyCollectionChangedAction.Add:
+					{
+						InsertChildren(e.NewStartingIndex, e.NewItems);
+						break;
+					}
+				case NotifyCollectionChangedAction.Remove:
+					{
+						RemoveChildren(e.OldStartingIndex, e.OldItems);
+						break;
+					}
+				case NotifyCollectionChangedAction.Replace:
+					{
+						InsertChildren(e.NewStartingIndex, e.NewItems);
+						break;
+					}
+				case NotifyCollectionChangedAction.Reset:
+					{
+						Children.Clear();
+						break;
+					}
+				default:
+					{
+						break;
+					}
+			}
+		}
+	}
+}

@@ -1,0 +1,13 @@
+namespace Obdeno
+{
+    /// <summary>
+    /// Static entry point that forwards to the registered ILocalizationService.
+    /// </summary>
+    public static class LocalizationService
+    {
+        private static ILocalizationService LocalizationServiceImp => AppContainer.Resolve<ILocalizationService>();
+
+        public static string GetText(string key)
+            => LocalizationService.LocalizationServiceImp.GetText(key);
+    }
+}
