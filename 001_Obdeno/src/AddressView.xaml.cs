@@ -1,5 +1,6 @@
 using System;
 using Xamarin.Forms;
+using Xamarin.Forms.Xaml;
 
 namespace Obdeno
 {
@@ -20,14 +21,14 @@ namespace Obdeno
 
 			BindingContext = new AddressViewViewModel(null);
 
-			_addressNameEntry = FindByName<ObdenoLabeledEntry>(nameof(addressNameEntry));
-			_firstNameEntry = FindByName<ObdenoLabeledEntry>(nameof(firstNameEntry));
-			_lastNameEntry = FindByName<ObdenoLabeledEntry>(nameof(lastNameEntry));
-			_streetAddressEntry = FindByName<ObdenoLabeledEntry>(nameof(streetAddressEntry));
-			_zipCodeEntry = FindByName<ObdenoLabeledEntry>(nameof(zipCodeEntry));
-			_cityEntry = FindByName<ObdenoLabeledEntry>(nameof(cityEntry));
-			_statePicker = FindByName<ObdenoLabeledPicker>(nameof(statePicker));
-			_phoneEntry = FindByName<ObdenoLabeledEntry>(nameof(phoneEntry));
+			_addressNameEntry = this.FindByName<ObdenoLabeledEntry>(nameof(addressNameEntry));
+			_firstNameEntry = this.FindByName<ObdenoLabeledEntry>(nameof(firstNameEntry));
+			_lastNameEntry = this.FindByName<ObdenoLabeledEntry>(nameof(lastNameEntry));
+			_streetAddressEntry = this.FindByName<ObdenoLabeledEntry>(nameof(streetAddressEntry));
+			_zipCodeEntry = this.FindByName<ObdenoLabeledEntry>(nameof(zipCodeEntry));
+			_cityEntry = this.FindByName<ObdenoLabeledEntry>(nameof(cityEntry));
+			_statePicker = this.FindByName<ObdenoLabeledPicker>(nameof(statePicker));
+			_phoneEntry = this.FindByName<ObdenoLabeledEntry>(nameof(phoneEntry));
 
 			_addressNameEntry.TextChanged += OnTextChanged;
 			_firstNameEntry.TextChanged += OnTextChanged;

@@ -261,7 +261,7 @@ namespace Obdeno
 		{
 			// Connectivity is checked first. Unknown and connect failures come next. Every other
 			// status is reported as an authentication failure and logged.
-			if (!Platform.IsInternetAvailable || webException is NetworkUnreachableException)
+			if (!Obdeno.Platform.IsInternetAvailable || webException is NetworkUnreachableException)
 			{
 				await AlertService.DisplayAlertAsync (LocalizationService.GetText ("NoInternetConnectionInstructions"), null);
 			}
@@ -309,7 +309,7 @@ namespace Obdeno
 		private async Task InitializeApp()
 		{
 			// Startup carries on after the no-connection page is presented.
-			if (!Platform.IsInternetAvailable)
+			if (!Obdeno.Platform.IsInternetAvailable)
 			{
 				await NavService.PresentNoConnectionPage ();
 			}

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
-using Obdeno.Services;
 using Xamarin.Forms;
 
 namespace Obdeno

@@ -271,7 +271,7 @@ namespace Obdeno
         {
             // An unknown permission is requested; any other status sends the shopper to device
             // settings instead, since the app cannot ask again.
-            bool isPermissionUnknown = (await PermissionsService.GetLocationMonitoringStatus() == PermissionStatus.Unknown);
+            bool isPermissionUnknown = (await PermissionsService.GetLocationMonitoringStatus() == PermissionStatusPref.NotDetermined);
             if (isPermissionUnknown)
             {
                 await PermissionsService.RequestLocationPermission();

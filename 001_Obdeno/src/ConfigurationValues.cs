@@ -1,4 +1,3 @@
-using Obdeno.Constants;
 using System;
 using System.Collections.Generic;
 using System.Linq;

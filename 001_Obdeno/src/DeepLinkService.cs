@@ -4,8 +4,6 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Threading;
 using System.Threading.Tasks;
-using Obdeno.LoyaltyDashboard.PageModels;
-using Obdeno.LoyaltyDashboard.Views;
 
 namespace Obdeno
 {

@@ -2,7 +2,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Turquoise.Common.Shop.Contracts.OCAPI.Shop;
 
 namespace Obdeno
 {

@@ -136,7 +136,7 @@ namespace Obdeno
 
 			// Stores the account's gender only when no gender is saved locally yet, so a saved
 			// choice is kept.
-			if (userGender == null || userGender == Gender.NONE)
+			if (userGender == null || userGender == Gender.Undefined)
 			{
 				await UserMgr.SaveUserGender(user.Gender);
 			}

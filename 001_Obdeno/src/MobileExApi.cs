@@ -25,7 +25,7 @@ namespace Obdeno
                     // IsExpired is false for everything returned.
                     return dtoList.Where(o => IsValidOffer(o, brand, country)).Select(o => new LoyaltyOffer
                     {
-                        TypeOfOffer = string.IsNullOrEmpty(o.PosCode) && string.IsNullOrEmpty(o.EcomCode) ? LoyaltyOffer.OfferType.REWARD : LoyaltyOffer.OfferType.COUPON,
+                        TypeOfOffer = string.IsNullOrEmpty(o.PosCode) && string.IsNullOrEmpty(o.EcomCode) ? LoyaltyOffer.OfferType.Benefit : LoyaltyOffer.OfferType.Coupon,
                         EcomCode = o.EcomCode,
                         PosCode = o.PosCode,
                         DeepLink = o.Cta,

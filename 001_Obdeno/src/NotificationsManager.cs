@@ -1,5 +1,3 @@
-using Obdeno.Models;
-using Obdeno.Services;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

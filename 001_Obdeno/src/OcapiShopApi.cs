@@ -7,7 +7,6 @@ using System.Threading;
 using System.Threading.Tasks;
 using Obdeno.Api;
 using Obdeno.Api.Util;
-using Obdeno.Api.V1;
 
 namespace Obdeno
 {
@@ -502,7 +501,7 @@ namespace Obdeno
             return OcapiUtils.GetProductsFromDto(products);
         }
 
-        public async Task<(IEnumerable<Product> Products, IEnumerable<Refinement> Refinements)> GetProductsAndRefinements(BrowseGroupParameters parameters)
+        public async Task<(IEnumerable<Product> products, IEnumerable<Refinement> refinements)> GetProductsAndRefinements(BrowseGroupParameters parameters)
         {
             var resource = OcapiUtils.BuildProductSearchResource(parameters);
             var products = await HttpHelper.ExecuteRequest<OcapiProductHitsDto>(Url, resource, headers: Headers);

@@ -1,4 +1,3 @@
-using Obdeno.Services;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 

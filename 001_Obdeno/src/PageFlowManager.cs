@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Threading.Tasks;
-using Branch.XamarinSDK;
 using Xamarin.Forms;
 
 namespace Obdeno
@@ -182,7 +181,7 @@ namespace Obdeno
             if (runtimePlatform == Device.iOS || (runtimePlatform == Device.Android && PermissionsService.GetNotiificationsStatus() != PermissionStatusPref.Allowed))
             {
                 var result = await NavService.PresentPushNotificationsAskPage();
-                if (result == PushNotificationsAskPageResult.YES)
+                if (result == AskPageResult.GRANT)
                 {
                     await NotificationsManager.RequestForPermission();
                 }
@@ -197,7 +196,7 @@ namespace Obdeno
         public static async Task AskLocationPermission()
         {
             var result = await NavService.PresentLocationAskPage();
-            if (result == LocationAskPageResult.YES)
+            if (result == AskPageResult.GRANT)
             {
                 await PermissionsService.RequestLocationPermission();
 

@@ -3,7 +3,6 @@ using System.Threading.Tasks;
 using System.Windows.Input;
 using Autofac;
 using Xamarin.Forms;
-using Obdeno.LegacyResourceExtensions;
 using System.Linq;
 
 namespace Obdeno

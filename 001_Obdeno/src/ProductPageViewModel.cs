@@ -5,7 +5,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Autofac;
-using Obdeno.Common.Enums.Extensions;
 
 using Xamarin.Forms;
 using Device = Xamarin.Forms.Device;

@@ -10,7 +10,9 @@ namespace Obdeno
         Price = 2,
         Color = 3,
         Size = 4,
-        RefinementColor = 5
+        RefinementColor = 5,
+        Filter = 6,
+        Sort = 7
     }
 
     /// <summary>

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
-using Obdeno.Caching;
-using Obdeno.Configuration;
 
 namespace Obdeno
 {

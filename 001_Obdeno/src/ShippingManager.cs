@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
-using Obdeno.Services.HubBox;
-using Obdeno.Services.Ocapi;
 
 namespace Obdeno
 {

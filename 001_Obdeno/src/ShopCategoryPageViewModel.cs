@@ -42,7 +42,7 @@ namespace Obdeno
         /// <summary>
         /// Each tuple pairs a refinement title or key with the option to preselect under it.
         /// </summary>
-        public ShopCategoryPageViewModel(string categoryId, IEnumerable<(string, RefinementOption)> refine):this(categoryId, null)
+        public ShopCategoryPageViewModel(string categoryId, IEnumerable<(string, RefinementOption)> refine):this(categoryId, (string)null)
         {
             _refineOptions = refine.ToList();
         }
@@ -112,8 +112,8 @@ namespace Obdeno
         protected override void OnProductsAdded()
         {
             FilterActionState = Products.Any() 
-                ? ActionVisibilityState.Visible
-                : ActionVisibilityState.Collapsed;
+                ? ActionVisibilityState.HasResults
+                : ActionVisibilityState.NoResults;
 
             AnalyticsTracker.TrackViewItemList(_categoryName, _categoryId, Products);
         }

@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
 using System.Text;
-using Obdeno.Api.DTO.Ocapi;
-using Obdeno.Util;
 using Newtonsoft.Json;
 
 namespace Obdeno.Api.Util
