@@ -16,6 +16,7 @@ namespace Obdeno
         private static RegionManager RegionMgr => AppContainer.Resolve<RegionManager>();
         private static IAlertService AlertService => AppContainer.Resolve<IAlertService>();
         private static IOcapiShopApi OcapiApi => AppContainer.Resolve<IOcapiShopApi>();
+        private static IAddressVerificationApi AddressVerificationApi => AppContainer.Resolve<IAddressVerificationApi>();
 
         public static async Task Initialize()
         {

@@ -149,7 +149,7 @@ namespace Obdeno
 			}
 			catch (OcapiApiException exception)
 			{
-				if (exception.ExceptionType.Equals("InvalidAccessTokenException"))
+				if (exception.ExceptionType == "InvalidAccessTokenException")
 				{
 					Logging.LogError("Invalid Token Error", exception);
 					await HandleLegacyUser();

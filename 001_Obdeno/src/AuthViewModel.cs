@@ -71,9 +71,9 @@ namespace Obdeno
 
         private void ToggleLocalAuthentication()
         {
-            // The check reads the value before it flips. A true value here means the shopper is
-            // turning unlock off, and the alert still shows when the device can't use it.
-            if (IsUseLocalAuthentication == true && !LocalAuthentication.CanUseLocalAuthentication)
+            // The check reads the value before it flips: false here means the shopper is turning
+            // unlock on, and the alert shows when the device can't use it.
+            if (IsUseLocalAuthentication == false && !LocalAuthentication.CanUseLocalAuthentication)
             {
                 // Not awaited: the alert shows while the toggle flips right away.
                 AlertService.DisplayAlertAsync(Localized["SetupTouchId"]);

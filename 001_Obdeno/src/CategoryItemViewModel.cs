@@ -23,9 +23,9 @@ namespace Obdeno
 
         private async void Tap()
         {
-            // Only CategoryType.Category opens the category list; every other type goes to the
-            // shop category page.
-            if (_category.Type == CategoryType.Category)
+            // Only a parent category opens the category list; a leaf goes to the shop category
+            // page.
+            if (_category.Type == Category.CategoryType.PARENT)
                 await NavService.NavigateToCategoryList(_category.Id);
             else
                 await NavService.NavigateToShopCategory(_category.Id, true, false);

@@ -173,6 +173,11 @@ namespace Obdeno
             // parsed here.
             return RemoteConfig.GetConfigObject<BlackoutDatesDto>("blackout_dates") ?? DefaultsMgr.Defaults.BlackoutDates;
         }
+
+        public IEnumerable<FeatureFlagDto> GetFeatureFlags()
+        {
+            return RemoteConfig.GetConfigObject<IEnumerable<FeatureFlagDto>>("feature_flags") ?? DefaultsMgr.Defaults.FeatureFlags;
+        }
     }
 
     public class LabelValueDto

@@ -70,7 +70,7 @@ namespace Obdeno
                 {
                     new KeyValuePair<string, string>("grant_type", "client_credentials")
                 });
-                const string oauthUrl = "https://account.demandware.com/dwsso/oauth2/access_token";
+                var oauthUrl = StaticConfigurationManager.GetStaticValue("data_api_token_url") ?? "https://account.demandware.com/dwsso/oauth2/access_token";
                 var basicAuth = StaticConfigurationManager.GetStaticValue("ocapi_data_api_token");
                 var client = new HttpClient
                 {

@@ -1,58 +1,54 @@
+using System.Collections.Generic;
 using Newtonsoft.Json;
-using System;
 
 namespace Obdeno
 {
     /// <summary>
-    /// Coupon offer as returned by the mobile extension coupon endpoints, with snake_case JSON
-    /// names.
+    /// HubBox nearest collect points result.
     /// </summary>
-    public class OfferDto
+    public class HubBoxDto
     {
-        [JsonProperty("pos_code")]
-        public string PosCode { get; set; }
+        [JsonProperty("_embedded")]
+        public EmbeddedDto Embedded { get; set; }
 
-        [JsonProperty("ecom_code")]
-        public string EcomCode { get; set; }
-
-        [JsonProperty("brand")]
-        public string Brand { get; set; }
-
-        [JsonProperty("country")]
-        public string Country { get; set; }
-
-        [JsonProperty("cta")]
-        public string Cta { get; set; }
-
-        [JsonProperty("image_en")]
-        public string ImageEn { get; set; }
-
-        [JsonProperty("image_fr")]
-        public string ImageFr { get; set; }
-        
         /// <summary>
-        /// Non-nullable dates: a missing value deserializes to DateTime.MinValue, which passes the
-        /// start check in IsValidOffer.
+        /// The collect points found.
         /// </summary>
-        [JsonProperty("start_date")]
-        public DateTime StartDate { get; set; }
+        public class EmbeddedDto
+        {
+            public IEnumerable<CollectPointDto> CollectPoints { get; set; }
+        }
 
-        [JsonProperty("end_date")]
-        public DateTime EndDate { get; set; }
-    }
-
-    [JsonObject]
-    public class OnceOnlyLinkDto
-    {
         /// <summary>
-        /// Only Id is renamed; the remaining properties bind by their own names.
+        /// A collect point with its network, type and address.
         /// </summary>
-        [JsonProperty("_id")]
-        public string Id { get; set; }
-        public string Email { get; set; }
-        public string LoyaltyCardNumber { get; set; }
-        public string CustomerId { get; set; }
-        public int Points { get; set; }
-        public string Brand { get; set; }
+        public class CollectPointDto
+        {
+            public string Id { get; set; }
+            public string Name { get; set; }
+            public MetaDto Meta { get; set; }
+            public CollectPointAddressDto Address { get; set; }
+        }
+
+        /// <summary>
+        /// Network and type of a collect point.
+        /// </summary>
+        public class MetaDto
+        {
+            public string Network { get; set; }
+            public string Type { get; set; }
+        }
+
+        /// <summary>
+        /// Address of a collect point.
+        /// </summary>
+        public class CollectPointAddressDto
+        {
+            public string Street1 { get; set; }
+            public string Street2 { get; set; }
+            public string City { get; set; }
+            public string Region { get; set; }
+            public string PostCode { get; set; }
+        }
     }
 }

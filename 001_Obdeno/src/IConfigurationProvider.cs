@@ -42,5 +42,6 @@ namespace Obdeno
         /// </summary>
         IEnumerable<SmartyStreetsAuthIdDto> GetSmartyStreetsAuthIds();
         BlackoutDatesDto GetBlackoutDates();
+        IEnumerable<FeatureFlagDto> GetFeatureFlags();
     }
 }

@@ -13,6 +13,7 @@ namespace Obdeno
     /// </summary>
     public class MyBagItemViewModel : ViewModelBase
     {
+        private IActionSheetService ActionSheetService => AppContainer.Resolve<IActionSheetService>();
         private string _productName;
         private string _color;
         private string _size;

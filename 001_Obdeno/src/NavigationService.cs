@@ -94,10 +94,8 @@ namespace Obdeno
 
         public async Task ShowLoyaltyPage(LoyaltyMainPageViewModel.LoyaltyTabType tab)
         {
-            // Here the pop comes before the tab switch, so the stack that gets cleared is the one
-            // that was showing before, not the Loyalty tab.
-            await PopToRootAsync();
             await PageFlowManager.TabbedPage.SelectTab(TabType.Loyalty, false);
+            await PopToRootAsync();
             // The "as" cast gives null if the Loyalty tab's current page is some other page, and
             // the next line would then throw.
             var loyaltyMainPage = await PageFlowManager.TabbedPage.CurrentPage.GetCurrentPageAsync() as LoyaltyMainPage;

@@ -157,11 +157,11 @@ namespace Obdeno
 
                 if (isRapid)
                 {
-                    await RapidSignUp(user, isUseLocalAuthentication, data);
+                    user = await RapidSignUp(user, isUseLocalAuthentication, data);
                 }
                 else
                 {
-                    await SignUp(user, isUseLocalAuthentication, data, false);
+                    user = await SignUp(user, isUseLocalAuthentication, data, false);
                     await NavService.PopModalAsync();
                 }
             }
@@ -472,10 +472,11 @@ namespace Obdeno
             var country = region.Countries.FirstOrDefault();
             var result = await NavService.DisplaySelectLanguagePage(country, !isRapidOnboarding, !isFirstRun);
             await NavService.PopModalAsync(false);
-            // On Back, the region flow runs again before the locale below is set.
+            // On Back, the region flow runs again and sets the locale itself.
             if (result.IsBack)
             {
                 await DoSelectRegionFlow(isFirstRun);
+                return;
             }
 
             var language = result.Language;
@@ -556,7 +557,7 @@ namespace Obdeno
             return null;
         }
 
-        private static async Task RapidSignUp(User user, bool isUseLocalAuthentication, IDictionary<string, string> data)
+        private static async Task<User> RapidSignUp(User user, bool isUseLocalAuthentication, IDictionary<string, string> data)
         {
             await NavService.PopModalAsync();
 
@@ -566,13 +567,15 @@ namespace Obdeno
                 AskPermissions();
             }
 
-            await SignUp(user, isUseLocalAuthentication, data, true);
+            user = await SignUp(user, isUseLocalAuthentication, data, true);
 
             // Returns only once both permission prompts are done.
             if (_isFirstRun)
             {
                 await _askPermissionTaskSource.Task;
             }
+
+            return user;
         }
 
         private static async Task ShopNow()

@@ -9,6 +9,7 @@ namespace Obdeno
         private PickerAlignment _alignment;
         private View _valueView;
         private ActionSheetPage _actionSheetPage;
+        private IActionSheetService ActionSheetService => AppContainer.Resolve<IActionSheetService>();
 
         public abstract ActionSheetPage GetActionSheetPage();
 

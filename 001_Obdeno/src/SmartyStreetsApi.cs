@@ -17,7 +17,7 @@ namespace Obdeno
                 var encodedPostalCode = WebUtility.UrlEncode(address.PostalCode);
                 var auth = StaticConfigurationManager.GetSmartyStreetAuth();
 
-                var base_url = "https://us-street.api.smartystreets.com/";
+                var base_url = StaticConfigurationManager.GetStaticValue("smartystreets_base_url") ?? "https://us-street.api.smartystreets.com/";
                 // Credentials travel in the query string. The state value is not URL-encoded,
                 // unlike the other fields.
                 var resource = $"street-address?auth-id={auth?.AuthId}&auth-token={auth?.AuthToken}&license={auth?.LicenseName}&street={encodedStreet}&city={encodedCity}&state={address.StateProvince}&zipcode={encodedPostalCode}&candidates=10";

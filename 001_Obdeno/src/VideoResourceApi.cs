@@ -11,7 +11,7 @@ namespace Obdeno
         {
             try
             {
-                var base_url = "https://img.retailer.example/video/list/";
+                var base_url = StaticConfigurationManager.GetStaticValue("video_spec_base_url") ?? "https://img.retailer.example/video/list/";
                 // The file name is built from the style id, for example style "123" gives
                 // "NA-ECOMM-123.json".
                 var resource = $"NA-ECOMM-{styleId}.json";

@@ -1,0 +1,10 @@
+namespace Obdeno
+{
+    /// <summary>
+    /// Mobile API loyalty transaction.
+    /// </summary>
+    public class OcapiTransactionDto
+    {
+        public double TransactionTotal { get; set; }
+    }
+}
