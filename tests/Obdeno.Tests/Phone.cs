@@ -1,45 +1,29 @@
 using System;
 using System.Diagnostics;
 using System.IO;
-using System.Linq;
-using System.Net;
-using System.Net.Sockets;
-using Microsoft.AspNetCore.Builder;
 using Newtonsoft.Json.Linq;
-using Server;
 
 namespace Obdeno.Tests
 {
     /// <summary>
-    /// A phone with the app installed and its servers: the server stand-in runs in this process on
-    /// a free loopback port, and the remote-config table in the app's data folder points the app's
-    /// base URLs at it. Each Start runs the app in its own process through MainActivity on the
-    /// Android stand-in, types the script on its text screen and returns what the screen showed.
+    /// A phone with the app installed and its servers: the server stand-in runs in this process,
+    /// and the remote-config table in the app's data folder points the app's base URLs at it.
+    /// Each Start runs the app in its own process through MainActivity on the Android stand-in,
+    /// types the script on its text screen and returns what the screen showed.
     /// </summary>
     public sealed class Phone : IDisposable
     {
-        private static readonly string Root = FindRoot();
-        private readonly WebApplication _server;
+        private static readonly string Root = TestServer.Root;
+        private readonly TestServer _server = new TestServer();
 
         public string DataFolder { get; } = Directory.CreateTempSubdirectory("obdeno-phone-").FullName;
 
-        public string ServerUrl { get; }
+        public string ServerUrl => _server.Url;
 
         public Phone()
         {
-            var listener = new TcpListener(IPAddress.Loopback, 0);
-            listener.Start();
-            ServerUrl = $"http://127.0.0.1:{((IPEndPoint)listener.LocalEndpoint).Port}";
-            listener.Stop();
-
-            _server = ServerApp.Create(Array.Empty<string>());
-            _server.Urls.Add(ServerUrl);
-            _server.StartAsync().GetAwaiter().GetResult();
-
-            var defaults = JObject.Parse(File.ReadAllText(Path.Combine(Root, "003_ObdenoDroid", "Assets", "ConfigDefaultsFactory.json")));
-            var staticValues = JArray.Parse(defaults["StaticValues"].ToString().Replace("http://127.0.0.1:5080", ServerUrl));
             var appFolder = Directory.CreateDirectory(Path.Combine(DataFolder, "ObdenoDroid")).FullName;
-            File.WriteAllText(Path.Combine(appFolder, "remote-config.json"), new JObject { ["static_values"] = staticValues }.ToString());
+            File.WriteAllText(Path.Combine(appFolder, "remote-config.json"), new JObject { ["static_values"] = _server.StaticValues() }.ToString());
         }
 
         /// <summary>
@@ -90,16 +74,8 @@ namespace Obdeno.Tests
 
         public void Dispose()
         {
-            _server.StopAsync().GetAwaiter().GetResult();
+            _server.Dispose();
             Directory.Delete(DataFolder, true);
-        }
-
-        private static string FindRoot()
-        {
-            var folder = new DirectoryInfo(AppContext.BaseDirectory);
-            while (!File.Exists(Path.Combine(folder.FullName, "Obdeno.sln")))
-                folder = folder.Parent;
-            return folder.FullName;
         }
     }
 }
