@@ -20,8 +20,9 @@ namespace Obdeno
 
         public static async Task Initialize()
         {
-            // The handler is added on each call, and each login calls Initialize again, so
-            // handlers pile up one per login.
+            // Removed first, so the handler is added once however often Initialize runs (each
+            // login calls it again).
+            UserMgr.LoggedIn -= OnUserLoggedIn;
             UserMgr.LoggedIn += OnUserLoggedIn;
 
             try

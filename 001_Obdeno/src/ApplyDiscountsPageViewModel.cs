@@ -161,15 +161,15 @@ namespace Obdeno
         }
 
         /// <summary>
-        /// Only coupons and gift cards are taken out of the list, matched by name; other discount
-        /// types only update promo visibility.
+        /// Only coupons and gift cards are taken out of the list, matched by Equals (code or card
+        /// number); other discount types only update promo visibility.
         /// </summary>
         private void OnDiscountRemoved(Discount discount)
         {
             if (discount is DiscountCoupon || discount is DiscountGiftCard)
             {
-                var discountViewModel = Discounts.FirstOrDefault(d => d.Discount.Name == discount.Name);
-                // If no name matches, Remove gets null and removes nothing.
+                var discountViewModel = Discounts.FirstOrDefault(d => d.Discount.Equals(discount));
+                // If nothing matches, Remove gets null and removes nothing.
                 Discounts.Remove(discountViewModel);
             }
             IsPromoCodeVisible = !BagMgr.MyBag.Coupons.Any();

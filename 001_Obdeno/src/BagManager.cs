@@ -313,7 +313,7 @@ namespace Obdeno
 
                 // If the edited SKU matches another line with the same store, the quantities are
                 // folded into that line and the edited line is removed from the server.
-                var matchingLocalItem = MyBag.Items.FirstOrDefault(x => BagItemsAreSame(x, bagItem));
+                var matchingLocalItem = MyBag.Items.FirstOrDefault(x => x.Id != bagItem.Id && BagItemsAreSame(x, bagItem));
                 if (matchingLocalItem == null)
                 {
                     var edittedBag = await OcapiApi.EditItem(bagItem, MyBag.BagId);

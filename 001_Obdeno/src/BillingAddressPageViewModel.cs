@@ -44,6 +44,7 @@ namespace Obdeno
         protected internal override async Task OnPopped()
         {
             BillingAddressViewModel.UpdateBindings -= AddressChanged;
+            _taskCompletionSource.TrySetResult(null);
             await base.OnPopped();
         }
 

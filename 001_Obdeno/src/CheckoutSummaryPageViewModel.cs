@@ -186,6 +186,12 @@ namespace Obdeno
             _resultSource.TrySetResult(false);
         }
 
+        protected internal override async Task OnPopped()
+        {
+            _resultSource.TrySetResult(false);
+            await base.OnPopped();
+        }
+
         void CompletePurchase()
         {
             // Turned off first so a second tap cannot confirm the purchase again.

@@ -170,6 +170,7 @@ namespace Obdeno
 
         protected internal override async Task OnPopped()
         {
+            _collectPointSource.TrySetResult(null);
             await base.OnPopped();
             MessagingCenter.Unsubscribe<Application, PermissionStatusPref>(this, "LOCATION_PERMISSION_CHANGED");
             MessagingCenter.Unsubscribe<Application>(this, "POSTAL_CODE_CHANGED");

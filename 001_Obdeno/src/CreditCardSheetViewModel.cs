@@ -71,6 +71,12 @@ namespace Obdeno
             _paymentSource.TrySetResult(new PaymentResult());
         }
 
+        protected internal override async Task OnPopped()
+        {
+            _paymentSource.TrySetResult(new PaymentResult());
+            await base.OnPopped();
+        }
+
         async void Continue()
         {
             IsContinueEnabled = false;

@@ -9,8 +9,9 @@ namespace Obdeno
     /// <summary>
     /// Card form of the credit card sheet. A new card needs a number that fits one of the card
     /// types the server accepts, an expiry date in MM/YYYY (MM/YY is read as 20YY) that has not
-    /// passed, and a security code of the type's length. An edited saved card keeps its masked
-    /// number unless a new one is typed, and may leave the security code empty.
+    /// passed, and a security code of the type's length. An edited saved card shows its masked
+    /// number, which must be typed again in full (a saved card is changed by saving it anew), and
+    /// may leave the security code empty.
     /// </summary>
     public class CreditCardViewViewModel : ViewModelBase
     {
@@ -88,11 +89,6 @@ namespace Obdeno
         {
             get
             {
-                if (IsNumberUnchanged)
-                {
-                    return true;
-                }
-
                 var number = CardNumber?.Replace(" ", string.Empty) ?? string.Empty;
                 var spec = GetCardSpec();
                 return spec != null && number.All(char.IsDigit) && spec.NumberLengths.Contains(number.Length);

@@ -1,3 +1,4 @@
+using System;
 using System.Threading.Tasks;
 using System.Windows.Input;
 using Xamarin.Forms;
@@ -44,6 +45,10 @@ namespace Obdeno
                 // Set before popping, because OnPopped reads it to complete AccountDeletedTask.
                 _accountDeleted = true;
                 await NavService.PopPageAsync();
+            }
+            catch (Exception e)
+            {
+                HandleException(Localized["UnableToDeleteAccount"], e);
             }
             finally
             {

@@ -107,8 +107,8 @@ namespace Obdeno
 
         private void OnWishlistItemAdded(object sender, WishlistItem item)
         {
-            // Matched by Code; every loaded item with that code is updated.
-            foreach (ProductListItemViewModel p in Products.Where(p => p.Code == item.Code))
+            // Every loaded item now in the wishlist (its code or one of its SKUs) is updated.
+            foreach (ProductListItemViewModel p in Products.Where(p => WishlistMgr.IsItemInWishlist(p.Code)))
             {
                 if (!p.IsInWishlist)
                     p.IsInWishlist = true;
@@ -117,7 +117,7 @@ namespace Obdeno
 
         private void OnWishlistItemRemoved(object sender, WishlistItem item)
         {
-            foreach (ProductListItemViewModel p in Products.Where(p => p.Code == item.Code))
+            foreach (ProductListItemViewModel p in Products.Where(p => !WishlistMgr.IsItemInWishlist(p.Code)))
             {
                 if (p.IsInWishlist)
                     p.IsInWishlist = false;
@@ -203,11 +203,12 @@ namespace Obdeno
 
         private async Task CheckViewModelsAgainstWishlist(IEnumerable<ProductListItemViewModel> viewModels)
         {
-            // One wishlist fetch serves the whole batch; items are matched by Code.
-            var wishlistItems = await WishlistMgr.GetProductsInWishlist();
+            // One wishlist fetch serves the whole batch; an item matches by its code or one of its
+            // SKUs.
+            await WishlistMgr.GetProductsInWishlist();
             foreach (ProductListItemViewModel viewModel in viewModels)
             {
-                viewModel.IsInWishlist = wishlistItems.Any(p => p.Code == viewModel.Code);
+                viewModel.IsInWishlist = WishlistMgr.IsItemInWishlist(viewModel.Code);
             }
         }
     }

@@ -60,7 +60,8 @@ namespace Obdeno
                 payment.Amount = amount;
                 payment.GiftCard.Balance = funds - amount;
 
-                var serverPayment = bag.Payments.FirstOrDefault(p => IsGiftCard(p) && p.Id != null
+                // Cards reach the server only once the bag has a billing address (BagManager.AddGiftCard).
+                var serverPayment = bag.BillingAddress == null ? null : bag.Payments.FirstOrDefault(p => IsGiftCard(p) && p.Id != null
                     && p.GiftCard.CardNumber == payment.GiftCard.CardNumber);
                 if (serverPayment != null)
                 {

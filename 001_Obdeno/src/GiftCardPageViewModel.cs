@@ -13,7 +13,7 @@ namespace Obdeno
         bool _isContinueEnabled;
         string _number;
         string _pin;
-        bool _isNumberValid;
+        bool _isNumberValid = true;
         private bool _isPinValid = true;
 
         IAlertService AlertService => AppContainer.Resolve<IAlertService>();
@@ -77,6 +77,12 @@ namespace Obdeno
         protected override void Close()
         {
             _taskCompletionSource.TrySetResult(null);
+        }
+
+        protected internal override async Task OnPopped()
+        {
+            _taskCompletionSource.TrySetResult(null);
+            await base.OnPopped();
         }
 
         void ValidateNumber()

@@ -31,7 +31,7 @@ namespace Obdeno
         defaultBindingMode: BindingMode.OneWay);
 
         public static BindableProperty IsKlarnaEnabledProperty = BindableProperty.Create(
-            "IsEnabled",
+            nameof(IsKlarnaEnabled),
             typeof(bool),
             typeof(KlarnaOSMView),
             defaultValue: false,

@@ -7,8 +7,9 @@ namespace Obdeno
     /// <summary>
     /// Root page of the Loyalty tab (LoyaltyMainPageViewModel): a strip of the configured tabs,
     /// the card number and rewards balance, and below them what the selected tab shows: the
-    /// overview card with the tier table (summary), the offers (each opens LoyaltyOfferPage) or
-    /// the tier table (benefits). ChangeTab on the view model switches what is shown.
+    /// overview card with the tier table (summary), the offers (each opens LoyaltyOfferPage), the
+    /// tier table (benefits) or the challenge tiles (each opens its link). ChangeTab on the view
+    /// model switches what is shown.
     /// </summary>
     public class LoyaltyMainPage : BaseContentPage<LoyaltyMainPageViewModel>
     {

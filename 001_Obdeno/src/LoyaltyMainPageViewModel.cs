@@ -7,8 +7,9 @@ using Xamarin.Forms;
 namespace Obdeno
 {
     /// <summary>
-    /// The loyalty dashboard: a tab strip named from the loyalty_tabs config, the card's data and
-    /// the shopper's offers. The overview card and the tier table load their own data.
+    /// The loyalty dashboard: a tab strip named from the loyalty_tabs config, the card's data, the
+    /// shopper's offers and the configured challenges. The overview card and the tier table load
+    /// their own data.
     /// </summary>
     public partial class LoyaltyMainPageViewModel : PageViewModel
     {
@@ -30,10 +31,13 @@ namespace Obdeno
         private bool _isLoyaltyMember;
         private decimal _rewardsBalance;
         private IEnumerable<LoyaltyOffer> _offers = Enumerable.Empty<LoyaltyOffer>();
+        private IEnumerable<LoyaltyChallengeTile> _challenges = Enumerable.Empty<LoyaltyChallengeTile>();
 
         private LoyaltyManager LoyaltyMgr => AppContainer.Resolve<LoyaltyManager>();
         private OffersManager OffersMgr => AppContainer.Resolve<OffersManager>();
         private RegionManager RegionMgr => AppContainer.Resolve<RegionManager>();
+        private IConfigurationProvider ConfigProvider => AppContainer.Resolve<IConfigurationProvider>();
+        private DeepLinkService DeepLinkSvc => AppContainer.Resolve<DeepLinkService>();
 
         public LoyaltyMainPageViewModel()
         {
@@ -131,6 +135,20 @@ namespace Obdeno
 
         public bool HasOffers => Offers.Any();
 
+        /// <summary>
+        /// The configured challenge tiles in the app language.
+        /// </summary>
+        public IEnumerable<LoyaltyChallengeTile> Challenges
+        {
+            get => _challenges;
+            private set => SetProperty(ref _challenges, value);
+        }
+
+        /// <summary>
+        /// Takes a tile from Challenges and opens its link.
+        /// </summary>
+        public ICommand OpenChallengeCommand => new Command<LoyaltyChallengeTile>(async tile => await DeepLinkSvc.Handle(tile.Link));
+
         public void ChangeTab(LoyaltyTabType tab)
         {
             SelectedTab = tab;
@@ -147,6 +165,7 @@ namespace Obdeno
                 RewardsBalance = await LoyaltyMgr.GetRewardsBalance();
                 var offers = await OffersMgr.GetOffers();
                 Offers = (offers ?? Enumerable.Empty<LoyaltyOffer>()).Where(o => !o.IsExpired).OrderBy(o => o.Position).ToList();
+                Challenges = ConfigProvider.GetLoyaltyChallengeTiles().Where(c => c.Language == RegionMgr.GetAppLanguage()).ToList();
             }
             finally
             {

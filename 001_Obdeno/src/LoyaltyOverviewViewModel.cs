@@ -75,7 +75,8 @@ namespace Obdeno
                 CardNumber = loyaltyData?.CardNumber;
                 var points = loyaltyData?.LoyaltyAccount?.PointsBalances?.Where(p => p.Type == "Earned").Sum(p => p.Amount) ?? 0;
                 EarnedPoints = ((int)points).ToString();
-                CurrentLevelIndex = Math.Max(0, Math.Min(MAX_LEVEL_INDEX, loyaltyData?.LoyaltyAccount?.LoyaltyLevel ?? 0));
+                // Loyalty levels count from 1, as the tiers' LoyaltyLevel in loyalty_programs.
+                CurrentLevelIndex = Math.Max(0, Math.Min(MAX_LEVEL_INDEX, (loyaltyData?.LoyaltyAccount?.LoyaltyLevel ?? 0) - 1));
                 LevelName = StaticConfigurationManager.GetLoyaltyProgram()?.LoyaltyTiers?.ElementAtOrDefault(CurrentLevelIndex)?.Name;
 
                 if (loyaltyData != null)

@@ -238,7 +238,7 @@ namespace Obdeno
                 var availableColors = ColorItemViewModel.GetAvailableColors(ProductDetails, currentSku);
                 // Keeps only colours that have a SKU in the currently chosen size, so the colour
                 // picker never offers an impossible pair.
-                _filteredColors = availableColors.Where(c => Skus.Any(s => s.Color.Value == c.Value && s.Size.Value == Size));
+                _filteredColors = availableColors.Where(c => Skus.Any(s => s.Color.Value == c.Value && s.FullSize == Size));
                 HasMoreThanOneColor = _filteredColors.Count() > 1;
             }
             catch (Exception e)
@@ -324,7 +324,7 @@ namespace Obdeno
                     sku = Skus.FirstOrDefault(s => s.Color.Value.Equals(Color, StringComparison.OrdinalIgnoreCase));
                     // Setting Size here also refreshes the filtered colours through the Size
                     // setter.
-                    Size = sku.Size.Value;
+                    Size = sku.FullSize;
                 }
             }
 

@@ -100,8 +100,9 @@ namespace Obdeno
         public void SetFocus() => _entry.Focus();
 
         /// <summary>
-        /// Empties the field.
+        /// Starts the field afresh after its view model was filled or cleared: the text follows
+        /// the binding, so only the focus is dropped.
         /// </summary>
-        public void Reset() => Text = null;
+        public void Reset() => _entry.Unfocus();
     }
 }

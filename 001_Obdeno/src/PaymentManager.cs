@@ -41,6 +41,8 @@ namespace Obdeno
         {
             var addedPayment = await OcapiApi.AddPaymentMethod(payment);
             await Refresh();
+            // The server keeps no security code, so the saved card keeps the one typed with it.
+            _payments.First(p => p.CustomerPaymentId == addedPayment.CustomerPaymentId).PaymentCard.SecurityCode = payment.PaymentCard.SecurityCode;
             return addedPayment;
         }
 

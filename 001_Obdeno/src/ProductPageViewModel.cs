@@ -235,9 +235,9 @@ namespace Obdeno
 
         private async void LocationTapped()
         {
-            // A denied status goes to the permission prompt; any other status, including one
+            // A never-asked status goes to the permission prompt; any other status, including one
             // already granted, offers the system settings.
-            if (await PermissionsService.GetLocationMonitoringStatus() == PermissionStatusPref.Denied)
+            if (await PermissionsService.GetLocationMonitoringStatus() == PermissionStatusPref.NotDetermined)
             {
                 await PageFlowManager.AskLocationPermission();
             }
@@ -350,10 +350,7 @@ namespace Obdeno
             set
             {
                 _productImages = value;
-                // The URL list is appended to, not replaced, so assigning this property directly
-                // keeps earlier URLs. LoadImages replaces the list first, so when it goes through
-                // LoadImages the list holds only the new images.
-                _productImageUrlList.AddRange(value.Select(v => v.ImageUrl).ToList());
+                _productImageUrlList = value.Select(v => v.ImageUrl).ToList();
                 RaisePropertyChanged(nameof(ProductImages));
             }
         }
@@ -715,11 +712,11 @@ namespace Obdeno
             });
             MessagingCenter.Subscribe<WishlistManager, WishlistItem>(this, "WISHLIST_PRODUCT_ADDED", (WishlistManager sender, WishlistItem item) =>
             {
-                UpdateIsInWishlist(item.Code);
+                UpdateIsInWishlist(CurrentSku?.Code ?? _productCode);
             });
             MessagingCenter.Subscribe<WishlistManager, WishlistItem>(this, "WISHLIST_PRODUCT_REMOVED", (WishlistManager sender, WishlistItem item) =>
             {
-                UpdateIsInWishlist(item.Code);
+                UpdateIsInWishlist(CurrentSku?.Code ?? _productCode);
             });
             
             MessagingCenter.Subscribe<Application>(this, "PAY_ORDER_START", (sender) =>
@@ -1169,9 +1166,6 @@ namespace Obdeno
         {
             if (imageUrls != null)
             {
-                // The list is replaced before ProductImages is assigned, because that setter
-                // appends the same URLs again; after the assignment each URL appears twice in the
-                // list handed to the full-screen gallery.
                 _productImageUrlList = imageUrls.ToList();
                 ObservableCollection<ImageGalleryItemViewModel> productImages = new ObservableCollection<ImageGalleryItemViewModel>();
                 foreach (var imageUrl in _productImageUrlList)

@@ -33,9 +33,7 @@ namespace Obdeno
             get
             {
                 var countNumber = _order.ProductCount;
-                // The plural suffix uses the bag's item count, not ProductCount. The two can
-                // differ.
-                var suffix = BagMgr.MyBag.Items.Count == 1 ? "" : "s";
+                var suffix = countNumber == 1 ? "" : "s";
                 return string.Format("{0} {1}{2}", countNumber, Localized["Item"], suffix);
             }
         }
@@ -61,6 +59,12 @@ namespace Obdeno
         private void ContinueShopping()
         {
             _orderTaskSource.TrySetResult(null);
+        }
+
+        protected internal override async Task OnPopped()
+        {
+            _orderTaskSource.TrySetResult(null);
+            await base.OnPopped();
         }
 
         private void OrderDetails()

@@ -14,7 +14,7 @@ namespace Obdeno
     {
         private readonly Payment _creditCard;
         private readonly TaskCompletionSource<PaymentRequestResult> _paymentSource = new TaskCompletionSource<PaymentRequestResult>();
-        private bool _isCCVValid;
+        private bool _isCCVValid = true;
         private string _ccv;
         private bool _isCompletePurchaseEnabled;
         private bool _isBillingAddressVisible;
@@ -105,6 +105,12 @@ namespace Obdeno
         protected override void Close()
         {
             _paymentSource.TrySetResult(default);
+        }
+
+        protected internal override async Task OnPopped()
+        {
+            _paymentSource.TrySetResult(default);
+            await base.OnPopped();
         }
 
         private void UpdateBindings()

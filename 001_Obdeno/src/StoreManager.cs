@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 
 namespace Obdeno
@@ -16,7 +17,7 @@ namespace Obdeno
         /// </summary>
         public static async Task<IEnumerable<Store>> GetStoresForItem(string skuCode)
         {
-            return await OcapiExApi.GetStores(skuCode);
+            return (await OcapiExApi.GetStores(skuCode)).Where(s => s.Qty > 0).ToList();
         }
 
         /// <summary>

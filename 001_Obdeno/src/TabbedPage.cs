@@ -19,7 +19,7 @@ namespace Obdeno
             RegisterPages(
                 CreateTab(TabType.Home, "Shop", Images.MENU_SHOP_STATE, () => CreateRootPage(TabType.Home)),
                 CreateTab(TabType.MyBag, "MyBag", Images.MENU_BAG_STATE, () => CreateRootPage(TabType.MyBag), () => BagMgr.GetBagItemsQuantity()),
-                CreateTab(TabType.Wishlist, "Wishlist", Images.MENU_WISHLIST_STATE, () => CreateRootPage(TabType.Wishlist)),
+                CreateTab(TabType.Wishlist, "Wishlist", Images.MENU_WISHLIST_STATE, () => CreateRootPage(TabType.Wishlist), requiresAuthentication: true),
                 CreateTab(TabType.Profile, "More", Images.MENU_PROFILE_STATE, () => CreateRootPage(TabType.Profile)),
                 CreateTab(TabType.Loyalty, "Loyalty", Images.MENU_LOYALTY_STATE, () => CreateRootPage(TabType.Loyalty), requiresAuthentication: true));
 

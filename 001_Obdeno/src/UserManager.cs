@@ -107,14 +107,13 @@ namespace Obdeno
 
         /// <summary>
         /// The new account comes back with its token, so the shopper is signed in from here on.
+        /// LoggedIn is left to the Login that sign-up runs next, so listeners run once.
         /// </summary>
         public async Task<User> RegisterUser(User user)
         {
             var registeredUser = await OcapiApi.RegisterUser(user);
             await SaveUser(registeredUser);
             _isLocallyAuthenticated = true;
-
-            LoggedIn?.Invoke(this, new AuthEventArgs());
 
             return registeredUser;
         }

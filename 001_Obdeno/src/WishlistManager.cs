@@ -9,7 +9,8 @@ namespace Obdeno
     /// <summary>
     /// Keeps the signed-in customer's wish list in memory, loaded from the server on first use and
     /// dropped on login and logout. Entries hold the code they were added with: a SKU code from the
-    /// product page, a product code from a product grid.
+    /// product page, a product code from a product grid. A code matches an entry of the same SKU
+    /// or of its product: a product's SKU codes extend its code ("W-TEE-BLK" and "W-TEE-BLK-M").
     /// </summary>
     public class WishlistManager
     {
@@ -49,7 +50,7 @@ namespace Obdeno
 
         public bool IsItemInWishlist(string skuCode)
         {
-            return _wishlist?.Items.Any(i => i.Code == skuCode) ?? false;
+            return _wishlist?.Items.Any(i => IsSameItem(i.Code, skuCode)) ?? false;
         }
 
         /// <summary>
@@ -66,7 +67,7 @@ namespace Obdeno
 
             await RefreshWishlist(false);
 
-            var item = _wishlist.Items.FirstOrDefault(i => i.Code == code);
+            var item = _wishlist.Items.FirstOrDefault(i => IsSameItem(i.Code, code));
             if (item == null)
             {
                 item = await OcapiApi.AddItemToWishlist(user, code, _wishlist.Id);
@@ -101,7 +102,8 @@ namespace Obdeno
         }
 
         /// <summary>
-        /// True when the code is no longer in the list, whether or not it was there.
+        /// Removes every entry of the code. True when the code is no longer in the list, whether
+        /// or not it was there.
         /// </summary>
         public async Task<bool> RemoveSkuFromWishlist(string code, bool askForLogin)
         {
@@ -113,8 +115,7 @@ namespace Obdeno
 
             await RefreshWishlist(false);
 
-            var item = _wishlist.Items.FirstOrDefault(i => i.Code == code);
-            if (item != null)
+            foreach (var item in _wishlist.Items.Where(i => IsSameItem(i.Code, code)).ToList())
             {
                 await OcapiApi.RemoveItemFromWishlist(user, item, _wishlist.Id);
                 _wishlist.Items.Remove(item);
@@ -123,6 +124,11 @@ namespace Obdeno
             }
 
             return true;
+        }
+
+        private static bool IsSameItem(string itemCode, string code)
+        {
+            return itemCode == code || itemCode.StartsWith(code + "-") || code.StartsWith(itemCode + "-");
         }
 
         private async Task<User> GetUser(bool askForLogin)

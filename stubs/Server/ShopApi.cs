@@ -402,8 +402,11 @@ public static class ShopApi
         decimal list = db.ListPrice(p, site), sale = db.SalePrice(p, site);
         var variants = db.VariantsOf(p).ToList();
         int Ats(IEnumerable<Variant> vs) => vs.Sum(x => db.Stock[x.Id]);
+        // A coming-soon product is served for preorder: orderable with no stock, never sold out.
+        var soon = p.ComingSoon != null;
+        bool Orderable(IEnumerable<Variant> vs) => soon || Ats(vs) > 0;
         JsonObject Attr(string attrId, string name, IEnumerable<(string Value, string Name)> values, Func<Variant, string> of) =>
-            J.O(("id", attrId), ("name", name), ("values", values.Select(x => J.O(("value", x.Value), ("name", x.Name), ("orderable", Ats(variants.Where(vv => of(vv) == x.Value)) > 0)))));
+            J.O(("id", attrId), ("name", name), ("values", values.Select(x => J.O(("value", x.Value), ("name", x.Name), ("orderable", Orderable(variants.Where(vv => of(vv) == x.Value)))))));
         JsonObject Group(ColorDef col, string view, params string[] suffixes) => J.O(("view_type", view),
             ("images", suffixes.Select(s => J.O(("link", db.Image(c.ImageBase, $"{p.Id}-{col.Value}-{s}")), ("alt", $"{p.Name}, {col.Name}"), ("title", $"{p.Name}, {col.Name}")))),
             ("variation_attributes", new[] { J.O(("id", "color"), ("values", new[] { J.O(("value", col.Value)) })) }));
@@ -412,8 +415,8 @@ public static class ShopApi
             ("currency", site.Currency), ("price", sale), ("prices", J.O((site.ListBook, list), (site.SaleBook, sale))),
             ("primary_category_id", p.Categories.FirstOrDefault()),
             ("type", J.O((v != null ? "variant" : color != null ? "variation_group" : "master", true))),
-            ("master", J.O(("master_id", p.Id), ("orderable", Ats(variants) > 0), ("price", sale))),
-            ("variants", variants.Select(x => J.O(("product_id", x.Id), ("price", sale), ("orderable", db.Stock[x.Id] > 0),
+            ("master", J.O(("master_id", p.Id), ("orderable", Orderable(variants)), ("price", sale))),
+            ("variants", variants.Select(x => J.O(("product_id", x.Id), ("price", sale), ("orderable", soon || db.Stock[x.Id] > 0),
                 ("variation_values", J.O(("color", x.Color), ("size", x.Size), ("drop", x.Drop)))))),
             ("variation_attributes", new[]
             {
@@ -422,11 +425,11 @@ public static class ShopApi
                 p.Drops.Count == 0 ? null : Attr("drop", "Inseam", p.Drops.Select(x => (x, x)), x => x.Drop)
             }),
             ("variation_groups", J.Req(p.Colors.Select(x => J.O(("product_id", $"{p.Id}-{x.Value}"), ("price", sale),
-                ("orderable", Ats(db.VariantsOf(p, x.Value)) > 0), ("variation_values", J.O(("color", x.Value))))))),
+                ("orderable", Orderable(db.VariantsOf(p, x.Value))), ("variation_values", J.O(("color", x.Value))))))),
             ("image_groups", p.Colors.Select(x => Group(x, "large", "1", "2")).Concat(p.Colors.Select(x => Group(x, "swatch", "sw")))),
-            ("inventory", J.O(("id", "inventory_" + site.Country.ToLowerInvariant()), ("ats", ats), ("stock_level", ats), ("orderable", ats > 0),
-                ("backorderable", false), ("preorderable", false))),
-            ("c_isSoldOut", Ats(variants) == 0), ("c_isSellable", !p.NotSellable), ("c_comingSoon", p.ComingSoon),
+            ("inventory", J.O(("id", "inventory_" + site.Country.ToLowerInvariant()), ("ats", ats), ("stock_level", ats), ("orderable", soon || ats > 0),
+                ("backorderable", false), ("preorderable", soon))),
+            ("c_isSoldOut", !soon && Ats(variants) == 0), ("c_isSellable", !p.NotSellable), ("c_comingSoon", p.ComingSoon),
             ("c_hasCloudinaryVideo", p.Video), ("c_isGiftCard", p.GiftCard ? true : null));
     }
 }

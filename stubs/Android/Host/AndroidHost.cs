@@ -21,7 +21,7 @@ namespace Android
     /// </summary>
     public static class AndroidHost
     {
-        private const string Commands = "tap N | type N TEXT | back | scroll | show | pause | resume [URL] | quit";
+        private const string Commands = "tap N | type N TEXT | back | scroll | show | pause | resume [URL] | push TITLE [URL] | quit";
 
         /// <summary>
         /// The screen: 1080 x 2280 pixels at density 2.625, i.e. about 411 x 869 dp.
@@ -211,6 +211,14 @@ namespace Android
                     });
                     Settle(looper);
                     looper.Run(activity.PerformResume);
+                    return true;
+                case "push":
+                    // A message from the push server reaching the device's inbox.
+                    var message = line.Substring(4).Trim();
+                    var url = message.Substring(message.LastIndexOf(' ') + 1);
+                    url = url.Contains("://") ? url : null;
+                    var title = url == null ? message : message.Substring(0, message.Length - url.Length).Trim();
+                    looper.Run(() => DeviceServices.PushInboxService.Deliver(new Obdeno.Message { Id = Guid.NewGuid().ToString("N"), Title = title, ContentUrl = url, IsUnread = true, SentDate = DateTime.Now }));
                     return true;
                 default:
                     Console.WriteLine("(commands: " + Commands + ")");

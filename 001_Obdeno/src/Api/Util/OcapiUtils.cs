@@ -207,10 +207,10 @@ namespace Obdeno.Api.Util
 
         public static ProductDetails GetProductDetailsFromDto(OcapiProductDto product)
         {
-            // Takes the lowest price across the product's price books as the sale price. Each SKU
-            // below uses it as ListPrice when present, and otherwise falls back to the variant's
-            // own price.
-            var salePrice = (decimal?)product.Prices?.Values?.Min();
+            // Takes the highest price across the product's price books as the list price, as the
+            // product hits do. Each SKU below uses it as ListPrice when present, and otherwise
+            // falls back to the variant's own price.
+            var salePrice = (decimal?)product.Prices?.Values?.Max();
             return new ProductDetails
             {
                 Code = product.Id,
@@ -228,7 +228,7 @@ namespace Obdeno.Api.Util
                 IsComingSoon = GetIsComingSoon(product.IsComingSoon),
                 HasVideo = product.HasCloudinaryVideo,
                 StockLevel = (product.Inventory == null) ? 0 : product.Inventory.StockLevel,
-                VariationGroups = product.VariationGroups.Select(vg => GetVariationGroupFromDto(vg))
+                VariationGroups = product.VariationGroups?.Select(vg => GetVariationGroupFromDto(vg))
             };
         }
 

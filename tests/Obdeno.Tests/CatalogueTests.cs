@@ -1,0 +1,100 @@
+using System.Linq;
+using Xunit;
+
+namespace Obdeno.Tests
+{
+    /// <summary>
+    /// The catalogue: categories from a Home tile, the product grid with filter, sort and paging,
+    /// and the product search.
+    /// </summary>
+    public class CatalogueTests
+    {
+        /// <summary>
+        /// First start: United States, push "not now", location "not now", Female.
+        /// </summary>
+        private const string Onboarding = "tap 2; tap 2; tap 2; tap 1";
+
+        [Fact]
+        public void AHomeTileOpensItsCategoryListAndALeafOpensAGridOfTilesWithNameListAndSalePrice()
+        {
+            using var phone = new Phone();
+
+            var steps = Walk(phone, "tap 1; tap 2");
+            Assert.Contains("# CategoryPage", steps[0]);
+            Assert.Contains("Label \"Women\"", steps[0]);
+            Assert.Contains("Button \"Tops\"", steps[0]);
+            Assert.Contains("Button \"Dresses\"", steps[0]);
+            Assert.Contains("# ShopCategoryPage", steps[1]);
+            Assert.Contains("Image W-TEE-BLK-1\n      Label \"Essential Logo Tee\"\n      Label \"$29.50\"\n      Label \"$14.99\"", steps[1]);
+            Assert.Contains("Label \"Satin Button Blouse\"\n      Label \"$49.50\"\n", steps[1]);
+            Assert.DoesNotContain("Jean", steps[1]);
+        }
+
+        [Fact]
+        public void AFilterAndASortReloadTheGridInThatOrderWithOnlyTheMatchingProducts()
+        {
+            using var phone = new Phone();
+
+            // Tops, then Filter & sort: price $25 - $50, price high to low, Apply.
+            var grid = Walk(phone, "tap 1; tap 2; tap 2; type 4 $25 - $50; type 5 Price High To Low; tap 7").Last();
+            Assert.Contains("# ShopCategoryPage", grid);
+            Assert.Equal(new[] { "W-BLOUSE-IVR-1", "W-CARDI-NVY-1", "W-CARDI-GRY-1" }, Tiles(grid));
+        }
+
+        [Fact]
+        public void ScrollingPastTheFirstPageLoadsTheNext()
+        {
+            using var phone = new Phone();
+
+            // Every women's product: twelve colour tiles on the first page, the outfit on the next.
+            var steps = Walk(phone, "show; scroll; scroll", "https://outletshop.app.example/x?af_dp=outletshop-app://shop/products/women");
+            Assert.Equal(12, Tiles(steps[0]).Length);
+            Assert.DoesNotContain("SET-WKND-1", steps[0]);
+            Assert.Equal(13, Tiles(steps[2]).Length);
+            Assert.Equal("SET-WKND-1", Tiles(steps[2]).Last());
+        }
+
+        [Fact]
+        public void ASearchShowsTheProductsWhoseNamesHaveTheWordAndANewSearchReplacesThem()
+        {
+            using var phone = new Phone();
+
+            var steps = Walk(phone, "show; type 2 jean", "https://outletshop.app.example/x?af_dp=outletshop-app://search/dress");
+            Assert.Contains("# SearchPage", steps[0]);
+            Assert.Equal(new[] { "W-DRESS-RED-1", "W-DRESS-BLK-1", "W-MAXI-GRN-1" }, Tiles(steps[0]));
+            Assert.Contains("Label \"Wrap Midi Dress\"", steps[0]);
+            Assert.Contains("Label \"Tiered Maxi Dress\"", steps[0]);
+            Assert.Equal(new[] { "W-JEAN-BLU-1", "W-JEAN-BLK-1", "M-JEAN-IND-1", "SET-WKND-1" }, Tiles(steps[1]));
+        }
+
+        [Fact]
+        public void ASearchWithoutMatchesShowsNoTiles()
+        {
+            using var phone = new Phone();
+
+            var results = Walk(phone, "show", "https://outletshop.app.example/x?af_dp=outletshop-app://search/sweater").Last();
+            Assert.Contains("Entry \"SWEATER\"", results);
+            Assert.Empty(Tiles(results));
+        }
+
+        /// <summary>
+        /// Runs onboarding, then the script; returns the screen after each command of the script
+        /// (the quit left out).
+        /// </summary>
+        private static string[] Walk(Phone phone, string script, string link = null)
+        {
+            var output = phone.Start(Onboarding + "; " + script, link);
+            return output.Split("\n> ").Skip(1 + Onboarding.Split("; ").Length).SkipLast(1).ToArray();
+        }
+
+        /// <summary>
+        /// The grid's tile images, in order.
+        /// </summary>
+        private static string[] Tiles(string screen)
+        {
+            return screen.Split('\n').Select(line => line.Trim())
+                .Where(line => line.StartsWith("Image ") && line.EndsWith("-1") && !line.Contains("menu_icon"))
+                .Select(line => line.Substring("Image ".Length)).ToArray();
+        }
+    }
+}

@@ -1,0 +1,85 @@
+using System;
+using System.Text.RegularExpressions;
+using Xunit;
+
+namespace Obdeno.Tests
+{
+    /// <summary>
+    /// The Loyalty tab of a member (jane@example.com: card 770000000001, 340 points, 10 $ rewards;
+    /// john@example.com: rewards expired) and the inbox.
+    /// </summary>
+    public class LoyaltyTests
+    {
+        /// <summary>
+        /// First-run onboarding (United States, push and location "not now", Female), then More,
+        /// My profile and the log-in.
+        /// </summary>
+        private static string OnboardAndLogIn(string email) => $"tap 2; tap 2; tap 2; tap 1; tap 7; tap 1; tap 2; type 2 {email}; tap 3; type 3 Password1; tap 5";
+
+        /// <summary>
+        /// The screen printed after the first time the command was typed (after the given earlier
+        /// command, if any).
+        /// </summary>
+        private static string ScreenAfter(string output, string command, string after = null)
+        {
+            var start = output.IndexOf("> " + command + "\n", after == null ? 0 : output.IndexOf("> " + after + "\n", StringComparison.Ordinal), StringComparison.Ordinal);
+            Assert.True(start >= 0, "not typed: " + command);
+            return output.Substring(start, output.IndexOf("\n----\n", start, StringComparison.Ordinal) - start);
+        }
+
+        [Fact]
+        public void AMembersTabShowsPointsRewardsAndThisYearsSpendThenItsOffersAndChallenges()
+        {
+            using var phone = new Phone();
+            phone.Start(OnboardAndLogIn("jane@example.com"));
+
+            // An order this year: bag, checkout to "Home" with the saved Visa, purchase.
+            var addToBag = "resume https://outletshop.app.example/p?af_dp=" + Uri.EscapeDataString("outletshop-app://addtobag/M-HOOD-GRY-L/quantity/1");
+            var output = phone.Start(addToBag + "; tap 1; tap 7; tap 2; tap 6; tap 8; tap 3; tap 4; tap 8; tap 4; tap 2; type 2 123; tap 4"
+                + "; tap 2; tap 8; tap 2; tap 5; back; tap 4; tap 5");
+            var total = decimal.Parse(Regex.Match(ScreenAfter(output, "tap 4", "type 2 123"), "Label \"Total\"\n  Label \"\\$([0-9.]+)\"").Groups[1].Value);
+
+            var summary = ScreenAfter(output, "tap 8", "type 2 123");
+            Assert.Contains("Label \"770000000001\"", summary);
+            Assert.Contains("Label \"Outlet List rewards\"\n    Label \"$10.00\"", summary);
+            Assert.Contains("Label \"340\"\n    Label \"points\"", summary);
+            Assert.Contains($"Label \"Spent this year\"\n    Label \"${(int)total}.00\"", summary);
+
+            var offer = ScreenAfter(output, "tap 5", "type 2 123");
+            Assert.Contains("# LoyaltyOfferPage", offer);
+            Assert.Contains("Label \"SAVE10\"", offer);
+            Assert.Contains("Label \"Complete your profile\"", ScreenAfter(output, "tap 4", "back"));
+            Assert.Contains("# UserProfilePage", Phone.LastScreen(output));
+        }
+
+        [Fact]
+        public void ExpiredRewardsAreNotCounted()
+        {
+            using var phone = new Phone();
+
+            phone.Start(OnboardAndLogIn("john@example.com"));
+            var summary = Phone.LastScreen(phone.Start("tap 8"));
+            Assert.Contains("Label \"770000000004\"", summary);
+            Assert.Contains("Label \"Outlet List rewards\"\n    Label \"$0.00\"", summary);
+            Assert.Contains("Label \"55\"\n    Label \"points\"", summary);
+        }
+
+        [Fact]
+        public void ADeliveredMessageShowsUnreadNewestFirstAndOpensItsPage()
+        {
+            using var phone = new Phone();
+
+            var output = phone.Start("tap 2; tap 2; tap 2; tap 1; push Spring news http://127.0.0.1/pages/spring; push Summer sale http://127.0.0.1/pages/summer; tap 7; tap 3; tap 2; back");
+            var inbox = ScreenAfter(output, "tap 3");
+            Assert.Matches("Label \"•\"\n      Label \"Summer sale\"[^•]*Label \"•\"\n      Label \"Spring news\"", inbox);
+            var message = ScreenAfter(output, "tap 2", "tap 3");
+            Assert.Contains("# NotificationLandingPage", message);
+            Assert.Contains("Label \"SUMMER SALE\"", message);
+            Assert.Contains("WebView http://127.0.0.1/pages/summer", message);
+            // Opened, it is read; the other stays unread.
+            var after = Phone.LastScreen(output);
+            Assert.Contains("[2] StackLayout\n      Label \"Summer sale\"", after);
+            Assert.Contains("Label \"•\"\n      Label \"Spring news\"", after);
+        }
+    }
+}

@@ -1,0 +1,172 @@
+using System.Linq;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using Android.DeviceServices;
+using Newtonsoft.Json.Linq;
+using Xunit;
+
+namespace Obdeno.Tests
+{
+    /// <summary>
+    /// The product page: colour and size, add to bag, reserve in store, notify me, size chart,
+    /// video, gallery, outfit, related products and share.
+    /// </summary>
+    [Collection(InProcessApp.Collection)]
+    public class ProductTests
+    {
+        /// <summary>
+        /// First start: United States, push "not now", location "not now", Female.
+        /// </summary>
+        private const string Onboarding = "tap 2; tap 2; tap 2; tap 1";
+
+        /// <summary>
+        /// Women, Tops, the black Essential Logo Tee.
+        /// </summary>
+        private const string OpenTee = "tap 1; tap 2; tap 3";
+
+        [Fact]
+        public void AProductOpensWithItsImagesPricesColoursAndSizesAndANewColourChangesThem()
+        {
+            using var phone = new Phone();
+
+            // The colour sheet, then Blush.
+            var steps = Walk(phone, OpenTee + "; tap 6; tap 4");
+            var page = steps[2];
+            Assert.Contains("# ProductPage", page);
+            Assert.Contains("Carousel 1/2\n      [3] Image W-TEE-BLK-1", page);
+            Assert.Contains("Label \"Essential Logo Tee\"", page);
+            Assert.Contains("Label \"$29.50\"\n    Label \"$14.99\"", page);
+            Assert.Contains("Label \"COLOR\"\n      Label \"Black\"", page);
+            Assert.Contains("Label \"SIZE\"\n      Label \"XS\"", page);
+            Assert.Contains("Button \"Black\"\n  Label \"✓\"\n  [3] Button \"White\"\n  [4] Button \"Blush\"", steps[3]);
+            Assert.Contains("Image W-TEE-PNK-1", steps[4]);
+            Assert.Contains("Label \"COLOR\"\n      Label \"Blush\"", steps[4]);
+        }
+
+        [Fact]
+        public void AddToBagShowsTheMessageAndTheBagBadgeCountsOne()
+        {
+            using var phone = new Phone();
+
+            var steps = Walk(phone, OpenTee + "; tap 9; tap 1");
+            Assert.Contains("# MessagePage", steps[3]);
+            Assert.Contains("Label \"Added to bag\"", steps[3]);
+            Assert.Contains("Image menu_icon_bag\n    Label \"1\"\n    Label \"Bag\"", steps[4]);
+        }
+
+        [Fact]
+        public void ASoldOutProductOffersNoAddToBag()
+        {
+            using var phone = new Phone();
+
+            // Accessories, the Leather Belt.
+            var page = Walk(phone, "tap 3; tap 2; tap 9").Last();
+            Assert.Contains("Label \"Leather Belt\"", page);
+            Assert.DoesNotContain("Add to bag", page);
+            Assert.DoesNotContain("Notify me", page);
+        }
+
+        [Fact]
+        public void ReserveListsTheNearbyStoresWithStockOfTheChosenSize()
+        {
+            // The text screen has no way to set the device's position, so the store search runs
+            // in-process, from Herald Square.
+            AndroidLocationServices.CurrentLocation = new Location { Latitude = 40.7484, Longitude = -73.9857 };
+            try
+            {
+                Assert.Equal(new[] { "Outlet Shop Fifth Avenue", "Outlet Shop Jersey Gardens" },
+                    StoreManager.GetStoresForItem("W-TEE-BLK-M").GetAwaiter().GetResult().Select(s => s.Name));
+                // Fifth Avenue has none of the blush M left.
+                Assert.Equal(new[] { "Outlet Shop Jersey Gardens" },
+                    StoreManager.GetStoresForItem("W-TEE-PNK-M").GetAwaiter().GetResult().Select(s => s.Name));
+            }
+            finally
+            {
+                AndroidLocationServices.CurrentLocation = null;
+            }
+        }
+
+        [Fact]
+        public void NotifyMeOnAComingSoonProductSendsTheEmailToTheServerAndConfirms()
+        {
+            using var phone = new Phone();
+
+            // Women, Dresses, the Tiered Maxi Dress; Notify me, the email (sent on done).
+            var steps = Walk(phone, "tap 1; tap 4; tap 7; tap 9; type 2 ann@example.com");
+            Assert.Contains("Button \"Notify me\"", steps[2]);
+            Assert.Contains("# NotifyMePage", steps[3]);
+            Assert.Contains("# NotifyMeConfirmationPage", steps[4]);
+            Assert.Contains("ann@example.com", steps[4]);
+
+            using var http = new HttpClient();
+            var token = http.Send(new HttpRequestMessage(HttpMethod.Post, phone.ServerUrl + "/dwsso/oauth2/access_token")
+            {
+                Headers = { Authorization = new AuthenticationHeaderValue("Basic", "ZGF0YS1hcGktY2xpZW50OmRhdGEtYXBpLXNlY3JldA==") },
+                Content = new StringContent("grant_type=client_credentials", Encoding.UTF8, "application/x-www-form-urlencoded")
+            }).Content.ReadAsStringAsync().Result;
+            var request = new HttpRequestMessage(HttpMethod.Get, phone.ServerUrl + "/s/-/dw/data/v19_5/custom_objects/NotifyMeRequests/ann@example.com");
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", (string)JObject.Parse(token)["access_token"]);
+            Assert.Contains("W-MAXI-GRN", http.Send(request).Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void TheSizeChartTheVideoAndTheGalleryOpen()
+        {
+            using var phone = new Phone();
+
+            // The navy cardigan: size chart, video, then the gallery from its first image.
+            var steps = Walk(phone, "tap 1; tap 2; tap 9; tap 8; back; tap 9; back; tap 3");
+            Assert.Contains("# SizeChartPage", steps[3]);
+            Assert.Contains("WebView ", steps[3]);
+            Assert.Contains("# VideoPage", steps[5]);
+            Assert.Contains("WebView " + phone.ServerUrl + "/video/media/NA/Style/ECOMM/video/W-CARDI-NVY.mp4", steps[5]);
+            Assert.Contains("# ImageGalleryPage", steps[7]);
+            Assert.Contains("Carousel 1/2\n    [3] Image W-CARDI-NVY-1", steps[7]);
+        }
+
+        [Fact]
+        public void TheOutfitPageListsItsProducts()
+        {
+            using var phone = new Phone();
+
+            var outfit = Walk(phone, OpenTee + "; tap 10").Last();
+            Assert.Contains("# EnsemblePage", outfit);
+            Assert.Contains("Label \"The Weekend Edit\"", outfit);
+            Assert.Contains("Label \"Essential Logo Tee\"", outfit);
+            Assert.Contains("Label \"High-Rise Skinny Jean\"", outfit);
+            Assert.Contains("Label \"Canvas Logo Tote\"", outfit);
+        }
+
+        [Fact]
+        public void ARelatedProductOpensAnotherProductPage()
+        {
+            using var phone = new Phone();
+
+            var steps = Walk(phone, OpenTee + "; tap 16");
+            Assert.Contains("Label \"More to love 8 ITEMS\"\n    [16] StackLayout\n      Image W-CARDI-NVY-1", steps[2]);
+            Assert.Contains("# ProductPage", steps[3]);
+            Assert.Contains("Label \"Cozy Knit Cardigan\"\n    [4] StateView", steps[3]);
+        }
+
+        [Fact]
+        public void ShareHandsTheShareSheetALinkToTheProduct()
+        {
+            using var phone = new Phone();
+
+            var shared = Walk(phone, OpenTee + "; tap 5").Last();
+            Assert.Contains("[share] Essential Logo Tee:  https://", shared);
+            Assert.Contains("shop%2Fproduct%2FW-TEE-BLK-XS", shared);
+        }
+
+        /// <summary>
+        /// Runs onboarding, then the script; returns the screen after each command of the script
+        /// (the quit left out).
+        /// </summary>
+        private static string[] Walk(Phone phone, string script)
+        {
+            var output = phone.Start(Onboarding + "; " + script);
+            return output.Split("\n> ").Skip(1 + Onboarding.Split("; ").Length).SkipLast(1).ToArray();
+        }
+    }
+}
