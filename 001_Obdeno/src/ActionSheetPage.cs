@@ -54,13 +54,18 @@ namespace Obdeno
         }
 
         /// <summary>
-        /// One row per item: its value as a button (disabled items cannot be chosen) and a mark
-        /// when it is the selected one.
+        /// One row per item: its value as a button (a size shows its full size, with the dimension;
+        /// disabled items cannot be chosen) and a mark when it is the selected one.
         /// </summary>
         private View CreateItemView()
         {
             var button = new Button { HorizontalOptions = LayoutOptions.FillAndExpand };
             button.SetBinding(Button.TextProperty, "Value");
+            button.BindingContextChanged += (sender, args) =>
+            {
+                if (button.BindingContext is SizeItemViewModel size)
+                    button.Text = size.FullSize;
+            };
             button.SetBinding(IsEnabledProperty, "IsEnabled");
             button.SetBinding(Button.CommandProperty, new Binding("BindingContext.ValueSelectedCommand", source: this));
             button.SetBinding(Button.CommandParameterProperty, ".");

@@ -137,11 +137,11 @@ namespace Obdeno
 		}
 
 		/// <summary>
-		/// This is async void and InitializeApp calls it without awaiting, so the wishlist refresh
-		/// runs alongside it. Only the InvalidAccessTokenException type leads to legacy-user
-		/// handling.
+		/// InitializeApp awaits it before the tabbed page is announced, so the deep links queued
+		/// until then find the bag loaded. Only the InvalidAccessTokenException type leads to
+		/// legacy-user handling.
 		/// </summary>
-		private async void InitializeBag()
+		private async Task InitializeBag()
 		{
 			try
 			{
@@ -333,12 +333,13 @@ namespace Obdeno
                 await PageFlowManager.InitializeTabbedPage();
             }
 
+			await InitializeBag();
+
 			// The flag is set, and the event raised, only after the tabbed page exists.
 			App.IsTabbedPageInitalized = true;
 
 			App.TabbedPageInitialized?.Invoke(this, EventArgs.Empty);
 
-			InitializeBag();
 			await WishlistMgr.RefreshWishlist(false);
 			// The status bar was hidden in the constructor and is shown again only here, after a
 			// full startup.

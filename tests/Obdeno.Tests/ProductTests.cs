@@ -2,7 +2,6 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
-using Android.DeviceServices;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -12,7 +11,6 @@ namespace Obdeno.Tests
     /// The product page: colour and size, add to bag, reserve in store, notify me, size chart,
     /// video, gallery, outfit, related products and share.
     /// </summary>
-    [Collection(InProcessApp.Collection)]
     public class ProductTests
     {
         /// <summary>
@@ -70,21 +68,15 @@ namespace Obdeno.Tests
         [Fact]
         public void ReserveListsTheNearbyStoresWithStockOfTheChosenSize()
         {
-            // The text screen has no way to set the device's position, so the store search runs
-            // in-process, from Herald Square.
-            AndroidLocationServices.CurrentLocation = new Location { Latitude = 40.7484, Longitude = -73.9857 };
-            try
-            {
-                Assert.Equal(new[] { "Outlet Shop Fifth Avenue", "Outlet Shop Jersey Gardens" },
-                    StoreManager.GetStoresForItem("W-TEE-BLK-M").GetAwaiter().GetResult().Select(s => s.Name));
-                // Fifth Avenue has none of the blush M left.
-                Assert.Equal(new[] { "Outlet Shop Jersey Gardens" },
-                    StoreManager.GetStoresForItem("W-TEE-PNK-M").GetAwaiter().GetResult().Select(s => s.Name));
-            }
-            finally
-            {
-                AndroidLocationServices.CurrentLocation = null;
-            }
+            using var phone = new Phone();
+
+            // At Herald Square, the black tee in M from a link; Enable location services, Enable;
+            // then Blush, of which Fifth Avenue has no M left.
+            var steps = Walk(phone, "location 40.7484 -73.9857; resume https://outletshop.test-app.example/?af_dp=outletshop-app%3A%2F%2Fshop%2Fproduct%2FW-TEE-BLK-M; tap 14; tap 1; tap 6; tap 4");
+            Assert.Contains("Label \"Outlet Shop Fifth Avenue\"", steps[3]);
+            Assert.Contains("Label \"Outlet Shop Jersey Gardens\"", steps[3]);
+            Assert.DoesNotContain("Outlet Shop Fifth Avenue", steps[5]);
+            Assert.Contains("Label \"Outlet Shop Jersey Gardens\"", steps[5]);
         }
 
         [Fact]

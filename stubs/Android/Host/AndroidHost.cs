@@ -1,5 +1,6 @@
 // Part of the Android stand-in: plays Android for one activity, starting it, moving it through its lifecycle and showing its screen as text.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -14,14 +15,16 @@ namespace Android
     /// <summary>
     /// Run creates the activity on the calling thread, which becomes the app's main thread, and
     /// reads commands from standard input until quit or end of input:
-    ///   tap N | type N TEXT | back | scroll | show | pause | resume [URL] | quit
-    /// (scroll moves every scroll view on screen down by its height, as a swipe up does).
+    ///   tap N | type N TEXT | back | scroll | show | pause | resume [URL] | push TITLE [URL] | location LAT LON | quit
+    /// (scroll moves every scroll view on screen down by its height, as a swipe up does; push
+    /// delivers an inbox message with that title and content page to the messaging stand-in;
+    /// location gives the device that position fix).
     /// After each step it waits for the app to go idle, lays the page out at the screen size and
     /// prints what is visible, numbering what can be tapped or typed into.
     /// </summary>
     public static class AndroidHost
     {
-        private const string Commands = "tap N | type N TEXT | back | scroll | show | pause | resume [URL] | push TITLE [URL] | quit";
+        private const string Commands = "tap N | type N TEXT | back | scroll | show | pause | resume [URL] | push TITLE [URL] | location LAT LON | quit";
 
         /// <summary>
         /// The screen: 1080 x 2280 pixels at density 2.625, i.e. about 411 x 869 dp.
@@ -220,6 +223,11 @@ namespace Android
                     var title = url == null ? message : message.Substring(0, message.Length - url.Length).Trim();
                     looper.Run(() => DeviceServices.PushInboxService.Deliver(new Obdeno.Message { Id = Guid.NewGuid().ToString("N"), Title = title, ContentUrl = url, IsUnread = true, SentDate = DateTime.Now }));
                     return true;
+                case "location" when parts.Length == 3 && double.TryParse(parts[1], NumberStyles.Float, CultureInfo.InvariantCulture, out var latitude)
+                                     && double.TryParse(parts[2], NumberStyles.Float, CultureInfo.InvariantCulture, out var longitude):
+                    // A position fix reaching the device, as a GPS or `geo fix` gives it.
+                    DeviceServices.AndroidLocationServices.CurrentLocation = new Obdeno.Location { Latitude = latitude, Longitude = longitude };
+                    return false;
                 default:
                     Console.WriteLine("(commands: " + Commands + ")");
                     return false;
