@@ -117,7 +117,7 @@ namespace Obdeno
             if (approved && KlarnaPayment != null)
             {
                 KlarnaPayment.Token = authToken;
-                KlarnaPayment.Amount = BagMgr.MyBag.Total;
+                KlarnaPayment.Amount = BagMgr.PaymentAmount;
             }
 
             _authCompletionSource.TrySetResult(approved);

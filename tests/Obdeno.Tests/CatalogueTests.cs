@@ -9,17 +9,12 @@ namespace Obdeno.Tests
     /// </summary>
     public class CatalogueTests
     {
-        /// <summary>
-        /// First start: United States, push "not now", location "not now", Female.
-        /// </summary>
-        private const string Onboarding = "tap 2; tap 2; tap 2; tap 1";
-
         [Fact]
         public void AHomeTileOpensItsCategoryListAndALeafOpensAGridOfTilesWithNameListAndSalePrice()
         {
             using var phone = new Phone();
 
-            var steps = Walk(phone, "tap 1; tap 2");
+            var steps = phone.Walk("tap 1; tap 2");
             Assert.Contains("# CategoryPage", steps[0]);
             Assert.Contains("Label \"Women\"", steps[0]);
             Assert.Contains("Button \"Tops\"", steps[0]);
@@ -36,7 +31,7 @@ namespace Obdeno.Tests
             using var phone = new Phone();
 
             // Tops, then Filter & sort: price $25 - $50, price high to low, Apply.
-            var grid = Walk(phone, "tap 1; tap 2; tap 2; type 4 $25 - $50; type 5 Price High To Low; tap 7").Last();
+            var grid = phone.Walk("tap 1; tap 2; tap 2; type 4 $25 - $50; type 5 Price High To Low; tap 7").Last();
             Assert.Contains("# ShopCategoryPage", grid);
             Assert.Equal(new[] { "W-BLOUSE-IVR-1", "W-CARDI-NVY-1", "W-CARDI-GRY-1" }, Tiles(grid));
         }
@@ -47,7 +42,7 @@ namespace Obdeno.Tests
             using var phone = new Phone();
 
             // Every women's product: twelve colour tiles on the first page, the outfit on the next.
-            var steps = Walk(phone, "show; scroll; scroll", "https://outletshop.app.example/x?af_dp=outletshop-app://shop/products/women");
+            var steps = phone.Walk("show; scroll; scroll", "https://outletshop.app.example/x?af_dp=outletshop-app://shop/products/women");
             Assert.Equal(12, Tiles(steps[0]).Length);
             Assert.DoesNotContain("SET-WKND-1", steps[0]);
             Assert.Equal(13, Tiles(steps[2]).Length);
@@ -59,7 +54,7 @@ namespace Obdeno.Tests
         {
             using var phone = new Phone();
 
-            var steps = Walk(phone, "show; type 2 jean", "https://outletshop.app.example/x?af_dp=outletshop-app://search/dress");
+            var steps = phone.Walk("show; type 2 jean", "https://outletshop.app.example/x?af_dp=outletshop-app://search/dress");
             Assert.Contains("# SearchPage", steps[0]);
             Assert.Equal(new[] { "W-DRESS-RED-1", "W-DRESS-BLK-1", "W-MAXI-GRN-1" }, Tiles(steps[0]));
             Assert.Contains("Label \"Wrap Midi Dress\"", steps[0]);
@@ -72,19 +67,9 @@ namespace Obdeno.Tests
         {
             using var phone = new Phone();
 
-            var results = Walk(phone, "show", "https://outletshop.app.example/x?af_dp=outletshop-app://search/sweater").Last();
+            var results = phone.Walk("show", "https://outletshop.app.example/x?af_dp=outletshop-app://search/sweater").Last();
             Assert.Contains("Entry \"SWEATER\"", results);
             Assert.Empty(Tiles(results));
-        }
-
-        /// <summary>
-        /// Runs onboarding, then the script; returns the screen after each command of the script
-        /// (the quit left out).
-        /// </summary>
-        private static string[] Walk(Phone phone, string script, string link = null)
-        {
-            var output = phone.Start(Onboarding + "; " + script, link);
-            return output.Split("\n> ").Skip(1 + Onboarding.Split("; ").Length).SkipLast(1).ToArray();
         }
 
         /// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.IO;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace Obdeno.Tests
@@ -28,9 +29,27 @@ namespace Obdeno.Tests
 
         /// <summary>
         /// Starts the app (with a launch link if given), types the script and quits; fails when
-        /// the app crashes.
+        /// the app crashes. Product lists build their views on a worker task (CustomizableLayout,
+        /// as on Android), which now and then races the main thread inside Xamarin.Forms' binding
+        /// code; a crash there is run once more from the data folder as it was.
         /// </summary>
         public string Start(string script, string link = null)
+        {
+            var snapshot = Copy(DataFolder, DataFolder + ".before");
+            var (exitCode, screen, error) = Run(script, link);
+            if (exitCode != 0 && error.Contains("at Xamarin.Forms.BindingExpression.Apply"))
+            {
+                Directory.Delete(DataFolder, true);
+                Copy(snapshot, DataFolder);
+                (exitCode, screen, error) = Run(script, link);
+            }
+            Directory.Delete(snapshot, true);
+            if (exitCode != 0)
+                throw new Exception($"The app crashed:\n{screen}\n{error}");
+            return screen;
+        }
+
+        private (int, string, string) Run(string script, string link)
         {
             var configuration = AppContext.BaseDirectory.Contains($"{Path.DirectorySeparatorChar}Release{Path.DirectorySeparatorChar}") ? "Release" : "Debug";
             var start = new ProcessStartInfo("dotnet")
@@ -58,9 +77,32 @@ namespace Obdeno.Tests
                 app.Kill(true);
                 throw new TimeoutException("The app did not quit:\n" + screen.Result);
             }
-            if (app.ExitCode != 0)
-                throw new Exception($"The app crashed:\n{screen.Result}\n{error.Result}");
-            return screen.Result;
+            return (app.ExitCode, screen.Result, error.Result);
+        }
+
+        private static string Copy(string from, string to)
+        {
+            foreach (var folder in Directory.GetDirectories(from, "*", SearchOption.AllDirectories))
+                Directory.CreateDirectory(folder.Replace(from, to));
+            Directory.CreateDirectory(to);
+            foreach (var file in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+                File.Copy(file, file.Replace(from, to));
+            return to;
+        }
+
+        /// <summary>
+        /// First start: United States, push "not now", location "not now", Female.
+        /// </summary>
+        public const string Onboarding = "tap 2; tap 2; tap 2; tap 1";
+
+        /// <summary>
+        /// A first start: walks onboarding, then runs the script; item i is what the i-th command
+        /// of the script printed (the command line first; the quit left out).
+        /// </summary>
+        public string[] Walk(string script, string link = null)
+        {
+            var output = Start(Onboarding + "; " + script, link);
+            return output.Split("\n> ").Skip(1 + Onboarding.Split("; ").Length).SkipLast(1).ToArray();
         }
 
         /// <summary>

@@ -14,11 +14,6 @@ namespace Obdeno.Tests
     public class ProductTests
     {
         /// <summary>
-        /// First start: United States, push "not now", location "not now", Female.
-        /// </summary>
-        private const string Onboarding = "tap 2; tap 2; tap 2; tap 1";
-
-        /// <summary>
         /// Women, Tops, the black Essential Logo Tee.
         /// </summary>
         private const string OpenTee = "tap 1; tap 2; tap 3";
@@ -29,7 +24,7 @@ namespace Obdeno.Tests
             using var phone = new Phone();
 
             // The colour sheet, then Blush.
-            var steps = Walk(phone, OpenTee + "; tap 6; tap 4");
+            var steps = phone.Walk(OpenTee + "; tap 6; tap 4");
             var page = steps[2];
             Assert.Contains("# ProductPage", page);
             Assert.Contains("Carousel 1/2\n      [3] Image W-TEE-BLK-1", page);
@@ -47,7 +42,7 @@ namespace Obdeno.Tests
         {
             using var phone = new Phone();
 
-            var steps = Walk(phone, OpenTee + "; tap 9; tap 1");
+            var steps = phone.Walk(OpenTee + "; tap 9; tap 1");
             Assert.Contains("# MessagePage", steps[3]);
             Assert.Contains("Label \"Added to bag\"", steps[3]);
             Assert.Contains("Image menu_icon_bag\n    Label \"1\"\n    Label \"Bag\"", steps[4]);
@@ -59,7 +54,7 @@ namespace Obdeno.Tests
             using var phone = new Phone();
 
             // Accessories, the Leather Belt.
-            var page = Walk(phone, "tap 3; tap 2; tap 9").Last();
+            var page = phone.Walk("tap 3; tap 2; tap 9").Last();
             Assert.Contains("Label \"Leather Belt\"", page);
             Assert.DoesNotContain("Add to bag", page);
             Assert.DoesNotContain("Notify me", page);
@@ -72,7 +67,7 @@ namespace Obdeno.Tests
 
             // At Herald Square, the black tee in M from a link; Enable location services, Enable;
             // then Blush, of which Fifth Avenue has no M left.
-            var steps = Walk(phone, "location 40.7484 -73.9857; resume https://outletshop.test-app.example/?af_dp=outletshop-app%3A%2F%2Fshop%2Fproduct%2FW-TEE-BLK-M; tap 14; tap 1; tap 6; tap 4");
+            var steps = phone.Walk("location 40.7484 -73.9857; resume https://outletshop.test-app.example/?af_dp=outletshop-app%3A%2F%2Fshop%2Fproduct%2FW-TEE-BLK-M; tap 14; tap 1; tap 6; tap 4");
             Assert.Contains("Label \"Outlet Shop Fifth Avenue\"", steps[3]);
             Assert.Contains("Label \"Outlet Shop Jersey Gardens\"", steps[3]);
             Assert.DoesNotContain("Outlet Shop Fifth Avenue", steps[5]);
@@ -85,7 +80,7 @@ namespace Obdeno.Tests
             using var phone = new Phone();
 
             // Women, Dresses, the Tiered Maxi Dress; Notify me, the email (sent on done).
-            var steps = Walk(phone, "tap 1; tap 4; tap 7; tap 9; type 2 ann@example.com");
+            var steps = phone.Walk("tap 1; tap 4; tap 7; tap 9; type 2 ann@example.com");
             Assert.Contains("Button \"Notify me\"", steps[2]);
             Assert.Contains("# NotifyMePage", steps[3]);
             Assert.Contains("# NotifyMeConfirmationPage", steps[4]);
@@ -108,7 +103,7 @@ namespace Obdeno.Tests
             using var phone = new Phone();
 
             // The navy cardigan: size chart, video, then the gallery from its first image.
-            var steps = Walk(phone, "tap 1; tap 2; tap 9; tap 8; back; tap 9; back; tap 3");
+            var steps = phone.Walk("tap 1; tap 2; tap 9; tap 8; back; tap 9; back; tap 3");
             Assert.Contains("# SizeChartPage", steps[3]);
             Assert.Contains("WebView ", steps[3]);
             Assert.Contains("# VideoPage", steps[5]);
@@ -122,7 +117,7 @@ namespace Obdeno.Tests
         {
             using var phone = new Phone();
 
-            var outfit = Walk(phone, OpenTee + "; tap 10").Last();
+            var outfit = phone.Walk(OpenTee + "; tap 10").Last();
             Assert.Contains("# EnsemblePage", outfit);
             Assert.Contains("Label \"The Weekend Edit\"", outfit);
             Assert.Contains("Label \"Essential Logo Tee\"", outfit);
@@ -135,7 +130,7 @@ namespace Obdeno.Tests
         {
             using var phone = new Phone();
 
-            var steps = Walk(phone, OpenTee + "; tap 16");
+            var steps = phone.Walk(OpenTee + "; tap 16");
             Assert.Contains("Label \"More to love 8 ITEMS\"\n    [16] StackLayout\n      Image W-CARDI-NVY-1", steps[2]);
             Assert.Contains("# ProductPage", steps[3]);
             Assert.Contains("Label \"Cozy Knit Cardigan\"\n    [4] StateView", steps[3]);
@@ -146,19 +141,9 @@ namespace Obdeno.Tests
         {
             using var phone = new Phone();
 
-            var shared = Walk(phone, OpenTee + "; tap 5").Last();
+            var shared = phone.Walk(OpenTee + "; tap 5").Last();
             Assert.Contains("[share] Essential Logo Tee:  https://", shared);
             Assert.Contains("shop%2Fproduct%2FW-TEE-BLK-XS", shared);
-        }
-
-        /// <summary>
-        /// Runs onboarding, then the script; returns the screen after each command of the script
-        /// (the quit left out).
-        /// </summary>
-        private static string[] Walk(Phone phone, string script)
-        {
-            var output = phone.Start(Onboarding + "; " + script);
-            return output.Split("\n> ").Skip(1 + Onboarding.Split("; ").Length).SkipLast(1).ToArray();
         }
     }
 }

@@ -11,11 +11,6 @@ namespace Obdeno.Tests
     /// </summary>
     public class ShellTests
     {
-        /// <summary>
-        /// First start: United States, push "not now", location "not now", Female.
-        /// </summary>
-        private const string Onboarding = "tap 2; tap 2; tap 2; tap 1";
-
         private const string LogInJaneFromMyProfile = "tap 1; tap 2; type 2 jane@example.com; tap 3; type 3 Password1; tap 5";
 
         [Fact]
@@ -23,7 +18,7 @@ namespace Obdeno.Tests
         {
             using var phone = new Phone();
 
-            var steps = Walk(phone, "tap 1; tap 8; tap 7; tap 1; tap 1; back; back; resume; tap 5");
+            var steps = phone.Walk("tap 1; tap 8; tap 7; tap 1; tap 1; back; back; resume; tap 5");
             Assert.Contains("# CategoryPage", steps[0]);
             Assert.Contains("# MorePage", steps[1]);
             Assert.Contains("# CategoryPage", steps[2]);   // the Shop tab kept its pushed page
@@ -41,7 +36,7 @@ namespace Obdeno.Tests
         {
             using var phone = new Phone();
 
-            var steps = Walk(phone, "tap 8; back");
+            var steps = phone.Walk("tap 8; back");
             Assert.Contains("# AuthenticationPage", steps[0]);
             Assert.Contains("# HomePage", steps[1]);
             Assert.Contains("[4] StateView (checked)\n    Image menu_icon_shop_selected", steps[1]);
@@ -53,7 +48,7 @@ namespace Obdeno.Tests
         {
             using var phone = new Phone();
 
-            var steps = Walk(phone, "tap 7; tap 1; tap 1; tap 2; back; tap 3; tap 1; tap 4; back; tap 6; tap 2; back; tap 5; back; tap 5; tap 3");
+            var steps = phone.Walk("tap 7; tap 1; tap 1; tap 2; back; tap 3; tap 1; tap 4; back; tap 6; tap 2; back; tap 5; back; tap 5; tap 3");
             foreach (var entry in new[] { "My profile", "Order history", "Inbox", "Store locator", "Country and language", "Help and information" })
                 Assert.Contains($"Button \"{entry}\"", steps[0]);
             Assert.Contains("# AuthenticationPage", steps[1]);   // My profile asks to sign in
@@ -79,7 +74,7 @@ namespace Obdeno.Tests
         {
             using var phone = new Phone();
 
-            var steps = Walk(phone, "tap 7; tap 1; tap 2; type 2 jane@example.com; tap 3; type 3 wrong; tap 5; tap 2; " +
+            var steps = phone.Walk("tap 7; tap 1; tap 2; type 2 jane@example.com; tap 3; type 3 wrong; tap 5; tap 2; " +
                 "tap 1; tap 7; tap 1; tap 2; tap 3; tap 7; tap 3; tap 7; back");
             Assert.Contains("# SimpleModal", steps[6]);
             Assert.Contains("The email or password is incorrect. Please try again.", steps[6]);
@@ -98,7 +93,7 @@ namespace Obdeno.Tests
         {
             using var phone = new Phone();
 
-            var steps = Walk(phone, $"tap 7; {LogInJaneFromMyProfile}; tap 1; " +
+            var steps = phone.Walk($"tap 7; {LogInJaneFromMyProfile}; tap 1; " +
                 "tap 5; tap 2; tap 2; tap 1; tap 1; " +
                 "tap 5; tap 2; tap 3; tap 3; tap 3; tap 2; tap 1");
             Assert.Contains("Label \"Jane Doe\"", steps[6]);
@@ -127,16 +122,6 @@ namespace Obdeno.Tests
             Assert.Contains("[store] market://details?id=com.outletshop.app", output);
             Assert.Contains("# ForceAppUpdatePage", Phone.LastScreen(output));
             Assert.DoesNotContain("# TabbedPage", output);
-        }
-
-        /// <summary>
-        /// Walks onboarding, then runs the script; item i is what the i-th command of the script
-        /// printed (the command line first).
-        /// </summary>
-        private static string[] Walk(Phone phone, string script)
-        {
-            var output = phone.Start(Onboarding + "; " + script);
-            return output.Split("\n> ").Skip(1 + Onboarding.Split("; ").Length).ToArray();
         }
     }
 }

@@ -11,11 +11,6 @@ namespace Obdeno.Tests
     public class WishlistTests
     {
         /// <summary>
-        /// First start: United States, push "not now", location "not now", Female.
-        /// </summary>
-        private const string Onboarding = "tap 2; tap 2; tap 2; tap 1";
-
-        /// <summary>
         /// The log-in asked for by a heart: Log in, Jane's email, her password.
         /// </summary>
         private const string LogInJane = "tap 2; type 2 jane@example.com; tap 3; type 3 Password1; tap 5";
@@ -27,7 +22,7 @@ namespace Obdeno.Tests
 
             // The black tee, its related navy cardigan, the heart (log in), back to the tee, the
             // Wishlist tab.
-            var steps = Walk(phone, "tap 1; tap 2; tap 3; tap 16; tap 4; " + LogInJane + "; back; tap 26");
+            var steps = phone.Walk("tap 1; tap 2; tap 3; tap 16; tap 4; " + LogInJane + "; back; tap 26");
             Assert.Contains("Label \"Cozy Knit Cardigan\"\n    [4] StateView (checked)\n      Image heart_red_fill", steps[9]);
             Assert.Contains("Label \"Essential Logo Tee\"\n    [4] StateView\n      Image heart_grey_no_fill", steps[10]);
             Assert.Equal(new[] { "W-DRESS-RED-1", "M-HOOD-GRY-1", "W-CARDI-NVY-1" }, Tiles(steps[11]));
@@ -43,7 +38,7 @@ namespace Obdeno.Tests
 
             // Women, Tops, the white tee's heart (log in), the Wishlist tab, then each first
             // heart with its confirmation.
-            var steps = Walk(phone, "tap 1; tap 2; tap 6; " + LogInJane + "; tap 17; tap 2; tap 2; tap 2; tap 2; tap 2; tap 2");
+            var steps = phone.Walk("tap 1; tap 2; tap 6; " + LogInJane + "; tap 17; tap 2; tap 2; tap 2; tap 2; tap 2; tap 2");
             Assert.Contains("Image W-TEE-WHT-1\n      Label \"Essential Logo Tee\"\n      Label \"$29.50\"\n      Label \"$14.99\"\n      [6] StateView (checked)", steps[7]);
             Assert.Equal(new[] { "W-DRESS-RED-1", "M-HOOD-GRY-1", "W-TEE-WHT-1" }, Tiles(steps[8]));
             Assert.Contains("# ConfirmationModal", steps[9]);
@@ -62,7 +57,7 @@ namespace Obdeno.Tests
             using var phone = new Phone();
 
             // The white tee saved from the grid, opened from the Wishlist tab, size M, back.
-            var steps = Walk(phone, "tap 1; tap 2; tap 6; " + LogInJane + "; tap 17; tap 5; tap 7; tap 4; back; tap 5");
+            var steps = phone.Walk("tap 1; tap 2; tap 6; " + LogInJane + "; tap 17; tap 5; tap 7; tap 4; back; tap 5");
             Assert.Contains("[4] StateView (checked)\n      Image heart_red_fill", steps[9]);
             Assert.Contains("Label \"SIZE\"\n      Label \"XS\"", steps[9]);
             Assert.Equal(new[] { "W-DRESS-RED-1", "M-HOOD-GRY-1", "W-TEE-WHT-1" }, Tiles(steps[12]));
@@ -71,16 +66,6 @@ namespace Obdeno.Tests
 
             var restarted = phone.Start("tap 6; tap 5");
             Assert.Contains("Label \"SIZE\"\n      Label \"M\"", Phone.LastScreen(restarted));
-        }
-
-        /// <summary>
-        /// Runs onboarding, then the script; returns the screen after each command of the script
-        /// (the quit left out).
-        /// </summary>
-        private static string[] Walk(Phone phone, string script)
-        {
-            var output = phone.Start(Onboarding + "; " + script);
-            return output.Split("\n> ").Skip(1 + Onboarding.Split("; ").Length).SkipLast(1).ToArray();
         }
 
         /// <summary>
