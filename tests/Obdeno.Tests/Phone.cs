@@ -28,20 +28,21 @@ namespace Obdeno.Tests
         }
 
         /// <summary>
-        /// Starts the app (with a launch link if given), types the script and quits; fails when
+        /// Starts the app (with a launch link if given, on a device without a connection if
+        /// offline), types the script and quits; fails when
         /// the app crashes. Product lists build their views on a worker task (CustomizableLayout,
         /// as on Android), which now and then races the main thread inside Xamarin.Forms' binding
         /// code; a crash there is run once more from the data folder as it was.
         /// </summary>
-        public string Start(string script, string link = null)
+        public string Start(string script, string link = null, bool offline = false)
         {
             var snapshot = Copy(DataFolder, DataFolder + ".before");
-            var (exitCode, screen, error) = Run(script, link);
+            var (exitCode, screen, error) = Run(script, link, offline);
             if (exitCode != 0 && error.Contains("at Xamarin.Forms.BindingExpression.Apply"))
             {
                 Directory.Delete(DataFolder, true);
                 Copy(snapshot, DataFolder);
-                (exitCode, screen, error) = Run(script, link);
+                (exitCode, screen, error) = Run(script, link, offline);
             }
             Directory.Delete(snapshot, true);
             if (exitCode != 0)
@@ -49,7 +50,7 @@ namespace Obdeno.Tests
             return screen;
         }
 
-        private (int, string, string) Run(string script, string link)
+        private (int, string, string) Run(string script, string link, bool offline)
         {
             var configuration = AppContext.BaseDirectory.Contains($"{Path.DirectorySeparatorChar}Release{Path.DirectorySeparatorChar}") ? "Release" : "Debug";
             var start = new ProcessStartInfo("dotnet")
@@ -64,6 +65,11 @@ namespace Obdeno.Tests
             {
                 start.ArgumentList.Add("--link");
                 start.ArgumentList.Add(link);
+            }
+            if (offline)
+            {
+                start.ArgumentList.Add("--network");
+                start.ArgumentList.Add("off");
             }
             start.Environment["XDG_DATA_HOME"] = DataFolder;
 

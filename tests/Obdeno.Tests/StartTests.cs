@@ -25,5 +25,18 @@ namespace Obdeno.Tests
             Assert.DoesNotContain("# SelectCountryPage", second);
             Assert.Contains("# TabbedPage", second);
         }
+
+        [Fact]
+        public void AStartWithoutAConnectionWaitsOnTheNoConnectionPageUntilTheNetworkIsBack()
+        {
+            using var phone = new Phone();
+
+            // United States, then the network comes back; push and location "not now", Female.
+            var output = phone.Start("tap 2; network on; tap 2; tap 2; tap 1", offline: true);
+            var offline = output.Split("\n> network on\n")[0];
+            Assert.Contains("# NoConnectionPage\n  Image wifi\n  Label \"No internet connection. Please check your connection and try again.\"", offline);
+            Assert.DoesNotContain("# AskPage", offline);
+            Assert.Contains("# TabbedPage", Phone.LastScreen(output));
+        }
     }
 }

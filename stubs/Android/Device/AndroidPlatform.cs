@@ -13,7 +13,7 @@ namespace Android.DeviceServices
     public class AndroidPlatform : IPlatform
     {
         /// <summary>
-        /// Connectivity; a test may turn it off.
+        /// Connectivity; the host turns it off and on (--network off, network on|off).
         /// </summary>
         public static bool InternetAvailable { get; set; } = true;
 

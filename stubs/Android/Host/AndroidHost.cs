@@ -15,16 +15,17 @@ namespace Android
     /// <summary>
     /// Run creates the activity on the calling thread, which becomes the app's main thread, and
     /// reads commands from standard input until quit or end of input:
-    ///   tap N | type N TEXT | back | scroll | show | pause | resume [URL] | push TITLE [URL] | location LAT LON | quit
+    ///   tap N | type N TEXT | back | scroll | show | pause | resume [URL] | push TITLE [URL] | location LAT LON | network on|off | quit
     /// (scroll moves every scroll view on screen down by its height, as a swipe up does; push
     /// delivers an inbox message with that title and content page to the messaging stand-in;
-    /// location gives the device that position fix).
+    /// location gives the device that position fix; network takes the device's connection down
+    /// or brings it back).
     /// After each step it waits for the app to go idle, lays the page out at the screen size and
     /// prints what is visible, numbering what can be tapped or typed into.
     /// </summary>
     public static class AndroidHost
     {
-        private const string Commands = "tap N | type N TEXT | back | scroll | show | pause | resume [URL] | push TITLE [URL] | location LAT LON | quit";
+        private const string Commands = "tap N | type N TEXT | back | scroll | show | pause | resume [URL] | push TITLE [URL] | location LAT LON | network on|off | quit";
 
         /// <summary>
         /// The screen: 1080 x 2280 pixels at density 2.625, i.e. about 411 x 869 dp.
@@ -55,8 +56,14 @@ namespace Android
         public static TimeSpan BusyCap { get; set; } = TimeSpan.FromSeconds(30);
 
         /// <summary>
-        /// Arguments: --link URL opens the app with that link as the intent's data. Returns 0 after
-        /// quit or end of input, 1 when the app crashed.
+        /// How long the network command lets the app run before the screen is shown.
+        /// </summary>
+        public static TimeSpan NetworkCheckWait { get; set; } = TimeSpan.FromSeconds(2.5);
+
+        /// <summary>
+        /// Arguments: --link URL opens the app with that link as the intent's data; --network off
+        /// starts it on a device without a connection. Returns 0 after quit or end of input, 1 when
+        /// the app crashed.
         /// </summary>
         public static int Run<TActivity>(string[] args) where TActivity : Activity, new()
         {
@@ -69,6 +76,7 @@ namespace Android
             try
             {
                 var link = args.SkipWhile(a => a != "--link").Skip(1).FirstOrDefault();
+                DeviceServices.AndroidPlatform.InternetAvailable = args.SkipWhile(a => a != "--network").Skip(1).FirstOrDefault() != "off";
                 TActivity activity = null;
                 looper.Run(() =>
                 {
@@ -228,6 +236,12 @@ namespace Android
                     // A position fix reaching the device, as a GPS or `geo fix` gives it.
                     DeviceServices.AndroidLocationServices.CurrentLocation = new Obdeno.Location { Latitude = latitude, Longitude = longitude };
                     return false;
+                case "network" when parts.Length == 2 && (parts[1] == "on" || parts[1] == "off"):
+                    // The connection going down or coming back, as airplane mode does; the wait lets
+                    // an app that checks it every few seconds notice.
+                    DeviceServices.AndroidPlatform.InternetAvailable = parts[1] == "on";
+                    looper.PumpUntilIdle(NetworkCheckWait, BusyCap, () => HttpActivity.Busy);
+                    return true;
                 default:
                     Console.WriteLine("(commands: " + Commands + ")");
                     return false;
