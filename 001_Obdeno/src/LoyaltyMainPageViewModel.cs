@@ -159,7 +159,7 @@ namespace Obdeno
             IsBusy = true;
             try
             {
-                var loyaltyData = await LoyaltyMgr.GetLoyaltyData(false);
+                var loyaltyData = await LoyaltyMgr.GetLoyaltyData(true);
                 IsLoyaltyMember = loyaltyData != null;
                 CardNumber = loyaltyData?.CardNumber;
                 RewardsBalance = await LoyaltyMgr.GetRewardsBalance();

@@ -71,7 +71,7 @@ namespace Obdeno
         {
             try
             {
-                var loyaltyData = await LoyaltyMgr.GetLoyaltyData(false);
+                var loyaltyData = await LoyaltyMgr.GetLoyaltyData(true);
                 CardNumber = loyaltyData?.CardNumber;
                 var points = loyaltyData?.LoyaltyAccount?.PointsBalances?.Where(p => p.Type == "Earned").Sum(p => p.Amount) ?? 0;
                 EarnedPoints = ((int)points).ToString();
