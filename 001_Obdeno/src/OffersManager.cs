@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
@@ -5,7 +6,8 @@ using System.Threading.Tasks;
 namespace Obdeno
 {
     /// <summary>
-    /// Coupons of the signed-in customer for the brand's offers, by the customer's email.
+    /// Coupons of the signed-in customer for the brand's offers, by the customer's email, and the
+    /// configured benefits and promos.
     /// </summary>
     public class OffersManager
     {
@@ -13,9 +15,11 @@ namespace Obdeno
         private RegionManager RegionMgr => AppContainer.Resolve<RegionManager>();
         private IMobileExApi MobileExApi => AppContainer.Resolve<IMobileExApi>();
         private string Brand => AppContainer.Resolve<IBrandStrings>().OffersBrand;
+        private IConfigurationProvider ConfigProvider => AppContainer.Resolve<IConfigurationProvider>();
 
         /// <summary>
-        /// Empty when nobody is signed in.
+        /// Empty when nobody is signed in. The coupons come before the configured benefits and
+        /// promos of the region and language, which are IsExpired outside their dates.
         /// </summary>
         public async Task<IEnumerable<LoyaltyOffer>> GetOffers()
         {
@@ -25,7 +29,24 @@ namespace Obdeno
                 return Enumerable.Empty<LoyaltyOffer>();
             }
 
-            return await MobileExApi.GetCoupons(user.Email, Brand, RegionMgr.GetRegionCode(), RegionMgr.GetAppLanguage());
+            var benefitsAndPromos = ConfigProvider.GetBenefitsAndPromos()
+                .Where(o => o.Region == RegionMgr.GetRegionCode() && o.Language == RegionMgr.GetAppLanguage())
+                .Select(o => new LoyaltyOffer
+                {
+                    Id = o.Id,
+                    Language = o.Language,
+                    Position = o.Position,
+                    Name = o.Name,
+                    CouponImage = o.Image,
+                    TypeOfOffer = (LoyaltyOffer.OfferType)Enum.Parse(typeof(LoyaltyOffer.OfferType), o.TypeOfOffer, true),
+                    InStore = o.InStore,
+                    Online = o.Online,
+                    LandingPageText = o.LandingPageText,
+                    DeepLink = o.DeepLink,
+                    MembershipLevel = o.MembershipLevel,
+                    IsExpired = DateTime.Parse(o.StartDate) > DateTime.Today || DateTime.Parse(o.EndDate) < DateTime.Today,
+                });
+            return (await MobileExApi.GetCoupons(user.Email, Brand, RegionMgr.GetRegionCode(), RegionMgr.GetAppLanguage())).Concat(benefitsAndPromos);
         }
 
         public async Task<bool> HasSignupCoupons()

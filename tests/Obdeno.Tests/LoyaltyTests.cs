@@ -36,18 +36,27 @@ namespace Obdeno.Tests
             // An order this year: bag, checkout to "Home" with the saved Visa, purchase.
             var addToBag = "resume https://outletshop.app.example/p?af_dp=" + Uri.EscapeDataString("outletshop-app://addtobag/M-HOOD-GRY-L/quantity/1");
             var output = phone.Start(addToBag + "; tap 1; tap 7; tap 2; tap 6; tap 8; tap 3; tap 4; tap 8; tap 4; tap 2; type 2 123; tap 4"
-                + "; tap 2; tap 8; tap 2; tap 5; back; tap 4; tap 5");
+                + "; tap 2; tap 8; tap 2; tap 5; back; tap 7; back; tap 4; tap 5");
             var total = decimal.Parse(Regex.Match(ScreenAfter(output, "tap 4", "type 2 123"), "Label \"Total\"\n  Label \"\\$([0-9.]+)\"").Groups[1].Value);
+            var subtotal = decimal.Parse(Regex.Match(output, "Label \"Subtotal\"\n\\s*Label \"\\$([0-9.]+)\"").Groups[1].Value);
 
             var summary = ScreenAfter(output, "tap 8", "type 2 123");
             Assert.Contains("Label \"770000000001\"", summary);
             Assert.Contains("Label \"Outlet List rewards\"\n    Label \"$10.00\"", summary);
-            Assert.Contains("Label \"340\"\n    Label \"points\"", summary);
+            // The points the server now holds: 340 and one for each whole dollar of the order's subtotal.
+            Assert.Contains($"Label \"{340 + (int)subtotal}\"\n    Label \"points\"", summary);
             Assert.Contains($"Label \"Spent this year\"\n    Label \"${(int)total}.00\"", summary);
 
             var offer = ScreenAfter(output, "tap 5", "type 2 123");
             Assert.Contains("# LoyaltyOfferPage", offer);
             Assert.Contains("Label \"SAVE10\"", offer);
+            // The configured US/en benefit and promo follow the coupons by position; the spring sale is past its dates.
+            var offers = ScreenAfter(output, "back");
+            Assert.Contains("[7] StackLayout\n      Image offer_birthday\n      Label \"Birthday reward\"\n    [8] StackLayout\n      Image offer_double_points\n      Label \"Double points weekend\"", offers);
+            Assert.DoesNotContain("Spring sale", offers);
+            var benefit = ScreenAfter(output, "tap 7", "back");
+            Assert.Contains("# LoyaltyOfferPage", benefit);
+            Assert.Contains("Label \"A gift for your birthday month.\"", benefit);
             Assert.Contains("Label \"Complete your profile\"", ScreenAfter(output, "tap 4", "back"));
             Assert.Contains("# UserProfilePage", Phone.LastScreen(output));
         }
