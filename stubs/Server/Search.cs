@@ -61,6 +61,7 @@ public static class Search
         {
             hits = hits.Where(h => h.Text.Contains(word, StringComparison.OrdinalIgnoreCase)).ToList();
         }
+        var matched = hits;
         var refines = c.Http.Request.Query.Where(kv => kv.Key.StartsWith("refine")).Select(kv => kv.Value.ToString().Split('=', 2))
             .Where(p => p.Length == 2).Select(p => (Attr: p[0], Values: p[1].Split('|'))).ToList();
         foreach (var (attr, values) in refines)
@@ -82,11 +83,12 @@ public static class Search
         var count = Math.Clamp(int.TryParse(c.Q("count"), out var ct) ? ct : 25, 1, 200);
         var page = hits.Skip(start).Take(count).ToList();
 
-        // Refinement values with hit counts over the current result.
+        // Refinement values with hit counts over the hits filtered by the other attributes' refinements.
         var cgid = refines.LastOrDefault(r => r.Attr == "cgid").Values?.FirstOrDefault();
         var parent = cgid != null && db.Categories.TryGetValue(cgid, out var pc) ? pc : db.Categories["root"];
         JsonObject Values(string attr, string label, IEnumerable<(string Value, string Label)> values) => J.O(("attribute_id", attr), ("label", label),
-            ("values", values.Select(v => (v.Value, v.Label, N: hits.Count(h => Matches(db, h, attr, v.Value)))).Where(v => v.N > 0)
+            ("values", values.Select(v => (v.Value, v.Label, N: matched.Count(h => Matches(db, h, attr, v.Value)
+                && refines.Where(r => r.Attr != attr).All(r => r.Values.Any(x => Matches(db, h, r.Attr, x)))))).Where(v => v.N > 0)
                 .Select(v => J.O(("value", v.Value), ("label", v.Label), ("hit_count", v.N)))));
         var refinements = new[]
         {

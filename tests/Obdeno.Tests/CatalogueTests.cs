@@ -26,14 +26,17 @@ namespace Obdeno.Tests
         }
 
         [Fact]
-        public void AFilterAndASortReloadTheGridInThatOrderWithOnlyTheMatchingProducts()
+        public void AFilterAndASortReloadTheGridInThatOrderWithOnlyTheMatchingProductsAndASecondChangeKeepsTheColour()
         {
             using var phone = new Phone();
 
-            // Tops, then Filter & sort: price $25 - $50, price high to low, Apply.
-            var grid = phone.Walk("tap 1; tap 2; tap 2; type 4 $25 - $50; type 5 Price High To Low; tap 7").Last();
-            Assert.Contains("# ShopCategoryPage", grid);
-            Assert.Equal(new[] { "W-BLOUSE-IVR-1", "W-CARDI-NVY-1", "W-CARDI-GRY-1" }, Tiles(grid));
+            // Tops, then Filter & sort: white, price high to low, Apply; then Filter & sort again:
+            // pink and $25 - $50 (no pink top costs that), Apply.
+            var steps = phone.Walk("tap 1; tap 2; tap 2; type 2 White; type 5 Price High To Low; tap 7; tap 2; type 2 Pink; type 4 $25 - $50; tap 7");
+            Assert.Contains("# ShopCategoryPage", steps[5]);
+            Assert.Equal(new[] { "W-BLOUSE-IVR-1", "W-TEE-WHT-1" }, Tiles(steps[5]));
+            Assert.Empty(Tiles(steps[9]));
+            Assert.Contains("Label \"No products found\"", steps[9]);
         }
 
         [Fact]
