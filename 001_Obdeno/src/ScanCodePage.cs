@@ -5,13 +5,15 @@ namespace Obdeno
 {
     /// <summary>
     /// Scan step: the code read by the device (or typed) goes into the entry, and the button
-    /// closes the page and opens the code as an app link through DeepLinkService.
+    /// closes the page and opens the code as an app link through DeepLinkService, or else looks
+    /// it up as a product barcode and opens that product.
     /// </summary>
     public class ScanCodePage : XamlContentPage
     {
         private readonly Entry _codeEntry;
 
         private DeepLinkService DeepLinkSvc => AppContainer.Resolve<DeepLinkService>();
+        private IOcapiExApi OcapiExApi => AppContainer.Resolve<IOcapiExApi>();
 
         public ScanCodePage()
         {
@@ -29,7 +31,12 @@ namespace Obdeno
             {
                 var code = _codeEntry.Text?.Trim();
                 await NavService.PopPageAsync();
-                await DeepLinkSvc.Handle(code);
+                if (DeepLinkSvc.IsActionValid(code))
+                    await DeepLinkSvc.Handle(code);
+                else if (await OcapiExApi.UpcProductCodeSearch(code) is string productId)
+                    await NavService.NavigateToProduct(productId);
+                else
+                    App.HandleLocalizedException("ContentIsNoLongerAvailable", null);
             }
             catch (Exception e)
             {
