@@ -1,3 +1,4 @@
+using System;
 using System.Collections.ObjectModel;
 using System.Linq;
 using Xamarin.Forms;
@@ -7,6 +8,7 @@ namespace Obdeno
     /// <summary>
     /// First page of the Shop tab: the shop banners (shop_tiles) of the current region and
     /// language, ordered by Position, as tiles in a FlowLayout. Rebuilt when the language changes.
+    /// Its navigation bar holds the search button (an empty search page) and the scan button.
     /// </summary>
     public class HomePage : XamlContentPage
     {
@@ -18,7 +20,16 @@ namespace Obdeno
         public HomePage()
         {
             _tiles = new FlowLayout { Template = new DataTemplate(CreateTileView) };
-            Children.Add(new ScrollView { Content = _tiles }, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
+            _navigationBar = new NavigationBar
+            {
+                AdditionalCenterRightButton = new StateView { Command = new Command(Search), Content = new StateIcon { Images = Images.SEARCH_BUTTON_STATE } },
+                AdditionalRightButton = new StateView { Command = new Command(Scan), Content = new StateIcon { Images = Images.SCAN_BUTTON_STATE } }
+            };
+            Children.Add(new StackLayout
+            {
+                Spacing = 0,
+                Children = { _navigationBar, new ScrollView { Content = _tiles, VerticalOptions = LayoutOptions.FillAndExpand } }
+            }, new Rectangle(0, 0, 1, 1), AbsoluteLayoutFlags.All);
 
             LoadTiles();
             MessagingCenter.Subscribe<Application>(this, Messages.LANGUAGE_CHANGED, sender => LoadTiles());
@@ -35,6 +46,30 @@ namespace Obdeno
 
             // A new collection replaces every tile (FlowLayout handles only adds and removes).
             _tiles.Source = new ObservableCollection<SectionTileViewModel>(banners.Select(b => new SectionTileViewModel(b)));
+        }
+
+        private async void Search()
+        {
+            try
+            {
+                await NavService.PresentSearchPage();
+            }
+            catch (Exception e)
+            {
+                App.HandleLocalizedException("UnableToLoadPageContent", e);
+            }
+        }
+
+        private async void Scan()
+        {
+            try
+            {
+                await PageFlowManager.DoScanFlow();
+            }
+            catch (Exception e)
+            {
+                App.HandleLocalizedException("UnableToLoadPageContent", e);
+            }
         }
 
         private static View CreateTileView()

@@ -38,18 +38,18 @@ namespace Obdeno.Tests
             using var phone = new Phone();
 
             // Outlet List tab (needs an account) → gate → Sign up → form.
-            var first = phone.Start(Onboarding + "tap 8; tap 3; type 2 Ann; type 3 Lee; type 4 ann@example.com; type 5 Secret1; tap 6; tap 8");
+            var first = phone.Start(Onboarding + "tap 10; tap 3; type 2 Ann; type 3 Lee; type 4 ann@example.com; type 5 Secret1; tap 6; tap 8");
             Assert.Contains("# AuthenticationPage", After(first, 1));
             Assert.Contains("Log in or sign up to continue.", After(first, 1));
             Assert.Contains("# LoyaltyMainPage", Phone.LastScreen(first));
 
             // Still logged in on a second start, with the sign-up coupon in the wallet.
-            var second = phone.Start("tap 8; tap 2");
+            var second = phone.Start("tap 10; tap 2");
             Assert.DoesNotContain("# AuthenticationPage", second);
             Assert.Contains("welcome15_en.png", Phone.LastScreen(second));
 
             ClearAppData(phone);
-            var third = phone.Start(Onboarding + "tap 7; tap 1; tap 2; type 2 ann@example.com; tap 3; type 3 Secret1; tap 5");
+            var third = phone.Start(Onboarding + "tap 9; tap 1; tap 2; type 2 ann@example.com; tap 3; type 3 Secret1; tap 5");
             var profile = Phone.LastScreen(third);
             Assert.Contains("# UserProfilePage", profile);
             Assert.Contains("Label \"Ann Lee\"", profile);
@@ -65,8 +65,8 @@ namespace Obdeno.Tests
             using var phone = new Phone();
 
             var output = phone.Start(Onboarding
-                + "tap 8; tap 3; type 2 Jane; type 3 Two; type 4 jane@example.com; type 5 Secret1; tap 6; tap 8; tap 2; "
-                + "tap 7; tap 1; tap 2; type 2 jane@example.com; tap 3; type 3 Wrong1; tap 5; tap 2; tap 1; "
+                + "tap 10; tap 3; type 2 Jane; type 3 Two; type 4 jane@example.com; type 5 Secret1; tap 6; tap 8; tap 2; "
+                + "tap 9; tap 1; tap 2; type 2 jane@example.com; tap 3; type 3 Wrong1; tap 5; tap 2; tap 1; "
                 + "tap 1; tap 2; type 2 nobody@example.com; tap 3; tap 2; tap 4");
 
             // Sign up with a taken email: the alert, and the account tab stays closed.
@@ -90,7 +90,7 @@ namespace Obdeno.Tests
             using var phone = new Phone();
 
             var output = phone.Start(Onboarding
-                + "tap 7; tap 1; tap 2; type 2 jane@example.com; tap 3; tap 6; type 2 jane@; tap 3; tap 2; "
+                + "tap 9; tap 1; tap 2; type 2 jane@example.com; tap 3; tap 6; type 2 jane@; tap 3; tap 2; "
                 + "type 2 jane@example.com; tap 3; tap 2");
 
             Assert.Contains("The email address is incorrect.", After(output, 8));
@@ -107,12 +107,12 @@ namespace Obdeno.Tests
             using var phone = new Phone();
 
             var first = phone.Start(Onboarding
-                + "tap 7; tap 1; tap 2; type 2 jane@example.com; tap 3; type 3 Password1; tap 5; "
+                + "tap 9; tap 1; tap 2; type 2 jane@example.com; tap 3; type 3 Password1; tap 5; "
                 + "tap 2; type 2 Janet; tap 7");
             Assert.Contains("Label \"Janet Doe\"", Phone.LastScreen(first));
 
             // Profile → Delete account → confirm → Delete; then the login finds no account.
-            var second = phone.Start("tap 7; tap 1; tap 11; tap 2; tap 3; tap 1; tap 2; type 2 jane@example.com; tap 3");
+            var second = phone.Start("tap 9; tap 1; tap 11; tap 2; tap 3; tap 1; tap 2; type 2 jane@example.com; tap 3");
             var steps = second.Split("\n> ");
             Assert.Contains("Label \"Janet Doe\"", steps[2]);
             Assert.Contains("# MorePage", steps[5]);
@@ -130,7 +130,7 @@ namespace Obdeno.Tests
             Assert.Contains("# RapidOnboardingWelcomePage", first.Split("\n> ")[0]);
             Assert.Contains("# TabbedPage", Phone.LastScreen(first));
 
-            var wallet = phone.Start("tap 8; tap 2");
+            var wallet = phone.Start("tap 10; tap 2");
             Assert.Contains("ro20_en.png", Phone.LastScreen(wallet));
         }
 
@@ -140,7 +140,7 @@ namespace Obdeno.Tests
             using var before = new Phone();
             // The first try migrates the account on that server; the second logs in.
             before.Start(Onboarding
-                + "tap 7; tap 1; tap 2; type 2 legacy@example.com; tap 3; "
+                + "tap 9; tap 1; tap 2; type 2 legacy@example.com; tap 3; "
                 + "tap 1; tap 2; type 2 legacy@example.com; tap 3; type 3 Password1; tap 5");
 
             // The same phone data against a server that knows neither the token nor the migration.
@@ -156,7 +156,7 @@ namespace Obdeno.Tests
             phone.Start("");
 
             // Logged out, and the email now leads straight to the password page.
-            var output = phone.Start("tap 7; tap 1; tap 2; type 2 legacy@example.com; tap 3");
+            var output = phone.Start("tap 9; tap 1; tap 2; type 2 legacy@example.com; tap 3");
             Assert.Contains("# AuthenticationPage", output.Split("\n> ")[2]);
             Assert.Contains("# LogInPage", Phone.LastScreen(output));
         }

@@ -25,7 +25,7 @@ namespace Obdeno.Tests
         /// </summary>
         internal static void GuestBagOfTwo(Phone phone)
         {
-            phone.Start("tap 2; tap 2; tap 2; tap 1; tap 1; tap 2; tap 3; tap 9; tap 1; tap 1; tap 13; tap 9; tap 1");
+            phone.Start("tap 2; tap 2; tap 2; tap 1; tap 3; tap 2; tap 3; tap 9; tap 1; tap 1; tap 13; tap 9; tap 1");
         }
 
         /// <summary>
@@ -34,7 +34,7 @@ namespace Obdeno.Tests
         /// </summary>
         internal static string LogInAtCheckout(Phone phone, string then = null, string email = Jane)
         {
-            return phone.Start($"tap 5; tap 12; tap 2; type 2 {email}; tap 3; type 3 Password1; tap 5" + (then == null ? "" : "; " + then));
+            return phone.Start($"tap 7; tap 12; tap 2; type 2 {email}; tap 3; type 3 Password1; tap 5" + (then == null ? "" : "; " + then));
         }
 
         /// <summary>
@@ -76,7 +76,7 @@ namespace Obdeno.Tests
             GuestBagOfTwo(phone);
 
             LogInAtCheckout(phone);
-            var bag = Phone.LastScreen(phone.Start("tap 5"));
+            var bag = Phone.LastScreen(phone.Start("tap 7"));
 
             var server = ServerBasket(phone);
             // 64.58 passes the free-tote threshold of 60, so the app adds the free gift too.
@@ -95,16 +95,16 @@ namespace Obdeno.Tests
             GuestBagOfTwo(phone);
             LogInAtCheckout(phone);
 
-            var resized = Phone.LastScreen(phone.Start("tap 5; tap 3; tap 4"));
+            var resized = Phone.LastScreen(phone.Start("tap 7; tap 3; tap 4"));
             Assert.Single(resized.Split("Essential Logo Tee").Skip(1));
             Assert.Contains("[3] Label \"M\"", resized);
             Assert.Equal(new[] { "W-BLOUSE-IVR-XS:1", "W-TEE-BLK-M:1" }, ServerBasket(phone)["product_items"].Select(i => $"{i["product_id"]}:{i["quantity"]}").OrderBy(i => i));
 
-            var again = Phone.LastScreen(phone.Start("tap 5; tap 3; tap 4"));
+            var again = Phone.LastScreen(phone.Start("tap 7; tap 3; tap 4"));
             Assert.Contains("[3] Label \"M\"", again);
             Assert.Equal(2, ServerBasket(phone)["product_items"].Count());
 
-            var removed = Phone.LastScreen(phone.Start("tap 5; tap 10"));
+            var removed = Phone.LastScreen(phone.Start("tap 7; tap 10"));
             Assert.DoesNotContain("Label \"Satin Button Blouse\"", removed);
             Assert.Contains("Label \"Total\"\n    Label \"$11.99\"", removed);
             Assert.Equal(11.99m, (decimal)ServerBasket(phone)["order_total"]);
@@ -114,10 +114,10 @@ namespace Obdeno.Tests
         public void AColourChangeOnAJeanLineKeepsItsSizeWithTheInseam()
         {
             using var phone = new Phone();
-            phone.Start("tap 2; tap 2; tap 2; tap 1; tap 1; tap 3; tap 3; tap 9; tap 1");
+            phone.Start("tap 2; tap 2; tap 2; tap 1; tap 3; tap 3; tap 3; tap 9; tap 1");
 
-            phone.Start("tap 5; tap 2; tap 3");
-            var bag = Phone.LastScreen(phone.Start("tap 5"));
+            phone.Start("tap 7; tap 2; tap 3");
+            var bag = Phone.LastScreen(phone.Start("tap 7"));
 
             Assert.Contains("Image W-JEAN-BLK-1", bag);
             Assert.Contains("[2] Label \"Black Rinse\"", bag);
@@ -131,7 +131,7 @@ namespace Obdeno.Tests
             GuestBagOfTwo(phone);
             LogInAtCheckout(phone);
 
-            var output = phone.Start("tap 5; tap 11; type 3 BOGUS; tap 4; tap 2; type 3 SAVE10; tap 4; tap 1");
+            var output = phone.Start("tap 7; tap 11; type 3 BOGUS; tap 4; tap 2; type 3 SAVE10; tap 4; tap 1");
 
             Assert.Contains("Label \"The promo code is invalid.\"", output);
             Assert.Contains("Label \"SAVE10 - $5.16\"", output);
@@ -148,7 +148,7 @@ namespace Obdeno.Tests
             GuestBagOfTwo(phone);
             LogInAtCheckout(phone);
 
-            var output = phone.Start("tap 5; tap 11; tap 5; type 2 6006 4900 0000 0001; type 3 11111111; tap 4; tap 2; "
+            var output = phone.Start("tap 7; tap 11; tap 5; type 2 6006 4900 0000 0001; type 3 11111111; tap 4; tap 2; "
                 + "type 2 6006 4912 3456 7890; type 3 12345678; tap 4; tap 6; type 2 6006 4998 7654 3210; type 3 87654321; tap 4; tap 4; tap 1");
             var screens = output.Split("\n----\n");
             var discounts = screens[screens.Length - 3];

@@ -5,7 +5,7 @@ namespace Obdeno.Tests
 {
     /// <summary>
     /// The catalogue: categories from a Home tile, the product grid with filter, sort and paging,
-    /// and the product search.
+    /// the product search, and the search and scan buttons of the Home bar.
     /// </summary>
     public class CatalogueTests
     {
@@ -14,7 +14,7 @@ namespace Obdeno.Tests
         {
             using var phone = new Phone();
 
-            var steps = phone.Walk("tap 1; tap 2");
+            var steps = phone.Walk("tap 3; tap 2");
             Assert.Contains("# CategoryPage", steps[0]);
             Assert.Contains("Label \"Women\"", steps[0]);
             Assert.Contains("Button \"Tops\"", steps[0]);
@@ -32,7 +32,7 @@ namespace Obdeno.Tests
 
             // Tops, then Filter & sort: white, price high to low, Apply; then Filter & sort again:
             // pink and $25 - $50 (no pink top costs that), Apply.
-            var steps = phone.Walk("tap 1; tap 2; tap 2; type 2 White; type 5 Price High To Low; tap 7; tap 2; type 2 Pink; type 4 $25 - $50; tap 7");
+            var steps = phone.Walk("tap 3; tap 2; tap 2; type 2 White; type 5 Price High To Low; tap 7; tap 2; type 2 Pink; type 4 $25 - $50; tap 7");
             Assert.Contains("# ShopCategoryPage", steps[5]);
             Assert.Equal(new[] { "W-BLOUSE-IVR-1", "W-TEE-WHT-1" }, Tiles(steps[5]));
             Assert.Empty(Tiles(steps[9]));
@@ -73,6 +73,22 @@ namespace Obdeno.Tests
             var results = phone.Walk("show", "https://outletshop.app.example/x?af_dp=outletshop-app://search/sweater").Last();
             Assert.Contains("Entry \"SWEATER\"", results);
             Assert.Empty(Tiles(results));
+        }
+
+        [Fact]
+        public void TheHomeBarSearchesAndItsScanOpensTheProductOfABarcodeOrSaysAnUnknownOneIsNotThere()
+        {
+            using var phone = new Phone();
+
+            // Search, "hoodie", back; Scan, a product barcode, Continue, back; Scan, an unknown one, Continue.
+            var steps = phone.Walk("tap 1; type 2 hoodie; back; tap 2; type 2 012345678905; tap 3; back; tap 2; type 2 000000000000; tap 3");
+            Assert.Contains("# SearchPage", steps[0]);
+            Assert.Equal(new[] { "M-HOOD-GRY-1", "M-HOOD-BLK-1" }, Tiles(steps[1]));
+            Assert.Contains("[1] StateView\n      Image search\n    [2] StateView\n      Image outline_photo_camera_black", steps[2]);
+            Assert.Contains("# ScanCodePage", steps[3]);
+            Assert.Contains("# ProductPage", steps[5]);
+            Assert.Contains("Label \"Style W-TEE-BLK-M\"", steps[5]);
+            Assert.Contains("Label \"This content is no longer available.\"", steps[9]);
         }
 
         /// <summary>

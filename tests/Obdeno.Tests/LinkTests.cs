@@ -75,7 +75,7 @@ namespace Obdeno.Tests
         public void ALoyaltyLinkOpensItsTabAndAWishlistLinkAddsItsProducts()
         {
             using var phone = new Phone();
-            phone.Start(Onboard + "; tap 7; tap 1; tap 2; type 2 jane@example.com; tap 3; type 3 Password1; tap 5");
+            phone.Start(Onboard + "; tap 9; tap 1; tap 2; type 2 jane@example.com; tap 3; type 3 Password1; tap 5");
 
             var output = phone.Start("resume " + Branch("loyalty/offers") + "; resume " + Branch("addtowishlist/W-TEE-BLK-M,M-TEE-BLK-L"));
             var offers = ScreenAfter(output, "resume " + Branch("loyalty/offers"));
@@ -92,7 +92,7 @@ namespace Obdeno.Tests
         {
             using var phone = new Phone();
 
-            var output = phone.Start(Onboard + "; resume " + Branch("addtobag/NOPE-1/quantity/1") + "; tap 2; resume " + Branch("addtobag/W-TEE-BLK-M/quantity/0") + "; tap 2; tap 5");
+            var output = phone.Start(Onboard + "; resume " + Branch("addtobag/NOPE-1/quantity/1") + "; tap 2; resume " + Branch("addtobag/W-TEE-BLK-M/quantity/0") + "; tap 2; tap 7");
             Assert.Contains("Label \"Unable to add the product to your bag.\"", ScreenAfter(output, "resume " + Branch("addtobag/NOPE-1/quantity/1")));
             Assert.Contains("Label \"Unable to add the product to your bag.\"", ScreenAfter(output, "resume " + Branch("addtobag/W-TEE-BLK-M/quantity/0")));
             Assert.Contains("Label \"Your bag is empty\"", Phone.LastScreen(output));
@@ -103,7 +103,7 @@ namespace Obdeno.Tests
         {
             using var phone = new Phone();
 
-            var output = phone.Start(Onboard + "; tap 7; tap 4; back; tap 6; tap 3");
+            var output = phone.Start(Onboard + "; tap 9; tap 4; back; tap 6; tap 3");
             Assert.Contains("/pages/en-us/store-locator?ismobileapp=1", ScreenAfter(output, "tap 4"));
             Assert.Contains("/pages/en-us/faq", ScreenAfter(output, "tap 3"));
         }

@@ -14,7 +14,7 @@ namespace Obdeno.Tests
         /// First-run onboarding (United States, push and location "not now", Female), then More,
         /// My profile and the log-in.
         /// </summary>
-        private static string OnboardAndLogIn(string email) => $"tap 2; tap 2; tap 2; tap 1; tap 7; tap 1; tap 2; type 2 {email}; tap 3; type 3 Password1; tap 5";
+        private static string OnboardAndLogIn(string email) => $"tap 2; tap 2; tap 2; tap 1; tap 9; tap 1; tap 2; type 2 {email}; tap 3; type 3 Password1; tap 5";
 
         /// <summary>
         /// The screen printed after the first time the command was typed (after the given earlier
@@ -36,11 +36,11 @@ namespace Obdeno.Tests
             // An order this year: bag, checkout to "Home" with the saved Visa, purchase.
             var addToBag = "resume https://outletshop.app.example/p?af_dp=" + Uri.EscapeDataString("outletshop-app://addtobag/M-HOOD-GRY-L/quantity/1");
             var output = phone.Start(addToBag + "; tap 1; tap 7; tap 2; tap 6; tap 8; tap 3; tap 4; tap 8; tap 4; tap 2; type 2 123; tap 4"
-                + "; tap 2; tap 8; tap 2; tap 5; back; tap 7; back; tap 4; tap 5");
+                + "; tap 2; tap 10; tap 2; tap 5; back; tap 7; back; tap 4; tap 5");
             var total = decimal.Parse(Regex.Match(ScreenAfter(output, "tap 4", "type 2 123"), "Label \"Total\"\n  Label \"\\$([0-9.]+)\"").Groups[1].Value);
             var subtotal = decimal.Parse(Regex.Match(output, "Label \"Subtotal\"\n\\s*Label \"\\$([0-9.]+)\"").Groups[1].Value);
 
-            var summary = ScreenAfter(output, "tap 8", "type 2 123");
+            var summary = ScreenAfter(output, "tap 10", "type 2 123");
             Assert.Contains("Label \"770000000001\"", summary);
             Assert.Contains("Label \"Outlet List rewards\"\n    Label \"$10.00\"", summary);
             // The points the server now holds: 340 and one for each whole dollar of the order's subtotal.
@@ -67,7 +67,7 @@ namespace Obdeno.Tests
             using var phone = new Phone();
 
             phone.Start(OnboardAndLogIn("john@example.com"));
-            var summary = Phone.LastScreen(phone.Start("tap 8"));
+            var summary = Phone.LastScreen(phone.Start("tap 10"));
             Assert.Contains("Label \"770000000004\"", summary);
             Assert.Contains("Label \"Outlet List rewards\"\n    Label \"$0.00\"", summary);
             Assert.Contains("Label \"55\"\n    Label \"points\"", summary);
@@ -78,7 +78,7 @@ namespace Obdeno.Tests
         {
             using var phone = new Phone();
 
-            var output = phone.Start("tap 2; tap 2; tap 2; tap 1; push Spring news http://127.0.0.1/pages/spring; push Summer sale http://127.0.0.1/pages/summer; tap 7; tap 3; tap 2; back");
+            var output = phone.Start("tap 2; tap 2; tap 2; tap 1; push Spring news http://127.0.0.1/pages/spring; push Summer sale http://127.0.0.1/pages/summer; tap 9; tap 3; tap 2; back");
             var inbox = ScreenAfter(output, "tap 3");
             Assert.Matches("Label \"•\"\n      Label \"Summer sale\"[^•]*Label \"•\"\n      Label \"Spring news\"", inbox);
             var message = ScreenAfter(output, "tap 2", "tap 3");

@@ -16,7 +16,7 @@ namespace Obdeno.Tests
         /// <summary>
         /// Women, Tops, the black Essential Logo Tee.
         /// </summary>
-        private const string OpenTee = "tap 1; tap 2; tap 3";
+        private const string OpenTee = "tap 3; tap 2; tap 3";
 
         [Fact]
         public void AProductOpensWithItsImagesPricesColoursAndSizesAndANewColourChangesThem()
@@ -54,7 +54,7 @@ namespace Obdeno.Tests
             using var phone = new Phone();
 
             // Accessories, the Leather Belt.
-            var page = phone.Walk("tap 3; tap 2; tap 9").Last();
+            var page = phone.Walk("tap 5; tap 2; tap 9").Last();
             Assert.Contains("Label \"Leather Belt\"", page);
             Assert.DoesNotContain("Add to bag", page);
             Assert.DoesNotContain("Notify me", page);
@@ -80,7 +80,7 @@ namespace Obdeno.Tests
             using var phone = new Phone();
 
             // Women, Dresses, the Tiered Maxi Dress; Notify me, the email (sent on done).
-            var steps = phone.Walk("tap 1; tap 4; tap 7; tap 9; type 2 ann@example.com");
+            var steps = phone.Walk("tap 3; tap 4; tap 7; tap 9; type 2 ann@example.com");
             Assert.Contains("Button \"Notify me\"", steps[2]);
             Assert.Contains("# NotifyMePage", steps[3]);
             Assert.Contains("# NotifyMeConfirmationPage", steps[4]);
@@ -103,7 +103,7 @@ namespace Obdeno.Tests
             using var phone = new Phone();
 
             // The navy cardigan: size chart, video, then the gallery from its first image.
-            var steps = phone.Walk("tap 1; tap 2; tap 9; tap 8; back; tap 9; back; tap 3");
+            var steps = phone.Walk("tap 3; tap 2; tap 9; tap 8; back; tap 9; back; tap 3");
             Assert.Contains("# SizeChartPage", steps[3]);
             Assert.Contains("WebView ", steps[3]);
             Assert.Contains("# VideoPage", steps[5]);

@@ -14,12 +14,12 @@ namespace Obdeno.Tests
         /// First-run onboarding (United States, push and location "not now", Female), then More,
         /// My profile and the log-in; ends on the profile page.
         /// </summary>
-        private const string OnboardAndLogIn = "tap 2; tap 2; tap 2; tap 1; tap 7; tap 1; tap 2; type 2 jane@example.com; tap 3; type 3 Password1; tap 5";
+        private const string OnboardAndLogIn = "tap 2; tap 2; tap 2; tap 1; tap 9; tap 1; tap 2; type 2 jane@example.com; tap 3; type 3 Password1; tap 5";
 
         /// <summary>
         /// From the tabs of a returning start: More, My profile.
         /// </summary>
-        private const string Profile = "tap 7; tap 1";
+        private const string Profile = "tap 9; tap 1";
 
         /// <summary>
         /// The new-address form filled for "Work" at 500 5th Ave, New York; the zip is typed next.
@@ -138,9 +138,9 @@ namespace Obdeno.Tests
             Assert.Contains("# PurchaseConfirmationPage", confirmation);
             var number = Regex.Match(confirmation, "Label \"Order number\"\n  Label \"(\\d+)\"").Groups[1].Value;
 
-            var history = Phone.LastScreen(phone.Start("tap 7; tap 2"));
+            var history = Phone.LastScreen(phone.Start("tap 9; tap 2"));
             Assert.Contains($"[2] StackLayout\n      Label \"{number}\"", history);
-            var details = Phone.LastScreen(phone.Start("tap 7; tap 2; tap 2"));
+            var details = Phone.LastScreen(phone.Start("tap 9; tap 2; tap 2"));
             Assert.Contains($"Label \"{number}\"", details);
             Assert.Contains("Label \"Logo Pullover Hoodie\"\n    Label \"Heather Grey\"\n    Label \"L\"", details);
         }

@@ -18,7 +18,7 @@ namespace Obdeno.Tests
         {
             using var phone = new Phone();
 
-            var steps = phone.Walk("tap 1; tap 8; tap 7; tap 1; tap 1; back; back; resume; tap 5");
+            var steps = phone.Walk("tap 3; tap 8; tap 7; tap 1; tap 3; back; back; resume; tap 7");
             Assert.Contains("# CategoryPage", steps[0]);
             Assert.Contains("# MorePage", steps[1]);
             Assert.Contains("# CategoryPage", steps[2]);   // the Shop tab kept its pushed page
@@ -36,10 +36,10 @@ namespace Obdeno.Tests
         {
             using var phone = new Phone();
 
-            var steps = phone.Walk("tap 8; back");
+            var steps = phone.Walk("tap 10; back");
             Assert.Contains("# AuthenticationPage", steps[0]);
             Assert.Contains("# HomePage", steps[1]);
-            Assert.Contains("[4] StateView (checked)\n    Image menu_icon_shop_selected", steps[1]);
+            Assert.Contains("[6] StateView (checked)\n    Image menu_icon_shop_selected", steps[1]);
             Assert.DoesNotContain("menu_icon_loyalty_selected", steps[1]);
         }
 
@@ -48,7 +48,7 @@ namespace Obdeno.Tests
         {
             using var phone = new Phone();
 
-            var steps = phone.Walk("tap 7; tap 1; tap 1; tap 2; back; tap 3; tap 1; tap 4; back; tap 6; tap 2; back; tap 5; back; tap 5; tap 3");
+            var steps = phone.Walk("tap 9; tap 1; tap 1; tap 2; back; tap 3; tap 1; tap 4; back; tap 6; tap 2; back; tap 5; back; tap 5; tap 3");
             foreach (var entry in new[] { "My profile", "Order history", "Inbox", "Store locator", "Country and language", "Help and information" })
                 Assert.Contains($"Button \"{entry}\"", steps[0]);
             Assert.Contains("# AuthenticationPage", steps[1]);   // My profile asks to sign in
@@ -74,8 +74,8 @@ namespace Obdeno.Tests
         {
             using var phone = new Phone();
 
-            var steps = phone.Walk("tap 7; tap 1; tap 2; type 2 jane@example.com; tap 3; type 3 wrong; tap 5; tap 2; " +
-                "tap 1; tap 7; tap 1; tap 2; tap 3; tap 7; tap 3; tap 7; back");
+            var steps = phone.Walk("tap 9; tap 1; tap 2; type 2 jane@example.com; tap 3; type 3 wrong; tap 5; tap 2; " +
+                "tap 1; tap 7; tap 3; tap 2; tap 3; tap 7; tap 3; tap 7; back");
             Assert.Contains("# SimpleModal", steps[6]);
             Assert.Contains("The email or password is incorrect. Please try again.", steps[6]);
             Assert.Contains("# LogInPage", steps[7]);
@@ -93,7 +93,7 @@ namespace Obdeno.Tests
         {
             using var phone = new Phone();
 
-            var steps = phone.Walk($"tap 7; {LogInJaneFromMyProfile}; tap 1; " +
+            var steps = phone.Walk($"tap 9; {LogInJaneFromMyProfile}; tap 1; " +
                 "tap 5; tap 2; tap 2; tap 1; tap 1; " +
                 "tap 5; tap 2; tap 3; tap 3; tap 3; tap 2; tap 1");
             Assert.Contains("Label \"Jane Doe\"", steps[6]);

@@ -22,12 +22,12 @@ namespace Obdeno.Tests
 
             // The black tee, its related navy cardigan, the heart (log in), back to the tee, the
             // Wishlist tab.
-            var steps = phone.Walk("tap 1; tap 2; tap 3; tap 16; tap 4; " + LogInJane + "; back; tap 26");
+            var steps = phone.Walk("tap 3; tap 2; tap 3; tap 16; tap 4; " + LogInJane + "; back; tap 26");
             Assert.Contains("Label \"Cozy Knit Cardigan\"\n    [4] StateView (checked)\n      Image heart_red_fill", steps[9]);
             Assert.Contains("Label \"Essential Logo Tee\"\n    [4] StateView\n      Image heart_grey_no_fill", steps[10]);
             Assert.Equal(new[] { "W-DRESS-RED-1", "M-HOOD-GRY-1", "W-CARDI-NVY-1" }, Tiles(steps[11]));
 
-            var restarted = phone.Start("tap 6");
+            var restarted = phone.Start("tap 8");
             Assert.Equal(new[] { "W-DRESS-RED-1", "M-HOOD-GRY-1", "W-CARDI-NVY-1" }, Tiles(Phone.LastScreen(restarted)));
         }
 
@@ -38,7 +38,7 @@ namespace Obdeno.Tests
 
             // Women, Tops, the white tee's heart (log in), the Wishlist tab, then each first
             // heart with its confirmation.
-            var steps = phone.Walk("tap 1; tap 2; tap 6; " + LogInJane + "; tap 17; tap 2; tap 2; tap 2; tap 2; tap 2; tap 2");
+            var steps = phone.Walk("tap 3; tap 2; tap 6; " + LogInJane + "; tap 17; tap 2; tap 2; tap 2; tap 2; tap 2; tap 2");
             Assert.Contains("Image W-TEE-WHT-1\n      Label \"Essential Logo Tee\"\n      Label \"$29.50\"\n      Label \"$14.99\"\n      [6] StateView (checked)", steps[7]);
             Assert.Equal(new[] { "W-DRESS-RED-1", "M-HOOD-GRY-1", "W-TEE-WHT-1" }, Tiles(steps[8]));
             Assert.Contains("# ConfirmationModal", steps[9]);
@@ -47,7 +47,7 @@ namespace Obdeno.Tests
             Assert.Contains("Label \"Your wishlist is empty.\"", steps[14]);
 
             // The grid's heart is clear again.
-            var grid = Phone.LastScreen(phone.Start("tap 1; tap 2"));
+            var grid = Phone.LastScreen(phone.Start("tap 3; tap 2"));
             Assert.Contains("Image W-TEE-WHT-1\n      Label \"Essential Logo Tee\"\n      Label \"$29.50\"\n      Label \"$14.99\"\n      [6] StateView\n", grid);
         }
 
@@ -57,14 +57,14 @@ namespace Obdeno.Tests
             using var phone = new Phone();
 
             // The white tee saved from the grid, opened from the Wishlist tab, size M, back.
-            var steps = phone.Walk("tap 1; tap 2; tap 6; " + LogInJane + "; tap 17; tap 5; tap 7; tap 4; back; tap 5");
+            var steps = phone.Walk("tap 3; tap 2; tap 6; " + LogInJane + "; tap 17; tap 5; tap 7; tap 4; back; tap 5");
             Assert.Contains("[4] StateView (checked)\n      Image heart_red_fill", steps[9]);
             Assert.Contains("Label \"SIZE\"\n      Label \"XS\"", steps[9]);
             Assert.Equal(new[] { "W-DRESS-RED-1", "M-HOOD-GRY-1", "W-TEE-WHT-1" }, Tiles(steps[12]));
             Assert.Contains("Label \"SIZE\"\n      Label \"M\"", steps[13]);
             Assert.Contains("[4] StateView (checked)", steps[13]);
 
-            var restarted = phone.Start("tap 6; tap 5");
+            var restarted = phone.Start("tap 8; tap 5");
             Assert.Contains("Label \"SIZE\"\n      Label \"M\"", Phone.LastScreen(restarted));
         }
 
