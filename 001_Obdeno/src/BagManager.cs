@@ -933,17 +933,15 @@ namespace Obdeno
         public async Task ApplyRewards()
         {
             var serverBag = await OcapiApi.ApplyRewards(MyBag.BagId);
-            MyBag.Rewards = serverBag.Rewards;
 
-            await SaveBagToCache();
+            await UpdateBag(serverBag);
         }
 
         public async Task RemoveRewards()
         {
             var serverBag = await OcapiApi.RemoveRewards(MyBag.BagId);
-            MyBag.Rewards = serverBag.Rewards;
 
-            await SaveBagToCache();
+            await UpdateBag(serverBag);
         }
 
         public async Task<DiscountCoupon> AddCoupon(DiscountCoupon coupon)

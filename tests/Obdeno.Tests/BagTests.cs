@@ -163,6 +163,22 @@ namespace Obdeno.Tests
         }
 
         [Fact]
+        public void RewardsAppliedAndRemovedShowTheServersTotalInTheBagAtOnce()
+        {
+            using var phone = new Phone();
+            GuestBagOfTwo(phone);
+            LogInAtCheckout(phone);
+
+            var output = phone.Start("tap 5; tap 11; tap 2; tap 1; tap 11; tap 2; tap 1");
+            var screens = output.Split("\n----\n");
+
+            // Jane's 10.00 of rewards off 51.59.
+            Assert.Contains("Label \"Total\"\n    Label \"$41.59\"", screens[4]);
+            Assert.Contains("Label \"Outlet List rewards - $10.00\"\n  [2] Button \"Remove\"", screens[5]);
+            Assert.Contains("Label \"Total\"\n    Label \"$51.59\"", Phone.LastScreen(output));
+        }
+
+        [Fact]
         public async Task BasketTotalsFollowAddEditCouponShippingChangeAndRemovalThroughTheAppsApi()
         {
             var api = AppContainer.Resolve<IOcapiShopApi>();
