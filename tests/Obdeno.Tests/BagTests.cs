@@ -179,6 +179,24 @@ namespace Obdeno.Tests
         }
 
         [Fact]
+        public void OverTheThresholdTheGiftChosenOfTwoBecomesTheBonusLine()
+        {
+            using var phone = new Phone();
+            var basket = Server(phone, HttpMethod.Post, "baskets", new { });
+            Server(phone, HttpMethod.Post, $"baskets/{basket["basket_id"]}/items", new[] { new { product_id = "M-TEE-BLK-M", quantity = 1 } });
+            GuestBagOfTwo(phone);
+            LogInAtCheckout(phone);
+
+            var output = phone.Start("tap 5; tap 16; tap 3");
+
+            Assert.Contains("Label \"Choose a gift\"\n  [2] Button \"Canvas Logo Tote\"\n  Label \"✓\"\n  [3] Button \"Logo Baseball Cap\"", output);
+            Assert.Contains("[16] Image A-CAP-BLK-1\n    Label \"Logo Baseball Cap\"", Phone.LastScreen(output));
+            var server = ServerBasket(phone);
+            Assert.Equal("A-CAP-BLK-OS", (string)server["product_items"].Single(i => (string)i["bonus_discount_line_item_id"] == "bonus-GWP-TOTE")["product_id"]);
+            Assert.Equal(64.58m, (decimal)server["order_total"]);
+        }
+
+        [Fact]
         public async Task BasketTotalsFollowAddEditCouponShippingChangeAndRemovalThroughTheAppsApi()
         {
             var api = AppContainer.Resolve<IOcapiShopApi>();
