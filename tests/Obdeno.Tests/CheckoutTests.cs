@@ -95,6 +95,23 @@ namespace Obdeno.Tests
         }
 
         [Fact]
+        public void GooglePayMadeReadyIsListedChosenAndRefusedAndKeepsTheBag()
+        {
+            using var phone = new Phone();
+            BagTests.GuestBagOfTwo(phone);
+            BagTests.LogInAtCheckout(phone);
+
+            var output = phone.StartHere("tap 5; tap 12; tap 3; tap 9; tap 5",
+                android => android.GetType("Android.DeviceServices.GooglePayService").GetProperty("ReadyToPay").SetValue(null, true));
+
+            Assert.Contains("# PaymentMethodPage\n  Label \"Payment method\"\n  [1] Button \"Close\"\n  [2] StackLayout\n    Image check\n    Image icon_google", output);
+            Assert.Contains("[google pay] payment sheet: not paid", output);
+            Assert.Contains("# CheckOutPage", Phone.LastScreen(output));
+            Assert.Equal(2, BagTests.ServerBasket(phone)["product_items"].Count());
+            Assert.Null(ServerOrder(phone, "00001001"));
+        }
+
+        [Fact]
         public void BackingOutOfACheckoutStepReturnsToTheFlow()
         {
             using var phone = new Phone();

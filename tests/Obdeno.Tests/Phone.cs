@@ -2,6 +2,9 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Runtime.Loader;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 
 namespace Obdeno.Tests
@@ -15,6 +18,8 @@ namespace Obdeno.Tests
     public sealed class Phone : IDisposable
     {
         private static readonly string Root = TestServer.Root;
+        private static readonly string AppDll = Path.Combine(Root, "003_ObdenoDroid", "bin",
+            AppContext.BaseDirectory.Contains($"{Path.DirectorySeparatorChar}Release{Path.DirectorySeparatorChar}") ? "Release" : "Debug", "net10.0", "ObdenoDroid.dll");
         private readonly TestServer _server = new TestServer();
 
         public string DataFolder { get; } = Directory.CreateTempSubdirectory("obdeno-phone-").FullName;
@@ -52,7 +57,6 @@ namespace Obdeno.Tests
 
         private (int, string, string) Run(string script, string link, bool offline)
         {
-            var configuration = AppContext.BaseDirectory.Contains($"{Path.DirectorySeparatorChar}Release{Path.DirectorySeparatorChar}") ? "Release" : "Debug";
             var start = new ProcessStartInfo("dotnet")
             {
                 RedirectStandardInput = true,
@@ -60,7 +64,7 @@ namespace Obdeno.Tests
                 RedirectStandardError = true,
                 WorkingDirectory = Root
             };
-            start.ArgumentList.Add(Path.Combine(Root, "003_ObdenoDroid", "bin", configuration, "net10.0", "ObdenoDroid.dll"));
+            start.ArgumentList.Add(AppDll);
             if (link != null)
             {
                 start.ArgumentList.Add("--link");
@@ -84,6 +88,51 @@ namespace Obdeno.Tests
                 throw new TimeoutException("The app did not quit:\n" + screen.Result);
             }
             return (app.ExitCode, screen.Result, error.Result);
+        }
+
+        /// <summary>
+        /// Start, with the app run in this process instead, in a load context of its own so that
+        /// its statics start fresh as in a new process; setUp first gets the Android stand-in's
+        /// assembly there, for the test to set a device stand-in itself.
+        /// </summary>
+        public string StartHere(string script, Action<Assembly> setUp)
+        {
+            var context = new AppLoadContext();
+            var android = context.LoadFromAssemblyName(new AssemblyName("Android"));
+            android.GetType("Android.AndroidHost").GetProperty("DataDirectory").SetValue(null, Path.Combine(DataFolder, "ObdenoDroid"));
+            setUp(android);
+            var (input, output, error, dataHome) = (Console.In, Console.Out, Console.Error, Environment.GetEnvironmentVariable("XDG_DATA_HOME"));
+            var (screen, errors, exitCode) = (new StringWriter(), new StringWriter(), 1);
+            try
+            {
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", DataFolder);
+                Console.SetIn(new StringReader(script.Replace("; ", "\n") + "\nquit\n"));
+                Console.SetOut(screen);
+                Console.SetError(errors);
+                var app = new Thread(() => exitCode = (int)context.LoadFromAssemblyPath(AppDll).EntryPoint.Invoke(null, new object[] { Array.Empty<string>() }));
+                app.Start();
+                app.Join();
+            }
+            finally
+            {
+                Console.SetIn(input);
+                Console.SetOut(output);
+                Console.SetError(error);
+                Environment.SetEnvironmentVariable("XDG_DATA_HOME", dataHome);
+            }
+            if (exitCode != 0)
+                throw new Exception($"The app crashed:\n{screen}\n{errors}");
+            return screen.ToString();
+        }
+
+        /// <summary>
+        /// Loads the app's own assemblies (not the framework's) afresh from its build folder.
+        /// </summary>
+        private sealed class AppLoadContext : AssemblyLoadContext
+        {
+            private readonly AssemblyDependencyResolver _resolver = new AssemblyDependencyResolver(AppDll);
+
+            protected override Assembly Load(AssemblyName name) => _resolver.ResolveAssemblyToPath(name) is string path ? LoadFromAssemblyPath(path) : null;
         }
 
         private static string Copy(string from, string to)
