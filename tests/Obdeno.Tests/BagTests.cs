@@ -169,7 +169,7 @@ namespace Obdeno.Tests
             GuestBagOfTwo(phone);
             LogInAtCheckout(phone);
 
-            var output = phone.Start("tap 5; tap 11; tap 2; tap 1; tap 11; tap 2; tap 1");
+            var output = phone.Start("tap 7; tap 11; tap 2; tap 1; tap 11; tap 2; tap 1");
             var screens = output.Split("\n----\n");
 
             // Jane's 10.00 of rewards off 51.59.
@@ -187,7 +187,7 @@ namespace Obdeno.Tests
             GuestBagOfTwo(phone);
             LogInAtCheckout(phone);
 
-            var output = phone.Start("tap 5; tap 16; tap 3");
+            var output = phone.Start("tap 7; tap 16; tap 3");
 
             Assert.Contains("Label \"Choose a gift\"\n  [2] Button \"Canvas Logo Tote\"\n  Label \"✓\"\n  [3] Button \"Logo Baseball Cap\"", output);
             Assert.Contains("[16] Image A-CAP-BLK-1\n    Label \"Logo Baseball Cap\"", Phone.LastScreen(output));

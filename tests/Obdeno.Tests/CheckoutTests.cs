@@ -101,7 +101,7 @@ namespace Obdeno.Tests
             BagTests.GuestBagOfTwo(phone);
             BagTests.LogInAtCheckout(phone);
 
-            var output = phone.StartHere("tap 5; tap 12; tap 3; tap 9; tap 5",
+            var output = phone.StartHere("tap 7; tap 12; tap 3; tap 9; tap 5",
                 android => android.GetType("Android.DeviceServices.GooglePayService").GetProperty("ReadyToPay").SetValue(null, true));
 
             Assert.Contains("# PaymentMethodPage\n  Label \"Payment method\"\n  [1] Button \"Close\"\n  [2] StackLayout\n    Image check\n    Image icon_google", output);
