@@ -1,6 +1,7 @@
 using System;
 using System.Collections.ObjectModel;
 using System.Linq;
+using System.Threading.Tasks;
 using Xamarin.Forms;
 
 namespace Obdeno
@@ -22,8 +23,8 @@ namespace Obdeno
             _tiles = new FlowLayout { Template = new DataTemplate(CreateTileView) };
             _navigationBar = new NavigationBar
             {
-                AdditionalCenterRightButton = new StateView { Command = new Command(Search), Content = new StateIcon { Images = Images.SEARCH_BUTTON_STATE } },
-                AdditionalRightButton = new StateView { Command = new Command(Scan), Content = new StateIcon { Images = Images.SCAN_BUTTON_STATE } }
+                AdditionalCenterRightButton = new StateView { Command = new Command(() => Open(() => NavService.PresentSearchPage())), Content = new StateIcon { Images = Images.SEARCH_BUTTON_STATE } },
+                AdditionalRightButton = new StateView { Command = new Command(() => Open(PageFlowManager.DoScanFlow)), Content = new StateIcon { Images = Images.SCAN_BUTTON_STATE } }
             };
             Children.Add(new StackLayout
             {
@@ -48,23 +49,11 @@ namespace Obdeno
             _tiles.Source = new ObservableCollection<SectionTileViewModel>(banners.Select(b => new SectionTileViewModel(b)));
         }
 
-        private async void Search()
+        private async void Open(Func<Task> open)
         {
             try
             {
-                await NavService.PresentSearchPage();
-            }
-            catch (Exception e)
-            {
-                App.HandleLocalizedException("UnableToLoadPageContent", e);
-            }
-        }
-
-        private async void Scan()
-        {
-            try
-            {
-                await PageFlowManager.DoScanFlow();
+                await open();
             }
             catch (Exception e)
             {
