@@ -19,16 +19,6 @@ namespace Obdeno.Tests
         /// </summary>
         private static string Branch(string path) => "https://outletshop.app.example/p?af_dp=" + Uri.EscapeDataString("outletshop-app://" + path);
 
-        /// <summary>
-        /// The screen printed after the first time the command was typed.
-        /// </summary>
-        private static string ScreenAfter(string output, string command)
-        {
-            var start = output.IndexOf("> " + command + "\n", StringComparison.Ordinal);
-            Assert.True(start >= 0, "not typed: " + command);
-            return output.Substring(start, output.IndexOf("\n----\n", start, StringComparison.Ordinal) - start);
-        }
-
         [Fact]
         public void AProductLinkOnLaunchOpensThatProduct()
         {
@@ -47,7 +37,7 @@ namespace Obdeno.Tests
             phone.Start(Onboard);
 
             var output = phone.Start("show; tap 1", Branch("addtobag/W-TEE-BLK-M/quantity/2"));
-            Assert.Contains("Label \"Added to bag\"", ScreenAfter(output, "show"));
+            Assert.Contains("Label \"Added to bag\"", Phone.ScreenAfter(output, "show"));
             var bag = Phone.LastScreen(output);
             Assert.Contains("# MyBagPage", bag);
             Assert.Contains("Label \"Essential Logo Tee\"", bag);
@@ -61,13 +51,13 @@ namespace Obdeno.Tests
 
             var output = phone.Start(Onboard + "; resume " + Branch("shop/products/women-tops/filter/c_refinementColor=White")
                 + "; resume " + Branch("search/red+dress") + "; resume " + Branch("shop/outfit/SET-WKND") + "; resume " + Branch("more/store"));
-            var filtered = ScreenAfter(output, "resume " + Branch("shop/products/women-tops/filter/c_refinementColor=White"));
+            var filtered = Phone.ScreenAfter(output, "resume " + Branch("shop/products/women-tops/filter/c_refinementColor=White"));
             Assert.Contains("Image W-TEE-WHT-1", filtered);
             Assert.DoesNotContain("Image W-TEE-BLK-1", filtered);
-            var search = ScreenAfter(output, "resume " + Branch("search/red+dress"));
+            var search = Phone.ScreenAfter(output, "resume " + Branch("search/red+dress"));
             Assert.Contains("Entry \"RED DRESS\"", search);
             Assert.Contains("Label \"Wrap Midi Dress\"", search);
-            Assert.Contains("Label \"The Weekend Edit\"", ScreenAfter(output, "resume " + Branch("shop/outfit/SET-WKND")));
+            Assert.Contains("Label \"The Weekend Edit\"", Phone.ScreenAfter(output, "resume " + Branch("shop/outfit/SET-WKND")));
             Assert.Contains("store-locator?ismobileapp=1", Phone.LastScreen(output));
         }
 
@@ -78,7 +68,7 @@ namespace Obdeno.Tests
             phone.Start(Onboard + "; tap 9; tap 1; tap 2; type 2 jane@example.com; tap 3; type 3 Password1; tap 5");
 
             var output = phone.Start("resume " + Branch("loyalty/offers") + "; resume " + Branch("addtowishlist/W-TEE-BLK-M,M-TEE-BLK-L"));
-            var offers = ScreenAfter(output, "resume " + Branch("loyalty/offers"));
+            var offers = Phone.ScreenAfter(output, "resume " + Branch("loyalty/offers"));
             Assert.Contains("# LoyaltyMainPage", offers);
             Assert.Contains("Image save10_en.png", offers);
             var wishlist = Phone.LastScreen(output);
@@ -93,8 +83,8 @@ namespace Obdeno.Tests
             using var phone = new Phone();
 
             var output = phone.Start(Onboard + "; resume " + Branch("addtobag/NOPE-1/quantity/1") + "; tap 2; resume " + Branch("addtobag/W-TEE-BLK-M/quantity/0") + "; tap 2; tap 7");
-            Assert.Contains("Label \"Unable to add the product to your bag.\"", ScreenAfter(output, "resume " + Branch("addtobag/NOPE-1/quantity/1")));
-            Assert.Contains("Label \"Unable to add the product to your bag.\"", ScreenAfter(output, "resume " + Branch("addtobag/W-TEE-BLK-M/quantity/0")));
+            Assert.Contains("Label \"Unable to add the product to your bag.\"", Phone.ScreenAfter(output, "resume " + Branch("addtobag/NOPE-1/quantity/1")));
+            Assert.Contains("Label \"Unable to add the product to your bag.\"", Phone.ScreenAfter(output, "resume " + Branch("addtobag/W-TEE-BLK-M/quantity/0")));
             Assert.Contains("Label \"Your bag is empty\"", Phone.LastScreen(output));
         }
 
@@ -104,8 +94,8 @@ namespace Obdeno.Tests
             using var phone = new Phone();
 
             var output = phone.Start(Onboard + "; tap 9; tap 4; back; tap 6; tap 3");
-            Assert.Contains("/pages/en-us/store-locator?ismobileapp=1", ScreenAfter(output, "tap 4"));
-            Assert.Contains("/pages/en-us/faq", ScreenAfter(output, "tap 3"));
+            Assert.Contains("/pages/en-us/store-locator?ismobileapp=1", Phone.ScreenAfter(output, "tap 4"));
+            Assert.Contains("/pages/en-us/faq", Phone.ScreenAfter(output, "tap 3"));
         }
     }
 }

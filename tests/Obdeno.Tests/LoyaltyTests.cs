@@ -16,17 +16,6 @@ namespace Obdeno.Tests
         /// </summary>
         private static string OnboardAndLogIn(string email) => $"tap 2; tap 2; tap 2; tap 1; tap 9; tap 1; tap 2; type 2 {email}; tap 3; type 3 Password1; tap 5";
 
-        /// <summary>
-        /// The screen printed after the first time the command was typed (after the given earlier
-        /// command, if any).
-        /// </summary>
-        private static string ScreenAfter(string output, string command, string after = null)
-        {
-            var start = output.IndexOf("> " + command + "\n", after == null ? 0 : output.IndexOf("> " + after + "\n", StringComparison.Ordinal), StringComparison.Ordinal);
-            Assert.True(start >= 0, "not typed: " + command);
-            return output.Substring(start, output.IndexOf("\n----\n", start, StringComparison.Ordinal) - start);
-        }
-
         [Fact]
         public void AMembersTabShowsPointsRewardsAndThisYearsSpendThenItsOffersAndChallenges()
         {
@@ -37,27 +26,27 @@ namespace Obdeno.Tests
             var addToBag = "resume https://outletshop.app.example/p?af_dp=" + Uri.EscapeDataString("outletshop-app://addtobag/M-HOOD-GRY-L/quantity/1");
             var output = phone.Start(addToBag + "; tap 1; tap 7; tap 2; tap 6; tap 8; tap 3; tap 4; tap 8; tap 4; tap 2; type 2 123; tap 4"
                 + "; tap 2; tap 10; tap 2; tap 5; back; tap 7; back; tap 4; tap 5");
-            var total = decimal.Parse(Regex.Match(ScreenAfter(output, "tap 4", "type 2 123"), "Label \"Total\"\n  Label \"\\$([0-9.]+)\"").Groups[1].Value);
+            var total = decimal.Parse(Regex.Match(Phone.ScreenAfter(output, "tap 4", "type 2 123"), "Label \"Total\"\n  Label \"\\$([0-9.]+)\"").Groups[1].Value);
             var subtotal = decimal.Parse(Regex.Match(output, "Label \"Subtotal\"\n\\s*Label \"\\$([0-9.]+)\"").Groups[1].Value);
 
-            var summary = ScreenAfter(output, "tap 10", "type 2 123");
+            var summary = Phone.ScreenAfter(output, "tap 10", "type 2 123");
             Assert.Contains("Label \"770000000001\"", summary);
             Assert.Contains("Label \"Outlet List rewards\"\n    Label \"$10.00\"", summary);
             // The points the server now holds: 340 and one for each whole dollar of the order's subtotal.
             Assert.Contains($"Label \"{340 + (int)subtotal}\"\n    Label \"points\"", summary);
             Assert.Contains($"Label \"Spent this year\"\n    Label \"${(int)total}.00\"", summary);
 
-            var offer = ScreenAfter(output, "tap 5", "type 2 123");
+            var offer = Phone.ScreenAfter(output, "tap 5", "type 2 123");
             Assert.Contains("# LoyaltyOfferPage", offer);
             Assert.Contains("Label \"SAVE10\"", offer);
             // The configured US/en benefit and promo follow the coupons by position; the spring sale is past its dates.
-            var offers = ScreenAfter(output, "back");
+            var offers = Phone.ScreenAfter(output, "back");
             Assert.Contains("[7] StackLayout\n      Image offer_birthday\n      Label \"Birthday reward\"\n    [8] StackLayout\n      Image offer_double_points\n      Label \"Double points weekend\"", offers);
             Assert.DoesNotContain("Spring sale", offers);
-            var benefit = ScreenAfter(output, "tap 7", "back");
+            var benefit = Phone.ScreenAfter(output, "tap 7", "back");
             Assert.Contains("# LoyaltyOfferPage", benefit);
             Assert.Contains("Label \"A gift for your birthday month.\"", benefit);
-            Assert.Contains("Label \"Complete your profile\"", ScreenAfter(output, "tap 4", "back"));
+            Assert.Contains("Label \"Complete your profile\"", Phone.ScreenAfter(output, "tap 4", "back"));
             Assert.Contains("# UserProfilePage", Phone.LastScreen(output));
         }
 
@@ -79,9 +68,9 @@ namespace Obdeno.Tests
             using var phone = new Phone();
 
             var output = phone.Start("tap 2; tap 2; tap 2; tap 1; push Spring news http://127.0.0.1/pages/spring; push Summer sale http://127.0.0.1/pages/summer; tap 9; tap 3; tap 2; back");
-            var inbox = ScreenAfter(output, "tap 3");
+            var inbox = Phone.ScreenAfter(output, "tap 3");
             Assert.Matches("Label \"•\"\n      Label \"Summer sale\"[^•]*Label \"•\"\n      Label \"Spring news\"", inbox);
-            var message = ScreenAfter(output, "tap 2", "tap 3");
+            var message = Phone.ScreenAfter(output, "tap 2", "tap 3");
             Assert.Contains("# NotificationLandingPage", message);
             Assert.Contains("Label \"SUMMER SALE\"", message);
             Assert.Contains("WebView http://127.0.0.1/pages/summer", message);

@@ -6,6 +6,7 @@ using System.Reflection;
 using System.Runtime.Loader;
 using System.Threading;
 using Newtonsoft.Json.Linq;
+using Xunit;
 
 namespace Obdeno.Tests
 {
@@ -167,6 +168,17 @@ namespace Obdeno.Tests
         {
             var screens = output.Split("\n----\n");
             return screens.Length > 1 ? screens[screens.Length - 2] : output;
+        }
+
+        /// <summary>
+        /// The screen printed after the first time the command was typed (after the given earlier
+        /// command, if any).
+        /// </summary>
+        public static string ScreenAfter(string output, string command, string after = null)
+        {
+            var start = output.IndexOf("> " + command + "\n", after == null ? 0 : output.IndexOf("> " + after + "\n", StringComparison.Ordinal), StringComparison.Ordinal);
+            Assert.True(start >= 0, "not typed: " + command);
+            return output.Substring(start, output.IndexOf("\n----\n", start, StringComparison.Ordinal) - start);
         }
 
         public void Dispose()

@@ -26,17 +26,6 @@ namespace Obdeno.Tests
         /// </summary>
         private const string WorkAddress = "tap 4; type 2 Work; type 3 Jane; type 4 Doe; type 5 500 5th Ave; type 7 New York; type 8 NY - New York; type 9 2125550147";
 
-        /// <summary>
-        /// The screen printed after the first time the command was typed (after the given earlier
-        /// command, if any).
-        /// </summary>
-        private static string ScreenAfter(string output, string command, string after = null)
-        {
-            var start = output.IndexOf("> " + command + "\n", after == null ? 0 : output.IndexOf("> " + after + "\n", StringComparison.Ordinal), StringComparison.Ordinal);
-            Assert.True(start >= 0, "not typed: " + command);
-            return output.Substring(start, output.IndexOf("\n----\n", start, StringComparison.Ordinal) - start);
-        }
-
         [Fact]
         public void NewAddressIsRefusedWithAnInvalidZipThenSavedOnTheServer()
         {
@@ -44,7 +33,7 @@ namespace Obdeno.Tests
 
             phone.Start(OnboardAndLogIn);
             var output = phone.Start(Profile + "; " + WorkAddress + "; type 6 1011; type 6 10110; tap 10");
-            var invalid = ScreenAfter(output, "type 6 1011");
+            var invalid = Phone.ScreenAfter(output, "type 6 1011");
             Assert.Contains("Label \"Zip code is invalid\"", invalid);
             Assert.Contains("Button \"Continue\" (disabled)", invalid);
             Assert.Contains("Label \"New York, NY 10110\"", Phone.LastScreen(output));
@@ -63,10 +52,10 @@ namespace Obdeno.Tests
             phone.Start(OnboardAndLogIn);
             var output = phone.Start(Profile + "; " + WorkAddress.Replace("type 2 Work", "type 2 Home").Replace("500 5th Ave", "77 Sunset Blvd")
                 + "; type 6 10110; tap 10; tap 2; type 2 Studio; tap 10; tap 3; tap 10; tap 2");
-            Assert.Contains("Label \"An address with this name already exists.\"", ScreenAfter(output, "tap 10"));
-            Assert.Contains("could not be verified", ScreenAfter(output, "tap 10", "type 2 Studio"));
+            Assert.Contains("Label \"An address with this name already exists.\"", Phone.ScreenAfter(output, "tap 10"));
+            Assert.Contains("could not be verified", Phone.ScreenAfter(output, "tap 10", "type 2 Studio"));
             // Cancel keeps the form; the second answer saves it.
-            Assert.Contains("# AddressPage", ScreenAfter(output, "tap 3", "type 2 Studio"));
+            Assert.Contains("# AddressPage", Phone.ScreenAfter(output, "tap 3", "type 2 Studio"));
             var profile = Phone.LastScreen(output);
             Assert.Contains("Label \"Studio\"", profile);
             Assert.Contains("Label \"77 Sunset Blvd \"", profile);
@@ -79,7 +68,7 @@ namespace Obdeno.Tests
 
             phone.Start(OnboardAndLogIn);
             var output = phone.Start(Profile + "; tap 3; tap 5; type 5 150 W 34th St; type 6 10001; tap 10; tap 6");
-            var edited = ScreenAfter(output, "tap 10");
+            var edited = Phone.ScreenAfter(output, "tap 10");
             Assert.Contains("Label \"150 W 34th St \"", edited);
             Assert.Contains("Label \"New York, NY 10001\"", edited);
             Assert.DoesNotContain("350 5th Ave", edited);
@@ -93,13 +82,13 @@ namespace Obdeno.Tests
 
             phone.Start(OnboardAndLogIn);
             var output = phone.Start(Profile + "; tap 8; type 2 5555555555554444; type 3 11/2030; type 4 123; tap 5; tap 8; tap 11; tap 3; tap 11; tap 2");
-            var added = ScreenAfter(output, "tap 5");
+            var added = Phone.ScreenAfter(output, "tap 5");
             Assert.Contains("Label \"4444\"\n      Label \"11/2030\"", added);
-            var ask = ScreenAfter(output, "tap 11");
+            var ask = Phone.ScreenAfter(output, "tap 11");
             Assert.Contains("Label \"Are you sure you want to delete this credit card?\"", ask);
             Assert.Contains("Label \"Expires 11/2030\"", ask);
             // Cancel keeps the card, Delete removes it.
-            Assert.Contains("Label \"4444\"", ScreenAfter(output, "tap 3", "tap 11"));
+            Assert.Contains("Label \"4444\"", Phone.ScreenAfter(output, "tap 3", "tap 11"));
             var profile = Phone.LastScreen(output);
             Assert.DoesNotContain("4444", profile);
             Assert.Contains("Label \"1111\"", profile);
@@ -114,8 +103,8 @@ namespace Obdeno.Tests
             var output = phone.Start(Profile + "; tap 7; tap 9; type 3 12/2031; type 2 4111111111111111; tap 5"
                 + "; tap 8; type 2 4111111111111112; type 3 11/2030; type 4 123; tap 5");
             // The masked number of the saved card is not enough to save it anew.
-            Assert.Contains("Button \"Continue\" (disabled)", ScreenAfter(output, "type 3 12/2031"));
-            Assert.Contains("Label \"1111\"\n      Label \"12/2031\"", ScreenAfter(output, "tap 5"));
+            Assert.Contains("Button \"Continue\" (disabled)", Phone.ScreenAfter(output, "type 3 12/2031"));
+            Assert.Contains("Label \"1111\"\n      Label \"12/2031\"", Phone.ScreenAfter(output, "tap 5"));
             // 4111111111111112 fits the Visa rules but fails the server's check digit.
             var refused = Phone.LastScreen(output);
             Assert.Contains("Label \"The card details are incorrect. Please check them and try again.\"", refused);
@@ -131,7 +120,7 @@ namespace Obdeno.Tests
             // billing address opened for editing and left, purchase.
             phone.Start(OnboardAndLogIn);
             var output = phone.Start(addToBag + "; tap 1; tap 7; tap 2; tap 6; tap 8; tap 3; tap 4; tap 8; tap 4; tap 2; type 2 123; tap 3; tap 5; tap 13; tap 7");
-            var billing = ScreenAfter(output, "tap 5", "type 2 123");
+            var billing = Phone.ScreenAfter(output, "tap 5", "type 2 123");
             Assert.Contains("Entry \"Home\"", billing);
             Assert.Contains("Entry \"350 5th Ave\"", billing);
             var confirmation = Phone.LastScreen(output);
