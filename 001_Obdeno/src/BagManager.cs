@@ -159,7 +159,7 @@ namespace Obdeno
             }
 
             // Logged in, the server bag replaces the local one. Offline, only a new line is
-            // appended, since a match was already incremented in place.
+            // appended, since a match was already incremented in place; either way the bag is saved.
             if (await UserMgr.IsLoggedIn())
             {
                 var serverBag = await AddBagItemToServer(bagItem, MyBag);
@@ -169,9 +169,12 @@ namespace Obdeno
 
                 await UpdateBag(serverBag);
             }
-            else if (existingItem == null)
+            else
             {
-                MyBag.Items.Add(bagItem);
+                if (existingItem == null)
+                {
+                    MyBag.Items.Add(bagItem);
+                }
                 await SaveBagToCache();
             }
         }

@@ -72,20 +72,24 @@ namespace Obdeno.Tests
         {
             using var phone = new Phone();
             var basket = Server(phone, HttpMethod.Post, "baskets", new { });
-            Server(phone, HttpMethod.Post, $"baskets/{basket["basket_id"]}/items", new[] { new { product_id = "M-TEE-BLK-M", quantity = 1 } });
+            Server(phone, HttpMethod.Post, $"baskets/{basket["basket_id"]}/items", new[] { new { product_id = "M-TEE-BLK-M", quantity = 1 }, new { product_id = "W-TEE-BLK-XS", quantity = 1 } });
             GuestBagOfTwo(phone);
+            // On a later start the guest adds the tee again: its line holds 2 on the next start.
+            phone.Start("tap 3; tap 2; tap 3; tap 9; tap 1");
 
-            LogInAtCheckout(phone);
+            var guestBag = Phone.ScreenAfter(LogInAtCheckout(phone), "tap 7");
             var bag = Phone.LastScreen(phone.Start("tap 7"));
 
+            Assert.Contains("Label \"Quantity\"\n    Label \"2\"", guestBag.Split("Label \"Essential Logo Tee\"")[1].Split("Label \"Satin Button Blouse\"")[0]);
             var server = ServerBasket(phone);
-            // 64.58 passes the free-tote threshold of 60, so the app adds the free gift too.
+            // The higher quantity wins the merge; 76.57 passes the free-tote threshold of 60, so the app adds the free gift too.
             Assert.Equal(new[] { "A-TOTE-NAT-OS", "M-TEE-BLK-M", "W-BLOUSE-IVR-XS", "W-TEE-BLK-XS" }, server["product_items"].Select(i => (string)i["product_id"]).OrderBy(i => i));
-            Assert.Equal(64.58m, (decimal)server["order_total"]);
+            Assert.Equal(2, (int)server["product_items"].Single(i => (string)i["product_id"] == "W-TEE-BLK-XS")["quantity"]);
+            Assert.Equal(76.57m, (decimal)server["order_total"]);
             Assert.Contains("Label \"Essential Logo Tee\"", bag);
             Assert.Contains("Label \"Satin Button Blouse\"", bag);
             Assert.Contains("Label \"Classic Crew Tee\"", bag);
-            Assert.Contains("Label \"Total\"\n    Label \"$64.58\"", bag);
+            Assert.Contains("Label \"Total\"\n    Label \"$76.57\"", bag);
         }
 
         [Fact]
