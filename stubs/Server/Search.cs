@@ -64,10 +64,8 @@ public static class Search
         var matched = hits;
         var refines = c.Http.Request.Query.Where(kv => kv.Key.StartsWith("refine")).Select(kv => kv.Value.ToString().Split('=', 2))
             .Where(p => p.Length == 2).Select(p => (Attr: p[0], Values: p[1].Split('|'))).ToList();
-        foreach (var (attr, values) in refines)
-        {
-            hits = hits.Where(h => values.Any(v => Matches(db, h, attr, v))).ToList();
-        }
+        bool Refined(Hit h, string exceptAttr) => refines.Where(r => r.Attr != exceptAttr).All(r => r.Values.Any(v => Matches(db, h, r.Attr, v)));
+        hits = hits.Where(h => Refined(h, null)).ToList();
 
         var sort = Sorts.Any(s => s.Id == c.Q("sort")) ? c.Q("sort") : "best-matches";
         hits = (sort switch
@@ -86,10 +84,13 @@ public static class Search
         // Refinement values with hit counts over the hits filtered by the other attributes' refinements.
         var cgid = refines.LastOrDefault(r => r.Attr == "cgid").Values?.FirstOrDefault();
         var parent = cgid != null && db.Categories.TryGetValue(cgid, out var pc) ? pc : db.Categories["root"];
-        JsonObject Values(string attr, string label, IEnumerable<(string Value, string Label)> values) => J.O(("attribute_id", attr), ("label", label),
-            ("values", values.Select(v => (v.Value, v.Label, N: matched.Count(h => Matches(db, h, attr, v.Value)
-                && refines.Where(r => r.Attr != attr).All(r => r.Values.Any(x => Matches(db, h, r.Attr, x)))))).Where(v => v.N > 0)
-                .Select(v => J.O(("value", v.Value), ("label", v.Label), ("hit_count", v.N)))));
+        JsonObject Values(string attr, string label, IEnumerable<(string Value, string Label)> values)
+        {
+            var others = matched.Where(h => Refined(h, attr)).ToList();
+            return J.O(("attribute_id", attr), ("label", label),
+                ("values", values.Select(v => (v.Value, v.Label, N: others.Count(h => Matches(db, h, attr, v.Value)))).Where(v => v.N > 0)
+                    .Select(v => J.O(("value", v.Value), ("label", v.Label), ("hit_count", v.N)))));
+        }
         var refinements = new[]
         {
             Values("cgid", "Category", parent.Children.Where(ch => ch.Menu).Select(ch => (ch.Id, ch.Name))),
