@@ -29,8 +29,10 @@ namespace Obdeno
                 return Enumerable.Empty<LoyaltyOffer>();
             }
 
+            var region = RegionMgr.GetRegionCode();
+            var language = RegionMgr.GetAppLanguage();
             var benefitsAndPromos = ConfigProvider.GetBenefitsAndPromos()
-                .Where(o => o.Region == RegionMgr.GetRegionCode() && o.Language == RegionMgr.GetAppLanguage())
+                .Where(o => o.Region == region && o.Language == language)
                 .Select(o => new LoyaltyOffer
                 {
                     Id = o.Id,
@@ -46,7 +48,7 @@ namespace Obdeno
                     MembershipLevel = o.MembershipLevel,
                     IsExpired = DateTime.Parse(o.StartDate) > DateTime.Today || DateTime.Parse(o.EndDate) < DateTime.Today,
                 });
-            return (await MobileExApi.GetCoupons(user.Email, Brand, RegionMgr.GetRegionCode(), RegionMgr.GetAppLanguage())).Concat(benefitsAndPromos);
+            return (await MobileExApi.GetCoupons(user.Email, Brand, region, language)).Concat(benefitsAndPromos);
         }
 
         public async Task<bool> HasSignupCoupons()
