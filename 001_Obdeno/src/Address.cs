@@ -64,19 +64,19 @@ namespace Obdeno
         }
 
         /// <summary>
-        /// Hashes the raw strings, case included, while Equals ignores case and phone punctuation,
-        /// so equal addresses can hash apart in hashed collections. AptSuite is not hashed.
+        /// Hashes the strings ignoring case, with null as empty and the phone without brackets,
+        /// dashes and spaces, as Equals compares them. AptSuite is not hashed.
         /// </summary>
         public override int GetHashCode()
         {
             var hashCode = -1157846380;
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(FirstName);
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(LastName);
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(StreetAddress);
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(City);
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(StateProvince);
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(PostalCode);
-            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Phone);
+            hashCode = hashCode * -1521134295 + StringComparer.InvariantCultureIgnoreCase.GetHashCode(FirstName ?? string.Empty);
+            hashCode = hashCode * -1521134295 + StringComparer.InvariantCultureIgnoreCase.GetHashCode(LastName ?? string.Empty);
+            hashCode = hashCode * -1521134295 + StringComparer.InvariantCultureIgnoreCase.GetHashCode(StreetAddress ?? string.Empty);
+            hashCode = hashCode * -1521134295 + StringComparer.InvariantCultureIgnoreCase.GetHashCode(City ?? string.Empty);
+            hashCode = hashCode * -1521134295 + StringComparer.InvariantCultureIgnoreCase.GetHashCode(StateProvince ?? string.Empty);
+            hashCode = hashCode * -1521134295 + StringComparer.InvariantCultureIgnoreCase.GetHashCode(PostalCode ?? string.Empty);
+            hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode((Phone ?? string.Empty).ReplaceWith("(", "", StringComparison.InvariantCulture).ReplaceWith(")", "", StringComparison.InvariantCulture).ReplaceWith("-", "", StringComparison.InvariantCulture).ReplaceWith(" ", "", StringComparison.InvariantCulture));
             return hashCode;
         }
 

@@ -281,7 +281,16 @@ namespace Obdeno
         {
             if (ZipCodeValidator.IsValid(ZipCode))
             {
-                var address = await LocationServices.GetCityAndStateFromZip(ZipCode);
+                Address address;
+                try
+                {
+                    address = await LocationServices.GetCityAndStateFromZip(ZipCode);
+                }
+                catch (Exception ex)
+                {
+                    Logging.LogError("Error looking up city and state", ex);
+                    return;
+                }
 
                 if (!string.IsNullOrEmpty(address?.City) && string.IsNullOrEmpty(City))
                 {

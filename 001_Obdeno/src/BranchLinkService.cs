@@ -68,13 +68,20 @@ namespace Obdeno
             _linkProcessedTaskCompletionSource = new TaskCompletionSource<bool>();
             Logging.Log("HandledleLink called");
 
-            var data = await BranchApi.GetLinkProperties(link, ApiKeys.BranchApiKey);
-
-            // An empty property set counts as "no link", and the result is false rather than true.
-            if (data.Any())
+            try
             {
-                await HandleLinkInternal(ConvertLinkData(data));
-                return;
+                var data = await BranchApi.GetLinkProperties(link, ApiKeys.BranchApiKey);
+
+                // An empty property set counts as "no link", and the result is false rather than true.
+                if (data.Any())
+                {
+                    await HandleLinkInternal(ConvertLinkData(data));
+                    return;
+                }
+            }
+            catch (Exception ex)
+            {
+                Logging.LogError("Error handling link", ex);
             }
 
             _linkProcessedTaskCompletionSource.TrySetResult(false);

@@ -156,14 +156,19 @@ namespace Obdeno
 
                 try
                 {
-                    Logging.Log($"DeepLinkService.Handle: Enqueueing action: {action}");
-                    _pendingQueue.Enqueue(action);
+                    // Checked again under the semaphore: a replay that ran while this call waited
+                    // has already emptied the queue, so the link is handled now instead.
+                    if (!App.IsTabbedPageInitalized)
+                    {
+                        Logging.Log($"DeepLinkService.Handle: Enqueueing action: {action}");
+                        _pendingQueue.Enqueue(action);
+                        return;
+                    }
                 }
                 finally
                 {
                     _pendingQueueSemaphore.Release();
                 }
-                return;
             }
 
             if (!IsActionValid(action))
@@ -204,8 +209,8 @@ namespace Obdeno
 
         /// <summary>
         /// Returns true when the pattern matches, even if the handler then does nothing. Empty
-        /// captures are left out, so argument positions shift when a group is empty. For example,
-        /// in "products/US//CA/abc", "abc" becomes argument 0.
+        /// captures become null, so each group keeps its position. For example, in
+        /// "products/US//CA/abc", argument 0 is null and "abc" is argument 1.
         /// </summary>
         private async Task<bool> HandleAction(string action,
             string pattern,
@@ -222,8 +227,7 @@ namespace Obdeno
                     if (argument is { Count: > 0 })
                     {
                         string value = argument[0]?.Value;
-                        if (!string.IsNullOrEmpty(value))
-                            arguments.Add(value.Trim());
+                        arguments.Add(string.IsNullOrEmpty(value) ? null : value.Trim());
                     }
                 }
 
@@ -262,8 +266,8 @@ namespace Obdeno
         }
 
         /// <summary>
-        /// In the US region the first captured id is used, and in any other region the second. If
-        /// the US group was empty, the captures shift, so argument 0 is the CA id.
+        /// In the US region the first captured id is used, and in any other region the second. An
+        /// empty group gives null, so nothing is opened.
         /// </summary>
         private async Task ShowCategoryLocalized(List<string> arguments)
         {
@@ -335,11 +339,11 @@ namespace Obdeno
 
         /// <summary>
         /// Parses "a=1,b=2" into ("a",{1,1}) and ("b",{2,2}). Pieces without exactly one '=' are
-        /// dropped. Evaluation is deferred until enumeration. A null filter throws at this call.
+        /// dropped. Evaluation is deferred until enumeration. A null filter gives no refinements.
         /// </summary>
         private IEnumerable<(string Id, RefinementOption Option)> GetRefinements(string filterStr)
         {
-            return filterStr.Split(',')
+            return (filterStr ?? string.Empty).Split(',')
                 .Where(rp => rp.Split('=').Count() == 2)
                 .Select(p =>
                 {

@@ -256,6 +256,10 @@ namespace Obdeno
                         await AddAddress(result);
                     }
                 }
+                catch (Exception ex)
+                {
+                    HandleException(Localized["UnableToLoadPageContent"], ex);
+                }
                 finally
                 {
                     IsBusy = false;
@@ -292,6 +296,10 @@ namespace Obdeno
 
                         SelectAddressViewModel.SelectAddress(existing.Id);
                     }
+                    catch (Exception ex)
+                    {
+                        Logging.LogError("Error updating address", ex);
+                    }
                     finally
                     {
                         IsBusy = false;
@@ -315,6 +323,10 @@ namespace Obdeno
                 LoadAdresses();
 
                 UpdateIsEditAddressEnabled();
+            }
+            catch (Exception ex)
+            {
+                Logging.LogError("Error deleting address", ex);
             }
             finally
             {
