@@ -152,7 +152,18 @@ namespace Obdeno
 				if (exception.ExceptionType == "InvalidAccessTokenException")
 				{
 					Logging.LogError("Invalid Token Error", exception);
-					await HandleLegacyUser();
+					try
+					{
+						await HandleLegacyUser();
+					}
+					catch (Exception e)
+					{
+						Logging.LogError("Error handling legacy user on startup", e);
+					}
+				}
+				else
+				{
+					Logging.LogError("Error initializing bag on startup", exception);
 				}
 			}
 			catch (Exception e)

@@ -21,7 +21,17 @@ namespace Obdeno
                 throw new AuthException(content);
             }
 
-            var errorResponse = JsonConvert.DeserializeObject<ObdenoErrorResponseDto>(content);
+            ObdenoErrorResponseDto errorResponse = null;
+            try
+            {
+                errorResponse = JsonConvert.DeserializeObject<ObdenoErrorResponseDto>(content);
+            }
+            catch (JsonException)
+            {
+                // A body that is not JSON (a gateway's text or HTML page) is left to the status
+                // check in the base handler.
+            }
+
             if (errorResponse?.Name == "AuthenticationError")
             {
                 throw new AuthException(errorResponse?.Message);

@@ -222,9 +222,9 @@ namespace Obdeno
                 // Migration requests add migration=true ahead of locale; otherwise only locale is
                 // sent.
                 var resource = $"customers/password_reset{(migration ? $"?migration=true&locale={Locale}" : $"?locale={Locale}")}";
-                // The email is URL-encoded before it goes into the JSON body, so it reaches the
-                // server in encoded form, not as typed.
-                var body = new Dictionary<string, object> { { "identification", WebUtility.UrlEncode(email) }, { "type", "email" } };
+                // The email goes into the JSON body as typed; only a query string needs it
+                // URL-encoded.
+                var body = new Dictionary<string, object> { { "identification", email }, { "type", "email" } };
                 await HttpHelper.ExecuteRequest<string>(Url, resource, HttpMethod.Post, body, Headers, ResponseHandler);
             }
             catch (Exception e)

@@ -109,16 +109,15 @@ namespace Obdeno
                 {
                     var language = country.Languages.FirstOrDefault();
                     RegionMgr.SetLocaleInfo(country.Code, language.Id);
+                    await NavService.PopModalAsync(!isFirstRun);
                 }
                 else
                 {
-                    // The region page is popped before the language page opens; the pop that
-                    // follows then removes whatever modal is still on top.
+                    // The region page is popped before the language page opens, since only one
+                    // modal is shown at a time; SelectLanguage pops the language page itself.
                     await NavService.PopModalAsync(!isFirstRun);
                     await SelectLanguage(region, isFirstRun);
                 }
-
-                await NavService.PopModalAsync(!isFirstRun);
             }
 
             if (isFirstRun)

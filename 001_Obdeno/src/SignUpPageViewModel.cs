@@ -48,8 +48,8 @@ namespace Obdeno
 			set
 			{
                 SetProperty(ref _isAcceptTermsAndConditions, value);
-                // Only this setter refreshes IsValidSignUp, so edits to the name, email or
-                // password don't update it until the checkbox changes.
+                // Edits to the name, email or password refresh IsValidSignUp too, through the
+                // PropertyChanged handler set in the constructor.
                 IsValidSignUp = CheckIsValidSignUp();
 			}
 		}
@@ -98,6 +98,7 @@ namespace Obdeno
         {
             PageTitle = Localized[isJoin ? "JoinObdenoList" : "SignUp"];
             SignUpButtonTitle = Localized[isJoin ? "BecomeAMember" : "SignUp"];
+            PropertyChanged += (sender, args) => IsValidSignUp = CheckIsValidSignUp();
         }
 
         public ICommand NextCommand

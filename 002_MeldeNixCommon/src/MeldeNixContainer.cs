@@ -15,9 +15,9 @@ namespace MeldeNix.Common
             // container's lifetime.
             builder.RegisterType<MeldeNixBrandStrings>().As<IBrandStrings>().SingleInstance();
             builder.RegisterType<MeldeNixUris>().As<IBrandUris>().SingleInstance();
-            // Unlike the staging and production containers, this one registers the base keys type
-            // rather than an environment subclass.
-            builder.RegisterType<MeldeNixApiKeys>().As<IBrandApiKeys>().SingleInstance();
+            // The base keys type is abstract and not an IBrandApiKeys, so the staging keys the app
+            // runs with (MeldeNixStagingContext) are registered here too.
+            builder.RegisterType<MeldeNixApiKeysStaging>().As<IBrandApiKeys>().SingleInstance();
         }
     }
 }

@@ -91,7 +91,7 @@ public static class ShopApi
         on("POST", Shop + "/customers/password_reset", c =>
         {
             c.Client();
-            var cust = db.ByEmail(WebUtility.UrlDecode(c.S("identification") ?? ""));
+            var cust = db.ByEmail(c.S("identification") ?? "");
             if (cust != null)
             {
                 cust.PasswordResetRequested = DateTime.UtcNow;

@@ -139,9 +139,10 @@ namespace Obdeno.Tests
         {
             using var before = new Phone();
             // The first try migrates the account on that server; the second logs in.
-            before.Start(Onboarding
+            var migrated = before.Start(Onboarding
                 + "tap 9; tap 1; tap 2; type 2 legacy@example.com; tap 3; "
                 + "tap 1; tap 2; type 2 legacy@example.com; tap 3; type 3 Password1; tap 5");
+            Assert.Contains("# UserProfilePage", Phone.LastScreen(migrated));
 
             // The same phone data against a server that knows neither the token nor the migration.
             using var phone = new Phone();
