@@ -21,7 +21,16 @@ namespace Obdeno
         protected override async Task HandleErrorResponse(HttpContent httpContent)
         {
             var content = await httpContent.ReadAsStringAsync();
-            var errorResponse = JsonConvert.DeserializeObject<OcapiErrorResponseDto>(content);
+            OcapiErrorResponseDto errorResponse = null;
+            try
+            {
+                errorResponse = JsonConvert.DeserializeObject<OcapiErrorResponseDto>(content);
+            }
+            catch (JsonException)
+            {
+                // A body that is not JSON (a gateway's text or HTML page) is left to the status
+                // check in the base handler.
+            }
             // A body without a fault object throws nothing here. The base handler then fails the
             // request through EnsureSuccessStatusCode.
             if (errorResponse?.Fault != null)
