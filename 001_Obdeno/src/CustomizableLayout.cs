@@ -74,7 +74,7 @@ namespace Obdeno
                 Device.BeginInvokeOnMainThread(() =>
                 {
                     PrepareToDisplay(items);
-                    SyncViews(index + items.Count);
+                    SyncViews(index, Children.Count + items.Count);
                     LayoutChildren(index);
                     _semaphore.Release();
                 });
@@ -85,7 +85,7 @@ namespace Obdeno
 
                 Device.BeginInvokeOnMainThread(() =>
                 {
-                    SyncViews(index + items.Count);
+                    SyncViews(index, Children.Count + items.Count);
                     LayoutChildren(index);
                     _semaphore.Release();
                 });
@@ -122,18 +122,18 @@ namespace Obdeno
             }
         }
 
-        private void SyncViews(int resultViewsCount)
+        private void SyncViews(int index, int resultViewsCount)
         {
+            // The batch goes in at its index, and the children after it move down.
             for (var i = 0; i < _pendingViews.Count; i++)
             {
-                Children.Add(_pendingViews[i]);
+                Children.Insert(index + i, _pendingViews[i]);
             }
 
-            // Children.Count shrinks on each removal while i grows, so this loop removes fewer
-            // than the full excess from the front.
-            for (var i = resultViewsCount; i < Children.Count; i++)
+            // Removing from the end drops only children past the count, never an inserted one.
+            for (var i = Children.Count - 1; i >= resultViewsCount; i--)
             {
-                Children.RemoveAt(0);
+                Children.RemoveAt(i);
             }
         }
 

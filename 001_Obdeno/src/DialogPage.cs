@@ -124,9 +124,9 @@ namespace Obdeno
         /// <param name="force">Whether or not to force the pop; ignore other navigation in-flight.</param>
         public async Task<PageBase> PopPageAsync(bool animated = true, bool force = false)
         {
-            // Pops never wait: any in-flight navigation makes this return null, which
-            // PopToRootAsync treats as a stop.
-            if (!await _navigationSemaphore.WaitAsync(0)) return null;
+            // With force false any in-flight navigation makes this return null, which
+            // PopToRootAsync treats as a stop; force true waits for it.
+            if (!await _navigationSemaphore.WaitAsync(force ? -1 : 0)) return null;
 
             try
             {

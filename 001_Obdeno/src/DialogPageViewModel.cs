@@ -29,6 +29,11 @@ namespace Obdeno
 
         protected virtual async void Cancel()
         {
+            // A second cancel, such as a quick second tap, is ignored while or after the first
+            // one dismisses the dialog.
+            if (_hasCanceled)
+                return;
+
             try
             {
                 // Set before awaiting, so CanCancel is already false while the dismissal is

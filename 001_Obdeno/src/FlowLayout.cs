@@ -131,8 +131,9 @@ namespace Obdeno {
     public DataTemplate Template { get; set; }
 
     protected override void LayoutChildren(double x, double y, double width, double height) {
-      // Reuses the bounds from OnMeasure when nothing has invalidated them since.
-      if (!_layoutInformation.IsValid) {
+      // Reuses the bounds from OnMeasure when nothing has invalidated them since and they were
+      // computed for this width and height.
+      if (!_layoutInformation.IsValid || _layoutInformation.Contraint != new Size(width, height)) {
         CalculateLayout(x, y, width, height);
       }
 
@@ -216,8 +217,10 @@ namespace Obdeno {
           RemoveChildren(e.OldStartingIndex, e.OldItems);
           break;
         default:
-          // Only Add and Remove are handled; Reset, Replace and Move throw.
-          throw new Exception(string.Format("Unsupported NotifyCollectionChangedAction: {0}", e.Action));
+          // Reset, Replace and Move rebuild every tile from the source.
+          Children.Clear();
+          InsertChildren(0, Source);
+          break;
       }
     }
   }

@@ -73,9 +73,9 @@ namespace Obdeno
 				index = Children.Count;
 			}
 
-			// SyncViews trims every child past this count, so inserting 2 items at index 1 into 5
-			// children leaves 3 children.
-			var resultedViewsCount = index + items.Count;
+			// The items go in at index and the children after them move down, so inserting 2 items
+			// at index 1 into 5 children leaves 7 children.
+			var resultedViewsCount = Children.Count + items.Count;
 
 			Device.BeginInvokeOnMainThread(() =>
 			{
@@ -87,8 +87,9 @@ namespace Obdeno
 		}
 
 		/// <summary>
-		/// Grows the cache to the needed size first, then rebinds only positions index through
-		/// resultedViewsCount - 1.
+		/// Grows the cache to the needed size first, then rebinds positions index through
+		/// resultedViewsCount - 1: the positions after the new items take the items that stood
+		/// items.Count places earlier, last first, and the new items fill their own positions.
 		/// </summary>
 		void PrepareToDisplay(IList items, int index, int resultedViewsCount)
 		{
@@ -98,7 +99,12 @@ namespace Obdeno
 				_views.Add(view);
 			}
 
-			for (var i = index; i < resultedViewsCount; i++)
+			for (var i = resultedViewsCount - 1; i >= index + items.Count; i--)
+			{
+				_views[i].BindingContext = _views[i - items.Count].BindingContext;
+			}
+
+			for (var i = index; i < index + items.Count; i++)
 			{
 				_views[i].BindingContext = items[i - index];
 			}
@@ -126,21 +132,27 @@ namespace Obdeno
 			return (View)Template.CreateContent();
 		}
 
+		/// <summary>
+		/// Each removed view also leaves the cache, so the cached view at a position stays the
+		/// child at that position; the later children move down into index.
+		/// </summary>
 		void RemoveChildren(int index, IList items)
 		{
 			foreach (T unused in items)
 			{
-				Children.RemoveAt(index++);
+				Children.RemoveAt(index);
+				_views.RemoveAt(index);
 			}
 		}
 
 		void OnSourceChanged(ObservableCollection<T> oldValue, ObservableCollection<T> newValue)
 		{
-			// Unhooks the old collection so its changes stop reaching this view, then shows the
-			// new collection's existing items from position 0.
+			// Unhooks the old collection so its changes stop reaching this view and drops its
+			// views, then shows the new collection's existing items from position 0.
 			if (oldValue != null)
 			{
 				oldValue.CollectionChanged -= SourceCollectionChanged;
+				Children.Clear();
 			}
 
 			if (newValue != null)
@@ -173,6 +185,7 @@ namespace Obdeno
 					}
 				case NotifyCollectionChangedAction.Replace:
 					{
+						RemoveChildren(e.OldStartingIndex, e.OldItems);
 						InsertChildren(e.NewStartingIndex, e.NewItems);
 						break;
 					}

@@ -52,10 +52,10 @@ namespace Obdeno
             {
                 //Ensure initialization only contains one method call at a time
                 await _initializationSemaphore.WaitAsync();
-                // LoadContent is async void and is not awaited, so the semaphore is released once
-                // the first await yields, before loading ends.
+                // LoadContent is awaited, so the semaphore is held until loading ends and a second
+                // call finds _hasFinishedLoading set.
                 if (!_hasFinishedLoading)
-                    LoadContent();
+                    await LoadContent();
             }
             finally
             {
@@ -63,7 +63,7 @@ namespace Obdeno
             }
         }
 
-        public async void LoadContent()
+        public async Task LoadContent()
         {
             // Progress moves 0, 0.33, 0.67, 1 across the three loading steps; RegionMgr.Load adds
             // no step of its own.

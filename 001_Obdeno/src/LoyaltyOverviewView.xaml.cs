@@ -89,7 +89,7 @@ namespace Obdeno
 
         void DrawCircle(SKCanvas canvas, string color, float width, SKRect rect)
         {
-            var skPaint = new SKPaint
+            using var skPaint = new SKPaint
             {
                 Style = SKPaintStyle.Stroke,
                 Color = Color.FromHex(color).ToSKColor(),
@@ -102,7 +102,7 @@ namespace Obdeno
 
         void DrawArc(SKCanvas canvas, string color, float width, SKRect rect, float angle)
         {
-            var skPaint = new SKPaint
+            using var skPaint = new SKPaint
             {
                 Style = SKPaintStyle.Stroke,
                 Color = Color.FromHex(color).ToSKColor(),
@@ -154,7 +154,7 @@ namespace Obdeno
             var rectangle = SKRect.Create(args.Info.Size);
             var cornersRadius = (float)VisualDesign.ScaleHeight(60);
 
-            var skPaint = new SKPaint
+            using var skPaint = new SKPaint
             {
                 IsAntialias = true,
                 Style = SKPaintStyle.Fill,

@@ -95,9 +95,11 @@ namespace Obdeno
         public async Task ShowLoyaltyPage(LoyaltyMainPageViewModel.LoyaltyTabType tab)
         {
             await PageFlowManager.TabbedPage.SelectTab(TabType.Loyalty, false);
+            // A guest who does not sign in stays on the current tab, whose stack is left as it is.
+            if (!PageFlowManager.TabbedPage.IsTabSelected(TabType.Loyalty))
+                return;
             await PopToRootAsync();
-            // The "as" cast gives null if the Loyalty tab's current page is some other page, and
-            // the next line would then throw.
+            // The Loyalty tab's stack is back at its root, the LoyaltyMainPage.
             var loyaltyMainPage = await PageFlowManager.TabbedPage.CurrentPage.GetCurrentPageAsync() as LoyaltyMainPage;
             loyaltyMainPage.ViewModel.ChangeTab(tab);
         }

@@ -83,10 +83,10 @@ namespace Obdeno
                 typeof(StateView));
 
         /// <summary>
-        /// Shared by every instance. An entry is removed only when that view's CheckGroup changes,
-        /// so a view stays listed until then.
+        /// Shared by every instance. An entry is removed when that view's CheckGroup changes or
+        /// the view has been collected; the weak reference does not keep a view alive.
         /// </summary>
-        private static readonly List<KeyValuePair<string, StateView>> GroupedViews = new List<KeyValuePair<string, StateView>>();
+        private static readonly List<KeyValuePair<string, WeakReference>> GroupedViews = new List<KeyValuePair<string, WeakReference>>();
 
         public event EventHandler Tapped;
 
@@ -221,8 +221,9 @@ namespace Obdeno
                 // Each peer set to false re-enters this handler with false, which skips this loop,
                 // so unchecking does not cascade. Group names match exactly and case-sensitively.
                 foreach (var x in GroupedViews
-                    .Where(x => x.Key == stateView.CheckGroup && x.Value != stateView)
-                    .Select(x => x.Value))
+                    .Where(x => x.Key == stateView.CheckGroup && x.Value.Target != stateView)
+                    .Select(x => x.Value.Target as StateView)
+                    .Where(x => x != null))
                 {
                     x.IsChecked = false;
                 }
@@ -234,14 +235,14 @@ namespace Obdeno
             var newString = (string)newValue;
             if (bindable is StateView stateView)
             {
-                // remove it from the group
-                GroupedViews.RemoveAll(x => x.Key == (string)oldValue && x.Value == stateView);
+                // remove it from the group, and the entries of collected views
+                GroupedViews.RemoveAll(x => x.Key == (string)oldValue && x.Value.Target == stateView || !x.Value.IsAlive);
                 // Null or whitespace names join no group, and the Any check prevents a duplicate
                 // entry for the same view and name.
                 if (!string.IsNullOrWhiteSpace(newString) &&
-                    !GroupedViews.Any(x => x.Key == newString && x.Value == stateView))
+                    !GroupedViews.Any(x => x.Key == newString && x.Value.Target == stateView))
                 {
-                    GroupedViews.Add(new KeyValuePair<string, StateView>(newString, stateView));
+                    GroupedViews.Add(new KeyValuePair<string, WeakReference>(newString, new WeakReference(stateView)));
                 }
             }
         }

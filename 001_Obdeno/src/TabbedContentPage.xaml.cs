@@ -150,8 +150,10 @@ namespace Obdeno
                 if (tab.RequiresAuthentication)
                 {
                     // Keeps the previously selected tab marked while sign-in runs. If the user
-                    // does not sign in, we return here and that earlier tab stays selected.
-                    SetTabSelected(_lastSelectedTab);
+                    // does not sign in, we return here and that earlier tab stays selected. With
+                    // no earlier tab there is nothing to keep marked.
+                    if (_lastSelectedTab != null)
+                        SetTabSelected(_lastSelectedTab);
                     var authenticatedUser = await PageFlowManager
                         .EnsureAuthenticatedUser(AuthenticationContext.Unspecified);
                     if (authenticatedUser == null)

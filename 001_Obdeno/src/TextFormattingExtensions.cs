@@ -48,7 +48,7 @@ namespace Obdeno
             return (InputType)bindable.GetValue(InputTypeProperty);
         }
 
-        public static void SetInputType(BindableObject bindable, bool inputType)
+        public static void SetInputType(BindableObject bindable, InputType inputType)
         {
             bindable.SetValue(InputTypeProperty, inputType);
         }

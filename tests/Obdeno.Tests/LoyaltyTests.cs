@@ -63,6 +63,17 @@ namespace Obdeno.Tests
         }
 
         [Fact]
+        public void AGuestWhoDoesNotSignInForALoyaltyLinkStaysOnTheirPage()
+        {
+            using var phone = new Phone();
+
+            var link = "https://outletshop.app.example/p?af_dp=" + Uri.EscapeDataString("outletshop-app://loyalty/offers");
+            var output = phone.Start("tap 2; tap 2; tap 2; tap 1; tap 3; resume " + link + "; tap 1");
+            Assert.Contains("# AuthenticationPage", Phone.ScreenAfter(output, "resume " + link));
+            Assert.Contains("# CategoryPage", Phone.LastScreen(output));
+        }
+
+        [Fact]
         public void ADeliveredMessageShowsUnreadNewestFirstAndOpensItsPage()
         {
             using var phone = new Phone();
