@@ -45,7 +45,7 @@ namespace Obdeno
                             && (string.IsNullOrEmpty(b.Language) || b.Language == language))
                 .OrderBy(b => b.Position);
 
-            // A new collection replaces every tile (FlowLayout handles only adds and removes).
+            // A new collection replaces every tile.
             _tiles.Source = new ObservableCollection<SectionTileViewModel>(banners.Select(b => new SectionTileViewModel(b)));
         }
 
