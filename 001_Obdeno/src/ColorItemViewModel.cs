@@ -20,7 +20,7 @@ namespace Obdeno
                 Value = c.Value,
                 IsSelected = currentSku?.Color != null && currentSku.Color.Value == c.Value,
                 IsEnabled = currentSku == null || 
-                            productDetails.Skus.Any(s => s.Color.Value == c.Value && s.Size.Value == currentSku.Size.Value && s.IsOrderable)
+                            productDetails.Skus.Any(s => s.Color?.Value == c.Value && s.Size?.Value == currentSku.Size?.Value && s.IsOrderable)
             }) ?? Enumerable.Empty<ColorItemViewModel>();
         }
 

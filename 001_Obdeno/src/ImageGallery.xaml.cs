@@ -88,10 +88,7 @@ namespace Obdeno
         /// </summary>
         void HandleItemSourceChanged()
         {
-            if (ItemSource is not null && ItemSource.Any())
-            {
-                ReloadIndicators();
-            }
+            ReloadIndicators();
         }
 
         void OnIndicatorClicked(object sender, EventArgs e)

@@ -149,7 +149,7 @@ namespace Obdeno
             _productCode = productCode;
             // Both filters read SelectedColor and SelectedSize when they run, not when they are
             // built. ReloadCurrentSku returns early unless both are set, so neither is null here.
-            _skuColorFilter = x => x.Color.Value == SelectedColor.Value;
+            _skuColorFilter = x => x.Color?.Value == SelectedColor.Value;
             // A SKU matches only if its size and its dimension both equal the selection. A SKU
             // with no dimension matches a selection whose Dimension is null.
             _skuSizeFilter = x => x.Size.Value == SelectedSize.Value && x.Dimension?.Value == SelectedSize?.Dimension;
@@ -187,8 +187,8 @@ namespace Obdeno
         public ICommand ReserveNowCommand => new Command(ReserveNow);
 
         /// <summary>
-        /// Busy, reserve and location-wait flags are restored only when the add succeeds; after a
-        /// failure the reserve button stays disabled until stores are next refreshed.
+        /// Busy, reserve and location-wait flags are restored whether the add succeeds or fails, so
+        /// after a failure the shopper can reserve again while a store has stock.
         /// </summary>
         private async void ReserveNow()
         {
@@ -222,6 +222,11 @@ namespace Obdeno
                     IsReserveNowEnabled = true;
                     IsWaitingForLocation = false;
                 }
+            }
+            else
+            {
+                IsReserveNowEnabled = AreStoresAvailable && ActionButtonEnabled;
+                IsWaitingForLocation = false;
             }
             IsBusy = false;
         }
@@ -733,9 +738,7 @@ namespace Obdeno
         {
             MessagingCenter.Unsubscribe<Application>(this, "LANGUAGE_CHANGED");
             MessagingCenter.Unsubscribe<Application>(this, "POSTAL_CODE_CHANGED");
-            // Unsubscribed with the plain Application signature, while it was subscribed with a
-            // PermissionStatusPref argument.
-            MessagingCenter.Unsubscribe<Application>(this, "LOCATION_PERMISSION_CHANGED");
+            MessagingCenter.Unsubscribe<Application, PermissionStatusPref>(this, "LOCATION_PERMISSION_CHANGED");
             MessagingCenter.Unsubscribe<UserManager>(this, "BEGIN_LOCAL_AUTH");
             MessagingCenter.Unsubscribe<UserManager>(this, "END_LOCAL_AUTH");
             MessagingCenter.Unsubscribe<WishlistManager, WishlistItem>(this, "WISHLIST_PRODUCT_ADDED");
@@ -764,6 +767,7 @@ namespace Obdeno
             {
                 _mustRefreshData = true;
             }
+            IsBusy = false;
         }
         #endregion
 
@@ -1305,9 +1309,16 @@ namespace Obdeno
 
         private async Task NotifyMe()
         {
-            // Throws when the current SKU's color has no variation group, because FirstOrDefault
-            // then returns null.
-            await PageFlowManager.DoNotifyMe(ProductDetails.VariationGroups.FirstOrDefault(vg => vg.Color == CurrentSku.Color.Code).Code);
+            try
+            {
+                // Throws when the current SKU's color has no variation group, because
+                // FirstOrDefault then returns null; the failure is reported to the shopper.
+                await PageFlowManager.DoNotifyMe(ProductDetails.VariationGroups.FirstOrDefault(vg => vg.Color == CurrentSku.Color.Code).Code);
+            }
+            catch (Exception exception)
+            {
+                App.HandleException(Localized["UnableToLoadPageContent"], exception);
+            }
         }
 
         /// <summary>

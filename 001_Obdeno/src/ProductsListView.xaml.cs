@@ -34,6 +34,7 @@ namespace Obdeno
         private bool _isFullyLoaded;
         private BatchObservableCollection<ProductListItemViewModel> _items;
         private bool _isDoingWishlist;
+        private Task _pageLoad = Task.CompletedTask;
 
         #endregion
 
@@ -158,7 +159,14 @@ namespace Obdeno
             ItemsProvider.ItemsReloaded += OnItemsReloaded;
             ItemsProvider.ItemsDisposed += OnItemsRemoved;
 
-            await LoadItems(0);
+            try
+            {
+                await LoadItems(0);
+            }
+            catch (Exception x)
+            {
+                App.HandleLocalizedException("UnableToLoadPageContent", x);
+            }
         }
 
         private void OnItemsLoadFinished()
@@ -210,6 +218,10 @@ namespace Obdeno
                 // scroll change caused by clearing cannot ask for a later page. If LoadItems
                 // throws, the flag stays false.
                 _isLoadOnScrollEnabled = false;
+                // A page load still running lands before the list is cleared, and its loading
+                // state is ended so page 0 is not dropped as a load already in progress.
+                await Task.WhenAny(_pageLoad);
+                OnItemsLoadFinished();
                 _isFullyLoaded = false;
                 Items.Clear();
                 await LoadItems(0);
@@ -243,8 +255,15 @@ namespace Obdeno
             // truncates to 0, so the result is page 1, never 0.
             int pageNumber = ((Items.Count - 1) / PageSize) + 1;
 
-            if (scrollMax <= 0)
-                await LoadItems(pageNumber); // Start 1 window size ahead
+            try
+            {
+                if (scrollMax <= 0)
+                    await LoadItems(pageNumber); // Start 1 window size ahead
+            }
+            catch (Exception x)
+            {
+                Logging.LogError("Exception scrolling items container", x);
+            }
         }
 
         private async Task LoadItems(int pageNumber)
@@ -260,7 +279,17 @@ namespace Obdeno
             // stays true until the grid has laid out the new items.
             grid.ItemsLoaded += OnGridItemsLoaded;
 
-            await ItemsProvider.Load(PageSize, pageNumber);
+            try
+            {
+                _pageLoad = ItemsProvider.Load(PageSize, pageNumber);
+                await _pageLoad;
+            }
+            catch (Exception)
+            {
+                // A failed load ends the loading state, so later pages can still be requested.
+                OnItemsLoadFinished();
+                throw;
+            }
         }
 
         private async void AddToWishlist(ProductListItemViewModel viewModel)

@@ -2,7 +2,9 @@ using System.Linq;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using Obdeno.Api.Util;
 using Xunit;
 
 namespace Obdeno.Tests
@@ -11,6 +13,7 @@ namespace Obdeno.Tests
     /// The product page: colour and size, add to bag, reserve in store, notify me, size chart,
     /// video, gallery, outfit, related products and share.
     /// </summary>
+    [Collection(InProcessApp.Collection)]
     public class ProductTests
     {
         /// <summary>
@@ -35,6 +38,17 @@ namespace Obdeno.Tests
             Assert.Contains("Button \"Black\"\n  Label \"✓\"\n  [3] Button \"White\"\n  [4] Button \"Blush\"", steps[3]);
             Assert.Contains("Image W-TEE-PNK-1", steps[4]);
             Assert.Contains("Label \"COLOR\"\n      Label \"Blush\"", steps[4]);
+        }
+
+        [Fact]
+        public void AOneSizeProductWithoutAColourOrImagesGivesItsSkuAndColours()
+        {
+            var product = JsonConvert.DeserializeObject<OcapiProductDto>(@"{ ""id"": ""A-BAG"", ""variants"": [ { ""product_id"": ""A-BAG-OS"", ""variation_values"": { ""size"": ""OS"" } } ],
+                ""variation_attributes"": [ { ""id"": ""color"", ""values"": [ { ""value"": ""BLK"", ""name"": ""Black"" } ] }, { ""id"": ""size"", ""values"": [ { ""value"": ""OS"", ""name"": ""OS"" } ] } ] }");
+            var details = OcapiUtils.GetProductDetailsFromDto(product);
+            Assert.Null(details.Skus.Single().Color);
+            Assert.Equal("Black", details.Colors.Single().Value);
+            Assert.False(ColorItemViewModel.GetAvailableColors(details, details.Skus.Single()).Single().IsEnabled);
         }
 
         [Fact]

@@ -706,7 +706,7 @@ namespace Obdeno.Api.Util
             return new Sku
             {
                 Code = variant.ProductId,
-                Color = GetColorFromDto(colorValue, imageGroups),
+                Color = colorValue == null ? null : GetColorFromDto(colorValue, imageGroups),
                 Size = new ProductSizeDefinition { Value = variant.VariationValues?.Size, Sort = GetSizeSort(variant.VariationValues?.Size, variationAttributes) },
                 Dimension = variant.VariationValues?.Drop != null 
                                     ? new ProductDimensionDefinition 
@@ -752,7 +752,7 @@ namespace Obdeno.Api.Util
         {
             // Returns the images of the first group that lists this variant's color, or null when
             // no group matches.
-            return imageGroups.Where(ig => ig.VariationAttributes != null && ig.VariationAttributes.Any(va => va.Values != null && va.Values.Any(val => val.Value == variant.VariationValues?.Color)))?.FirstOrDefault()?.Images;
+            return imageGroups?.Where(ig => ig.VariationAttributes != null && ig.VariationAttributes.Any(va => va.Values != null && va.Values.Any(val => val.Value == variant.VariationValues?.Color)))?.FirstOrDefault()?.Images;
         }
 
         private static ProductColorDefinition GetColorFromDto(VariationAttributeValueDto v, IEnumerable<ImageGroupDto> imageGroups)
@@ -807,7 +807,7 @@ namespace Obdeno.Api.Util
         /// </summary>
         private static IEnumerable<string> FindImagesForColor(VariationAttributeValueDto color, IEnumerable<ImageGroupDto> imageGroups, Func<ImageGroupDto, bool> pred)
         {
-            return imageGroups.Where(ig => ig.VariationAttributes != null && ig.VariationAttributes.Any(va => va.Values != null && va.Values.Any(val => val.Value == color.Value)))
+            return imageGroups?.Where(ig => ig.VariationAttributes != null && ig.VariationAttributes.Any(va => va.Values != null && va.Values.Any(val => val.Value == color.Value)))
                 .FirstOrDefault(pred)?.Images?.Select(i => i.Link) ?? Enumerable.Empty<string>();
         }
 
