@@ -72,16 +72,16 @@ namespace Obdeno
                 });
                 var oauthUrl = StaticConfigurationManager.GetStaticValue("data_api_token_url") ?? "https://account.demandware.com/dwsso/oauth2/access_token";
                 var basicAuth = StaticConfigurationManager.GetStaticValue("ocapi_data_api_token");
-                var client = new HttpClient
+                using var client = new HttpClient
                 {
                     DefaultRequestHeaders =
                     {
                         Authorization = new AuthenticationHeaderValue("Basic", basicAuth)
                     }
                 };
-                // The response status is not checked, so a failed call leaves whatever the body
-                // deserializes to.
-                var response = await client.PostAsync(oauthUrl, content);
+                // A failed call throws here instead of leaving whatever its body deserializes to.
+                using var response = await client.PostAsync(oauthUrl, content);
+                response.EnsureSuccessStatusCode();
                 var oauthResponse = JsonConvert.DeserializeObject<OAuthTokenDto>(await response.Content
                     .ReadAsStringAsync());
                 // A null token here means the next call tries the fetch again.

@@ -1,6 +1,7 @@
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Net.Http;
 using System.Threading.Tasks;
@@ -11,9 +12,8 @@ namespace Obdeno
     {
         public async Task<IEnumerable<Transaction>> GetTransactionHistory(DateTime startDate, DateTime endDate)
         {
-            // Dates use the current culture's short date format, so the query text changes with
-            // device locale.
-            var resource = "loyalty/transactionHistory?startDate=" + startDate.ToString("d") + "&endDate=" + endDate.ToString("d") + "&currencyCode=USD";
+            // Dates use the invariant short date format (MM/dd/yyyy) whatever the app's culture.
+            var resource = "loyalty/transactionHistory?startDate=" + startDate.ToString("d", CultureInfo.InvariantCulture) + "&endDate=" + endDate.ToString("d", CultureInfo.InvariantCulture) + "&currencyCode=USD";
 
             var dtoList = await ExecuteApiRequest<IEnumerable<OcapiTransactionDto>>(resource);
 
@@ -85,7 +85,7 @@ namespace Obdeno
             // window spans ten years back.
             var end = DateTime.Today.AddDays(1); // pull down today's orders
             var start = end.AddYears(-10);
-            var resource = $"order/history?startDate={start.ToString("d")}&endDate={end.ToString("d")}&first=100&offset={offset}&expand=all";
+            var resource = $"order/history?startDate={start.ToString("d", CultureInfo.InvariantCulture)}&endDate={end.ToString("d", CultureInfo.InvariantCulture)}&first=100&offset={offset}&expand=all";
             return await ExecuteApiRequest<ApiOrdersDto>(resource);
         }
 

@@ -14,7 +14,7 @@ namespace Obdeno
             {
                 // Wall-clock timing for the log only; it does not affect results.
                 var watch = DateTime.Now;
-                var resource = $"v2/coupons?email={email}&brand={brand}";
+                var resource = $"v2/coupons?email={Uri.EscapeDataString(email)}&brand={brand}";
                 var dtoList = await ExecuteMobileExRequest<IEnumerable<OfferDto>>(resource);
                 var elapsed = DateTime.Now - watch;
                 Logging.Log($"GetCoupons time: {elapsed}");
@@ -33,7 +33,7 @@ namespace Obdeno
                         Online = !string.IsNullOrEmpty(o.EcomCode),
                         IsExpired = o.StartDate > DateTime.Today || o.EndDate < DateTime.Today,
                         Description = "15% Off Online Orders"
-                    });
+                    }).ToList();
                 }
 
                 return Enumerable.Empty<LoyaltyOffer>();
@@ -52,7 +52,7 @@ namespace Obdeno
         {
             try
             {
-                var resource = $"v2/signup_ecom_coupons?email={email}&brand={brand}";
+                var resource = $"v2/signup_ecom_coupons?email={Uri.EscapeDataString(email)}&brand={brand}";
                 var dtoList = await ExecuteMobileExRequest<IEnumerable<OfferDto>>(resource);
                 // Only the first signup coupon's ecom code is checked; a null list throws and is
                 // caught, returning false.
@@ -60,7 +60,7 @@ namespace Obdeno
 
                 if (code == null) return false;
 
-                resource = $"v2/coupons?email={email}&brand={brand}";
+                resource = $"v2/coupons?email={Uri.EscapeDataString(email)}&brand={brand}";
                 dtoList = await ExecuteMobileExRequest<IEnumerable<OfferDto>>(resource);
 
                 // True only when that signup code is already among the member's coupons.
@@ -75,19 +75,19 @@ namespace Obdeno
 
         public async Task InjectEcomROCoupons(string email, string brand)
         {
-            var resource = $"v2/InjectEcomCoupon?email={email}&brand={brand}";
+            var resource = $"v2/InjectEcomCoupon?email={Uri.EscapeDataString(email)}&brand={brand}";
             await InjectCoupon(resource);
         }
 
         public async Task InjectEcomSignupCoupons(string email, string brand)
         {
-            var resource = $"v2/InjectEcomSignupCoupon?email={email}&brand={brand}";
+            var resource = $"v2/InjectEcomSignupCoupon?email={Uri.EscapeDataString(email)}&brand={brand}";
             await InjectCoupon(resource);
         }
 
         public async Task InjectStoreCoupons(string email, string brand, string region)
         {
-            var resource = $"v2/InjectStoreCoupon?email={email}&brand={brand}&region={region}";
+            var resource = $"v2/InjectStoreCoupon?email={Uri.EscapeDataString(email)}&brand={brand}&region={region}";
             await InjectCoupon(resource);
         }
 

@@ -122,6 +122,7 @@ namespace Obdeno
                     if (notifyMeList?.NotifyMe == null)
                     {
                         await AddNewNotifyMeRequest(email, code, resource, headers);
+                        return;
                     }
                     else
                     {
@@ -147,6 +148,10 @@ namespace Obdeno
                 if (ex.Code == 404)
                 {
                     await AddNewNotifyMeRequest(email, code, resource, headers);
+                }
+                else
+                {
+                    throw;
                 }
             }
         }

@@ -121,8 +121,8 @@ namespace Obdeno
         }
 
         /// <summary>
-        /// Only the first call reloads. LoggedIn is attached on every call, and OnPopped detaches
-        /// it.
+        /// Only the first call reloads. LoggedIn is attached once however often this runs, and
+        /// OnPopped detaches it.
         /// </summary>
         protected override async Task Initialize()
         {
@@ -132,6 +132,7 @@ namespace Obdeno
                 await ReloadList();
             }
 
+            UserMgr.LoggedIn -= OnLoggedIn;
             UserMgr.LoggedIn += OnLoggedIn;
 
             await base.Initialize();
@@ -213,7 +214,7 @@ namespace Obdeno
                     if (item == null)
                     {
                         Logging.LogError(Localized["ContentIsNoLongerAvailable"], null);
-                        return;
+                        item = Products.FirstOrDefault(p => p.Code == wishlistItem.Code) ?? new ProductListItemViewModel { Code = wishlistItem.Code };
                     }
 
                     _items.RemoveAll(i => i.Code == wishlistItem.Code);
@@ -330,6 +331,10 @@ namespace Obdeno
                         }
 
                         await WishlistMgr.AddProductToWishlist(args.NewSku.Code, args.NewSku, false);
+                    }
+                    catch (Exception ex)
+                    {
+                        App.HandleException(Localized["UnableToUpdateWishlist"], ex);
                     }
                     finally
                     {

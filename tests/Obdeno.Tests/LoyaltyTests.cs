@@ -74,6 +74,16 @@ namespace Obdeno.Tests
         }
 
         [Fact]
+        public void AMemberWhoseEmailHoldsAnAmpersandGetsTheSignUpCouponInOffers()
+        {
+            using var phone = new Phone();
+
+            // Outlet List tab → gate → Sign up → form, then Offers.
+            var output = phone.Start("tap 2; tap 2; tap 2; tap 1; tap 10; tap 3; type 2 Ann; type 3 Lee; type 4 ann&bo@example.com; type 5 Secret1; tap 6; tap 8; tap 2");
+            Assert.Contains("Image welcome15_en.png", Phone.LastScreen(output));
+        }
+
+        [Fact]
         public void ADeliveredMessageShowsUnreadNewestFirstAndOpensItsPage()
         {
             using var phone = new Phone();

@@ -109,6 +109,12 @@ namespace Obdeno.Tests
             var request = new HttpRequestMessage(HttpMethod.Get, phone.ServerUrl + "/s/-/dw/data/v19_5/custom_objects/NotifyMeRequests/ann@example.com");
             request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", (string)JObject.Parse(token)["access_token"]);
             Assert.Contains("W-MAXI-GRN", http.Send(request).Content.ReadAsStringAsync().Result);
+
+            // With a stored record that holds no requests the page confirms too.
+            var put = new HttpRequestMessage(HttpMethod.Put, request.RequestUri.ToString().Replace("ann@", "bo@")) { Content = new StringContent("{\"c_notifyMeList\":\"{}\"}", Encoding.UTF8, "application/json") };
+            put.Headers.Authorization = request.Headers.Authorization;
+            http.Send(put);
+            Assert.Contains("# NotifyMeConfirmationPage", Phone.LastScreen(phone.Start("tap 3; tap 4; tap 7; tap 9; type 2 bo@example.com")));
         }
 
         [Fact]
