@@ -16,8 +16,17 @@ namespace Obdeno
         /// </summary>
         protected override async Task HandleErrorResponse(HttpContent httpContent)
         {
-            var errorResult =
-                JsonConvert.DeserializeObject<OcapiErrorResponseDto>(await httpContent.ReadAsStringAsync());
+            OcapiErrorResponseDto errorResult = null;
+            try
+            {
+                errorResult =
+                    JsonConvert.DeserializeObject<OcapiErrorResponseDto>(await httpContent.ReadAsStringAsync());
+            }
+            catch (JsonException)
+            {
+                // A body that is not JSON (a gateway's text or HTML page) is left to the status
+                // check in the base handler.
+            }
             if (errorResult?.Fault != null)
             {
                 if (errorResult.Fault.Type.Equals("InvalidAccessTokenException"))
