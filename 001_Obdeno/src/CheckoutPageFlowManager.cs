@@ -100,7 +100,7 @@ namespace Obdeno
                     shipment.ShippingMethod.CollectPoint = collectPoint;
                     shipment.ShippingAddress = collectPoint?.Address;
                 }
-                else
+                else if (!shipment.ShippingMethod.IsLocalPickup)
                 {
                     shipment.ShippingMethod.CollectPoint = null;
                 }

@@ -301,6 +301,11 @@ namespace Obdeno
                 IEnumerable<AddressItemViewModel> addresses = _collectPoints.Select(a => new AddressItemViewModel(a.Address));
                 SelectAddressViewModel.Addresses = new ObservableCollection<AddressItemViewModel>(addresses);
             }
+            catch (Exception e)
+            {
+                _collectPoints = Enumerable.Empty<CollectPoint>();
+                HandleException(Localized["UnableToLoadPageContent"], e);
+            }
             finally
             {
                 // Whatever the outcome, the list is shown and Continue stays off until an address

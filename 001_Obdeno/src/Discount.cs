@@ -13,8 +13,8 @@ namespace Obdeno
         public string Description { get; set; }
 
         /// <summary>
-        /// The cast throws when obj is another type and null obj throws too; Equals uses only Name
-        /// while the hash also mixes Amount and IsApplied.
+        /// The cast throws when obj is another type and null obj throws too; Equals and the hash use
+        /// only Name.
         /// </summary>
         public override bool Equals(object obj) => Name == ((Discount)obj).Name;
 
@@ -22,8 +22,6 @@ namespace Obdeno
         {
             var hashCode = 1122079857;
             hashCode = hashCode * -1521134295 + EqualityComparer<string>.Default.GetHashCode(Name);
-            hashCode = hashCode * -1521134295 + Amount.GetHashCode();
-            hashCode = hashCode * -1521134295 + IsApplied.GetHashCode();
             return hashCode;
         }
     }

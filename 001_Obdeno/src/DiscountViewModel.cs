@@ -39,7 +39,12 @@ namespace Obdeno
                 }
                 else
                 {
-                    await DiscountManager.ApplyDiscount(Discount);
+                    // A coupon comes back null when it was not applied (expired or already in the
+                    // bag); rewards come back null once applied.
+                    if (await DiscountManager.ApplyDiscount(Discount) == null && Discount is DiscountCoupon)
+                    {
+                        return;
+                    }
                 }
 
                 Discount.IsApplied = !Discount.IsApplied;

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Threading.Tasks;
 
@@ -26,7 +27,7 @@ namespace Obdeno
         {
             // The coordinate search has no privateDist, so only the 50 radius applies; longitude
             // goes before latitude.
-            var resource = string.Format("nearest?page=0&size=10&lng={0}&lat={1}&dist=50", longitude, latitude);
+            var resource = string.Format(CultureInfo.InvariantCulture, "nearest?page=0&size=10&lng={0}&lat={1}&dist=50", longitude, latitude);
 
             return await ExecuteRequest(resource);
         }

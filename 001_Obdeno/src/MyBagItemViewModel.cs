@@ -343,7 +343,7 @@ namespace Obdeno
                     // SkuCode is changed before ToBagItem so the edit carries the new code while
                     // the old one names the line to replace.
                     SkuCode = newGWP.Code;
-                    await BagMgr.EditBagItem(ToBagItem(), oldSku);
+                    await EditItem(oldSku);
                 }
                 finally
                 {

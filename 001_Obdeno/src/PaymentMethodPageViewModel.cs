@@ -184,6 +184,7 @@ namespace Obdeno
                 {
                     PaymentMethods.Remove(paymentMethod);
                     HasPaymentMethods = PaymentMethods.Any();
+                    CheckContinueEnabled();
                     // If the removed row was selected, the last remaining row becomes the
                     // selection.
                     if (paymentMethod.IsSelected && HasPaymentMethods)

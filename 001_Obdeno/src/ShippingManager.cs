@@ -107,7 +107,7 @@ namespace Obdeno
         private static bool IsValidShippingMethod(ShippingMethod shippingMethod, Bag bag, bool isPOBox)
         {
             // If the shipping address is a PO BOX, Overnight and 2Day Express methods shouldn't be available
-            if ((shippingMethod.Id == "UPEN" || shippingMethod.Id == "UPES") && isPOBox)
+            if (shippingMethod.IsExpedited && isPOBox)
             {
                 return false;
             }

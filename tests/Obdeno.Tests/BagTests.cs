@@ -229,6 +229,10 @@ namespace Obdeno.Tests
 
             bag = await api.RemoveFromShoppingBag(bag.Items.Single(i => i.SkuCode == "W-TEE-BLK-M"), bag.BagId);
             Assert.Equal((23.38m, 3.49m, 42.82m), (bag.SubTotal, bag.Tax, bag.Total));
+
+            // PayPal is sent for the amount passed in, not the amount the payment held before.
+            bag = await api.AddPayment(new Payment { PaymentMethodId = "PayPal", Amount = 5m }, bag.BagId, bag.Total);
+            Assert.Equal(42.82m, bag.Payments.Single(p => p.PaymentMethodId == "PayPal").Amount);
         }
     }
 }

@@ -1,3 +1,4 @@
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using Newtonsoft.Json.Linq;
@@ -75,6 +76,11 @@ namespace Obdeno.Tests
             Assert.Equal("pudo", (string)shipment["shipping_method"]["id"]);
             Assert.Equal(("UPS Access Point - Midtown Deli", "150 W 34th St", "10001", "Jane"),
                 ((string)shipment["shipping_address"]["address1"], (string)shipment["shipping_address"]["address2"], (string)shipment["shipping_address"]["postal_code"], (string)shipment["shipping_address"]["first_name"]));
+
+            // With the collect point service out of reach, a postcode search shows an error and the app stays open.
+            var config = Path.Combine(phone.DataFolder, "ObdenoDroid", "remote-config.json");
+            File.WriteAllText(config, File.ReadAllText(config).Replace(phone.ServerUrl + "/hubbox/", "http://127.0.0.1:9/hubbox/"));
+            Assert.Contains("Label \"Unable to load the page content.\"", phone.Start("tap 7; tap 12; tap 2; tap 5; tap 6; type 2 10001; tap 3"));
         }
 
         [Fact]

@@ -38,7 +38,7 @@ namespace Obdeno.Api.Util
             {
                 return new Dictionary<string, object>
                 {
-                    ["amount"] = payment.Amount,
+                    ["amount"] = amount,
                     ["payment_method_id"] = payment.PaymentMethodId
                 };
             }
