@@ -73,8 +73,8 @@ namespace Obdeno
 
             try
             {
-                // IsValidEmail is set only in OnAppeared, so text typed afterwards is not
-                // re-validated here.
+                // IsValidEmail is set in OnAppeared and again by the page on every edit of the
+                // email.
                 if (IsValidEmail)
                 {
                     // False from the server means the email was not accepted, and shows the same
