@@ -16,17 +16,8 @@ namespace Obdeno
         /// </summary>
         protected override async Task HandleErrorResponse(HttpContent httpContent)
         {
-            OcapiErrorResponseDto errorResult = null;
-            try
-            {
-                errorResult =
-                    JsonConvert.DeserializeObject<OcapiErrorResponseDto>(await httpContent.ReadAsStringAsync());
-            }
-            catch (JsonException)
-            {
-                // A body that is not JSON (a gateway's text or HTML page) is left to the status
-                // check in the base handler.
-            }
+            var errorResult =
+                DeserializeErrorResponse<OcapiErrorResponseDto>(await httpContent.ReadAsStringAsync());
             if (errorResult?.Fault != null)
             {
                 if (errorResult.Fault.Type.Equals("InvalidAccessTokenException"))

@@ -3,7 +3,6 @@ namespace Obdeno
     using System;
     using System.Net.Http;
     using System.Threading.Tasks;
-    using Newtonsoft.Json;
 
     public class ObdenoResponseHandler : OcapiResponseHandler
     {
@@ -21,17 +20,7 @@ namespace Obdeno
                 throw new AuthException(content);
             }
 
-            ObdenoErrorResponseDto errorResponse = null;
-            try
-            {
-                errorResponse = JsonConvert.DeserializeObject<ObdenoErrorResponseDto>(content);
-            }
-            catch (JsonException)
-            {
-                // A body that is not JSON (a gateway's text or HTML page) is left to the status
-                // check in the base handler.
-            }
-
+            var errorResponse = DeserializeErrorResponse<ObdenoErrorResponseDto>(content);
             if (errorResponse?.Name == "AuthenticationError")
             {
                 throw new AuthException(errorResponse?.Message);

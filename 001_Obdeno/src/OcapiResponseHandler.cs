@@ -6,7 +6,6 @@ namespace Obdeno
     using System.Net.Http;
     using System.Net.Http.Headers;
     using System.Threading.Tasks;
-    using Newtonsoft.Json;
 
     /// <summary>
     /// Maps server fault types to app exceptions, caches the JWT from successful responses, and
@@ -21,16 +20,7 @@ namespace Obdeno
         protected override async Task HandleErrorResponse(HttpContent httpContent)
         {
             var content = await httpContent.ReadAsStringAsync();
-            OcapiErrorResponseDto errorResponse = null;
-            try
-            {
-                errorResponse = JsonConvert.DeserializeObject<OcapiErrorResponseDto>(content);
-            }
-            catch (JsonException)
-            {
-                // A body that is not JSON (a gateway's text or HTML page) is left to the status
-                // check in the base handler.
-            }
+            var errorResponse = DeserializeErrorResponse<OcapiErrorResponseDto>(content);
             // A body without a fault object throws nothing here. The base handler then fails the
             // request through EnsureSuccessStatusCode.
             if (errorResponse?.Fault != null)

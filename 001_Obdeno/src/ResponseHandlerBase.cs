@@ -5,11 +5,28 @@ namespace Obdeno
     using System.Net.Http;
     using System.Net.Http.Headers;
     using System.Threading.Tasks;
+    using Newtonsoft.Json;
 
     public abstract class ResponseHandlerBase
     {
         protected abstract Task HandleErrorResponse(HttpContent httpContent);
         protected abstract void HandleSuccessResponse(HttpResponseHeaders responseHeaders);
+
+        /// <summary>
+        /// Reads an error body; one that is not JSON (a gateway's text or HTML page) gives null and
+        /// is left to the status check in HandleResponse.
+        /// </summary>
+        protected static T DeserializeErrorResponse<T>(string content) where T : class
+        {
+            try
+            {
+                return JsonConvert.DeserializeObject<T>(content);
+            }
+            catch (JsonException)
+            {
+                return null;
+            }
+        }
 
         /// <summary>
         /// Error bodies are read only for 400, 401 and 404, so that typed exceptions win over the
