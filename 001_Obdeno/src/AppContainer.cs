@@ -61,7 +61,7 @@ namespace Obdeno
             builder.RegisterType<ShareService>().As<IShareService>().SingleInstance();
             builder.RegisterType<ImageCache>().As<ImageCache>().SingleInstance();
             // App.OnStop shuts this singleton down. Later resolves return that same instance.
-            builder.RegisterType<AkavancheLocalCache>().As<ILocalCache>().SingleInstance();
+            builder.RegisterType<AkavacheLocalCache>().As<ILocalCache>().SingleInstance();
             builder.RegisterType<AkavacheSecureCache>().As<ISecureCache>().SingleInstance();
             builder.RegisterType<AkavacheUserCache>().As<IUserCache>().SingleInstance();
             builder.RegisterType<ConfigDefaultsProvider>().As<IConfigDefaultsProvider>().SingleInstance();

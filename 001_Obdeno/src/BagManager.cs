@@ -319,8 +319,8 @@ namespace Obdeno
                 var matchingLocalItem = MyBag.Items.FirstOrDefault(x => x.Id != bagItem.Id && BagItemsAreSame(x, bagItem));
                 if (matchingLocalItem == null)
                 {
-                    var edittedBag = await OcapiApi.EditItem(bagItem, MyBag.BagId);
-                    return await UpdateStores(edittedBag);
+                    var editedBag = await OcapiApi.EditItem(bagItem, MyBag.BagId);
+                    return await UpdateStores(editedBag);
                 }
                 else
                 {

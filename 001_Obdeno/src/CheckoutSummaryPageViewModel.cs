@@ -29,7 +29,7 @@ namespace Obdeno
         bool _isCheckoutEnabled;
         decimal _giftCardAmount;
         bool _hasGiftCards;
-        bool _hasRetailDeliiveryFee;
+        bool _hasRetailDeliveryFee;
         ObservableCollection<SummaryBagItemViewModel> _items;
         ObservableCollection<DiscountItemViewModel> _discounts;
 
@@ -79,10 +79,10 @@ namespace Obdeno
                 // which can be used without an address here.
                 IsCheckoutEnabled = _paymentMethod != null && (BagMgr.ShippingAddress != null || _paymentMethod.IsNative);
 
-                Shipment shippment = BagMgr.DefaultShipment;
+                Shipment shipment = BagMgr.DefaultShipment;
                 // The fee applies only to a delivered shipment, not a store pickup, whose address
                 // state is "CO"; a missing shipment or method means no fee.
-                HasRetailDeliveryFee = shippment?.ShippingMethod != null && !shippment.ShippingMethod.IsStorePickup && (shippment?.ShippingAddress?.StateProvince == "CO");
+                HasRetailDeliveryFee = shipment?.ShippingMethod != null && !shipment.ShippingMethod.IsStorePickup && (shipment?.ShippingAddress?.StateProvince == "CO");
                 if (HasRetailDeliveryFee)
                 {
                     // The fee is taken out of Tax so it can be shown on its own line; a Tax of
@@ -129,8 +129,8 @@ namespace Obdeno
 
         public bool HasRetailDeliveryFee
         {
-            get => _hasRetailDeliiveryFee;
-            private set => SetProperty(ref _hasRetailDeliiveryFee, value);
+            get => _hasRetailDeliveryFee;
+            private set => SetProperty(ref _hasRetailDeliveryFee, value);
         }
 
         /// <summary>

@@ -197,7 +197,7 @@ namespace Obdeno
         /// async void because MessagingCenter takes a void callback; an exception thrown here is
         /// not caught by any caller.
         /// </summary>
-        async void OnLocationChanged(Application appication)
+        async void OnLocationChanged(Application application)
         {
             await UpdateCollectionPoints();
         }

@@ -43,7 +43,7 @@ namespace Obdeno
         #region Handlers
 
         string PATTERN_SHOP => $"^{ActionPrefix}\\/\\/shop$";
-        string PATTERN_CATEGORY_LOCLAIZED => $"^{ActionPrefix}\\/\\/shop\\/category\\/US\\/{PLACEHOLDER_PATTERN}\\/CA\\/{PLACEHOLDER_PATTERN}$";
+        string PATTERN_CATEGORY_LOCALIZED => $"^{ActionPrefix}\\/\\/shop\\/category\\/US\\/{PLACEHOLDER_PATTERN}\\/CA\\/{PLACEHOLDER_PATTERN}$";
         string PATTERN_CATEGORY => $"^{ActionPrefix}\\/\\/shop\\/category\\/{PLACEHOLDER_PATTERN}$";
         string PATTERN_CATEGORY_LIST_LOCALIZED => $"^{ActionPrefix}\\/\\/shop\\/categorylist\\/US\\/{PLACEHOLDER_PATTERN}\\/CA\\/{PLACEHOLDER_PATTERN}$";
         string PATTERN_CATEGORY_LIST => $"^{ActionPrefix}\\/\\/shop\\/categorylist\\/{PLACEHOLDER_PATTERN}$";
@@ -83,7 +83,7 @@ namespace Obdeno
             _handlers = new List<Func<string, Task<bool>>>
             {
                 action => HandleAction(action, PATTERN_SHOP, ShowShop),
-                action => HandleAction(action, PATTERN_CATEGORY_LOCLAIZED, ShowCategoryLocalized),
+                action => HandleAction(action, PATTERN_CATEGORY_LOCALIZED, ShowCategoryLocalized),
                 action => HandleAction(action, PATTERN_CATEGORY, ShowCategory),
                 action => HandleAction(action, PATTERN_CATEGORY_LIST_LOCALIZED, ShowCategoryListLocalized),
                 action => HandleAction(action, PATTERN_CATEGORY_LIST, ShowCategoryList),

@@ -25,7 +25,7 @@ namespace Obdeno
 
         public static bool IsUsingBopis => IsOn("bopis");
 
-        public static bool PerformAutommaticRedirect => IsOn("automatic_redirect");
+        public static bool PerformAutomaticRedirect => IsOn("automatic_redirect");
 
         internal static void Initialize()
         {

@@ -16,7 +16,7 @@ namespace Obdeno {
     }
 
     public bool IsValid { get; set; }
-    public Size Contraint { get; set; }
+    public Size Constraint { get; set; }
     public Size Request { get; set; }
     public List<Rectangle> ChildBounds { get; set; }
   }
@@ -96,7 +96,7 @@ namespace Obdeno {
       }
 
       _layoutInformation.Request = new Size(actualWidth, actualHeight);
-      _layoutInformation.Contraint = new Size(widthConstraint, heightConstraint);
+      _layoutInformation.Constraint = new Size(widthConstraint, heightConstraint);
       _layoutInformation.IsValid = true;
     }
 
@@ -133,7 +133,7 @@ namespace Obdeno {
     protected override void LayoutChildren(double x, double y, double width, double height) {
       // Reuses the bounds from OnMeasure when nothing has invalidated them since and they were
       // computed for this width and height.
-      if (!_layoutInformation.IsValid || _layoutInformation.Contraint != new Size(width, height)) {
+      if (!_layoutInformation.IsValid || _layoutInformation.Constraint != new Size(width, height)) {
         CalculateLayout(x, y, width, height);
       }
 

@@ -15,7 +15,7 @@ namespace Obdeno
         Task<PermissionStatusPref> RequestCameraPermission();
         Task<PermissionStatusPref> GetLocationMonitoringStatus();
         Task<PermissionStatusPref> GetCameraPermissionStatus();
-        PermissionStatusPref GetNotiificationsStatus();
+        PermissionStatusPref GetNotificationsStatus();
         /// <summary>
         /// Unlike the other requests, this call is not awaited.
         /// </summary>

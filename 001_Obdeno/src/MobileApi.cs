@@ -100,7 +100,7 @@ namespace Obdeno
                 ShippingTotal = dto.Summary?.ShippingTotal ?? decimal.Zero,
                 NetTotal = dto.Summary?.TotalAmount ?? decimal.Zero,
                 OrderDate = DateTime.TryParse(dto.OrderDate, out var orderDate) ? orderDate : default(DateTime),
-                OrderItems = dto.OrderItems?.Select(oi => GetOrderProductFronDto(oi))?.ToList() ?? Enumerable.Empty<OrderProduct>(),
+                OrderItems = dto.OrderItems?.Select(oi => GetOrderProductFromDto(oi))?.ToList() ?? Enumerable.Empty<OrderProduct>(),
                 ShippingAddress = new Address
                 {
                     FirstName = dto.ShippingInfo?.FirstName,
@@ -135,7 +135,7 @@ namespace Obdeno
             }
         }
 
-        private OrderProduct GetOrderProductFronDto(ApiOrderItemDto orderItemDto)
+        private OrderProduct GetOrderProductFromDto(ApiOrderItemDto orderItemDto)
         {
             return new OrderProduct
             {

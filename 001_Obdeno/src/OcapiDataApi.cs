@@ -57,15 +57,15 @@ namespace Obdeno
                 var resource = "products/" + orderProduct.SkuCode + "?site_id=" + SiteId +
                                "&expand=images" + "&locale=" + Locale;
                 var headers = await GetHeaders();
-                var orrderProductDetails =
+                var orderProductDetails =
                     await HttpHelper.ExecuteRequest<OrrderProductDetailsDto>(DataUrl, resource, null, null,
                         headers, _responseHandler);
                 // Keeps only the last path segment of the image URL, for example
                 // "…/images/abc.jpg" becomes "abc.jpg".
                 orderProduct.Image =
-                    orrderProductDetails.Image?.AbsUrl?.Split('/')?.LastOrDefault() ?? string.Empty;
-                orderProduct.Color = orrderProductDetails.ObdenoColorGroup ?? string.Empty;
-                orderProduct.Size = orrderProductDetails.ObdenoSize ?? string.Empty;
+                    orderProductDetails.Image?.AbsUrl?.Split('/')?.LastOrDefault() ?? string.Empty;
+                orderProduct.Color = orderProductDetails.ObdenoColorGroup ?? string.Empty;
+                orderProduct.Size = orderProductDetails.ObdenoSize ?? string.Empty;
             }
             catch (Exception ex)
             {

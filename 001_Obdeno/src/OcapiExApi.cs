@@ -131,7 +131,7 @@ namespace Obdeno
         /// </summary>
         private string AppendSlashForRedirect(string resource, string query)
         {
-            if (!FeatureFlagManager.PerformAutommaticRedirect)
+            if (!FeatureFlagManager.PerformAutomaticRedirect)
             {
                 return resource + query;
             }

@@ -177,7 +177,7 @@ namespace Obdeno
             var runtimePlatform = Device.RuntimePlatform;
             // iOS always shows the explainer page; Android shows it only when notifications are
             // not already allowed.
-            if (runtimePlatform == Device.iOS || (runtimePlatform == Device.Android && PermissionsService.GetNotiificationsStatus() != PermissionStatusPref.Allowed))
+            if (runtimePlatform == Device.iOS || (runtimePlatform == Device.Android && PermissionsService.GetNotificationsStatus() != PermissionStatusPref.Allowed))
             {
                 var result = await NavService.PresentPushNotificationsAskPage();
                 if (result == AskPageResult.GRANT)
@@ -520,9 +520,9 @@ namespace Obdeno
 
                 if (isUserLoggedIn)
                 {
-                    var loyalityData = await LoyaltyMgr.GetLoyaltyData(true);
+                    var loyaltyData = await LoyaltyMgr.GetLoyaltyData(true);
 
-                    var isLoyaltyUser = loyalityData != null;
+                    var isLoyaltyUser = loyaltyData != null;
                     if (isLoyaltyUser)
                     {
                         if (isRapid)

@@ -82,7 +82,7 @@ namespace Obdeno
         /// The base class always reports Allowed and requesting does nothing. Subclasses can
         /// override both.
         /// </summary>
-        public virtual PermissionStatusPref GetNotiificationsStatus()
+        public virtual PermissionStatusPref GetNotificationsStatus()
         {
             return PermissionStatusPref.Allowed;
         }

@@ -7,7 +7,7 @@ namespace Obdeno
     /// </summary>
     public class ProductNotAvailableException : Exception
     {
-        public ProductNotAvailableException(string messgae, int quantity) : base(messgae)
+        public ProductNotAvailableException(string message, int quantity) : base(message)
         {
             Quantity = quantity;
         }

@@ -1496,7 +1496,7 @@ namespace Obdeno
             }
         }
 
-        private async void OnlocationChanged(Application appication)
+        private async void OnlocationChanged(Application application)
         {
             await UpdateStores();
         }
@@ -1519,7 +1519,7 @@ namespace Obdeno
             return li + text.TrimStart('|').TrimStart().ReplaceWith("|", cli + li, StringComparison.Ordinal) + cli;
         }
 
-        #endregion //Pivate Methods
+        #endregion //Private Methods
         
         protected override string ScreenName => "Product Details Page";
     }

@@ -43,7 +43,7 @@ namespace Obdeno
             {
                 // No response handler is passed, so the default one is used, which does no token
                 // renewal.
-                var response = await HttpHelper.ExecuteRequest<EinstenRecommendationsDto>(einsteinBaseUrl, resource, HttpMethod.Post, body, headers);
+                var response = await HttpHelper.ExecuteRequest<EinsteinRecommendationsDto>(einsteinBaseUrl, resource, HttpMethod.Post, body, headers);
                 // A null response or null recommendation list yields an empty sequence rather than
                 // null.
                 return response?.Recs?.Select(r => r.Id) ?? Enumerable.Empty<string>();

@@ -21,7 +21,7 @@ namespace Obdeno
         public const string CA = "CA";
 
         public static readonly double FLAG_WIDTH = 83;
-        public static readonly double FLAG_HEIGTH = 44;
+        public static readonly double FLAG_HEIGHT = 44;
 
         public List<Region> Regions { get; private set; } = new List<Region>();
 
@@ -29,8 +29,8 @@ namespace Obdeno
         /// Completed once by Load, so anyone awaiting RegionsLoadedTask resumes after the first
         /// successful load and gets true; it never faults or cancels here.
         /// </summary>
-        private TaskCompletionSource<bool> _regionsLoadedTaskCompetionSource = new TaskCompletionSource<bool>();
-        public Task<bool> RegionsLoadedTask { get => _regionsLoadedTaskCompetionSource.Task; }
+        private TaskCompletionSource<bool> _regionsLoadedTaskCompletionSource = new TaskCompletionSource<bool>();
+        public Task<bool> RegionsLoadedTask { get => _regionsLoadedTaskCompletionSource.Task; }
 
         public ZipCodeValidatorBase GetZipCodeValidator()
         {
@@ -56,7 +56,7 @@ namespace Obdeno
                 ?? this.DefaultsMgr.Defaults.Regions;
 
             this.Regions = regions.ToList();
-            this._regionsLoadedTaskCompetionSource.TrySetResult(true);
+            this._regionsLoadedTaskCompletionSource.TrySetResult(true);
         }
 
         public CultureInfo GetCulture() => new CultureInfo(this.GetAppCulture(), false);

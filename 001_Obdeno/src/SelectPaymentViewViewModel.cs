@@ -46,7 +46,7 @@ namespace Obdeno
             OnPaymentSelected?.Invoke(this, EventArgs.Empty);
         }
 
-        public void RefeshPaymments(IEnumerable<Payment> payments)
+        public void RefreshPayments(IEnumerable<Payment> payments)
         {
             var pams = payments.Select(p => new PaymentMethodItemViewModel(p)).ToList();
             // The rebuilt rows are new objects, so the old selection is matched again by

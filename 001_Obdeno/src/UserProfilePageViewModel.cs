@@ -144,7 +144,7 @@ namespace Obdeno
             {
                 _user = await UserMgr.GetUser(true);
 
-                UpdateProperites();
+                UpdateProperties();
 
                 // Help texts are captured once here and are not refreshed by later profile edits.
                 FullNameHelpText = FullName;
@@ -201,7 +201,7 @@ namespace Obdeno
                 try
                 {
                     _user = await UserMgr.UpdateUser(updatedUser);
-                    UpdateProperites();
+                    UpdateProperties();
                 }
                 catch (Exception e)
                 {
@@ -484,7 +484,7 @@ namespace Obdeno
 
         void LoadPayments()
         {
-            SelectPaymentViewModel.RefeshPaymments(PaymentMgr.Payments);
+            SelectPaymentViewModel.RefreshPayments(PaymentMgr.Payments);
         }
 
         void UpdateIsEditAddressEnabled()
@@ -506,7 +506,7 @@ namespace Obdeno
         /// BirthDate is assumed to be at least ten characters long; for "1990-04-23", Substring(5,
         /// 5) gives "04-23", so the year is dropped. Shorter values leave DateOfBirth unchanged.
         /// </summary>
-        void UpdateProperites()
+        void UpdateProperties()
         {
             Gender = _user.Gender.GetLocalizedName();
             FullName = _user.FullName;

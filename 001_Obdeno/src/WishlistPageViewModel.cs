@@ -151,7 +151,7 @@ namespace Obdeno
             {
                 var productDetails = await ProductManager.GetProductDetails(product.Code);
                 var viewModel = new ProductPageWishlistItemViewModel(productDetails, product.Code);
-                viewModel.ItemSkuChanged += OnItemSkuChaged;
+                viewModel.ItemSkuChanged += OnItemSkuChanged;
                 await NavService.PresentProductPage(viewModel);
             }
             catch (Exception ex)
@@ -311,7 +311,7 @@ namespace Obdeno
         /// Swapping a SKU removes the old entry (or the product code when there was no SKU) and
         /// then adds the new SKU. Nothing happens when the new code is null or unchanged.
         /// </summary>
-        private async void OnItemSkuChaged(object sender, SkuChangedEventArgs args)
+        private async void OnItemSkuChanged(object sender, SkuChangedEventArgs args)
         {
             if (args.NewSku?.Code != null)
             {

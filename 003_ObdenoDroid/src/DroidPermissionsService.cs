@@ -10,7 +10,7 @@ namespace Obdeno.Droid
     {
         const string NOTIFICATIONS_STATUS_KEY = "NOTIFICATIONS_STATUS";
 
-        public override PermissionStatusPref GetNotiificationsStatus()
+        public override PermissionStatusPref GetNotificationsStatus()
         {
             return (PermissionStatusPref)Preferences.Get(NOTIFICATIONS_STATUS_KEY, 0);
         }

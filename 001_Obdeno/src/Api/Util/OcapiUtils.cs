@@ -222,7 +222,7 @@ namespace Obdeno.Api.Util
                 DefaultSkuCode = FindDefaultSku(product.Variants, product.VariationGroups, product.Id),
                 Colors = GetColorsFromDto(product.VariationAttributes, product.ImageGroups),
                 Sizes = GetSizesFromDto(product.VariationAttributes),
-                Dimensions = GetDimesionsFromDto(product.VariationAttributes),
+                Dimensions = GetDimensionsFromDto(product.VariationAttributes),
                 IsSoldOut = product.IsSoldOut,
                 IsSellable = product.IsSellable,
                 IsComingSoon = GetIsComingSoon(product.IsComingSoon),
@@ -244,7 +244,7 @@ namespace Obdeno.Api.Util
                 DefaultSkuCode = productDto.Variants?.FirstOrDefault()?.ProductId,
                 Colors = GetColorsFromDto(productDto.VariationAttributes, productDto.ImageGroups),
                 Sizes = GetSizesFromDto(productDto.VariationAttributes),
-                Dimensions = GetDimesionsFromDto(productDto.VariationAttributes)
+                Dimensions = GetDimensionsFromDto(productDto.VariationAttributes)
             };
 
             var color = productDto.Variants?.FirstOrDefault()?.VariationValues?.Color;
@@ -738,7 +738,7 @@ namespace Obdeno.Api.Util
 	        return productSize ?? (IEnumerable < ProductSizeDefinition > ) Enumerable.Empty<ProductSizeDefinition>();
         }
 
-        private static IEnumerable<ProductDimensionDefinition> GetDimesionsFromDto(IEnumerable<VariationAttributeDto> variationAttributes)
+        private static IEnumerable<ProductDimensionDefinition> GetDimensionsFromDto(IEnumerable<VariationAttributeDto> variationAttributes)
         {
             var sizes = StaticConfigurationManager.GetSizes();
             // Drop values are filtered and ordered against the same configured size list as sizes.
@@ -1157,18 +1157,18 @@ namespace Obdeno.Api.Util
             return null;
         }
 
-        private static IEnumerable<GWPLineItem> GetGWPLineItemsFromDto(IEnumerable<BonusDiscountLineItemDto> discountLimeItems)
+        private static IEnumerable<GWPLineItem> GetGWPLineItemsFromDto(IEnumerable<BonusDiscountLineItemDto> discountLineItems)
         {
-            var bonopLineItems = discountLimeItems?.Select(bdli => GetGWPLineItemFromDto(bdli))?.ToList();
-            return bonopLineItems ?? Enumerable.Empty<GWPLineItem>();
+            var gwpLineItems = discountLineItems?.Select(bdli => GetGWPLineItemFromDto(bdli))?.ToList();
+            return gwpLineItems ?? Enumerable.Empty<GWPLineItem>();
         }
 
-        public static GWPLineItem GetGWPLineItemFromId(string Id, IEnumerable<BonusDiscountLineItemDto> discountLimeItems)
+        public static GWPLineItem GetGWPLineItemFromId(string Id, IEnumerable<BonusDiscountLineItemDto> discountLineItems)
         {
             // A bonus line item id that doesn't match any line item still produces a GWPLineItem
             // lookup with a null dto, which throws inside GetGWPLineItemFromDto.
-            return Id != null && discountLimeItems != null
-                ? GetGWPLineItemFromDto(discountLimeItems.FirstOrDefault(bdli => bdli.Id == Id))
+            return Id != null && discountLineItems != null
+                ? GetGWPLineItemFromDto(discountLineItems.FirstOrDefault(bdli => bdli.Id == Id))
                 : null;
         }
 

@@ -6,7 +6,7 @@ namespace Obdeno
     /// <summary>
     /// Recommendation response with a list of recommended ids.
     /// </summary>
-    class EinstenRecommendationsDto
+    class EinsteinRecommendationsDto
     {
         [JsonProperty("recs")]
         public IEnumerable<EinsteinRecommendationDto> Recs { get; set; }

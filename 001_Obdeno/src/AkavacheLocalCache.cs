@@ -10,9 +10,9 @@ namespace Obdeno
     /// Keeps cached data in Akavache's per-device store, BlobCache.LocalMachine, rather than the
     /// per-user store.
     /// </summary>
-    public class AkavancheLocalCache : ILocalCache
+    public class AkavacheLocalCache : ILocalCache
     {
-        public AkavancheLocalCache()
+        public AkavacheLocalCache()
         {
             _localCacheImp = BlobCache.LocalMachine;
         }
