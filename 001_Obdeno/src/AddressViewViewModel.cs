@@ -369,7 +369,7 @@ namespace Obdeno
         {
             var regionCode = RegionMgr.GetRegionCode();
 
-            Keyboard = regionCode.Equals("US") ? Keyboard.Numeric : Keyboard.Text;
+            Keyboard = regionCode.Equals(RegionManager.US) ? Keyboard.Numeric : Keyboard.Text;
         }
 
         private bool IsNameValid(string name) 

@@ -125,7 +125,7 @@ namespace Obdeno
 		{
 			try
 			{
-				MessagingCenter.Subscribe<Xamarin.Forms.Application, PermissionStatusPref>(Xamarin.Forms.Application.Current, "LOCATION_PERMISSION_CHANGED", (app, permissionStatus) =>
+				MessagingCenter.Subscribe<Xamarin.Forms.Application, PermissionStatusPref>(Xamarin.Forms.Application.Current, Messages.LOCATION_PERMISSION_CHANGED, (app, permissionStatus) =>
 				{
 					LocationManager.OnLocationPermissionChanged(permissionStatus);
 				});
@@ -324,14 +324,14 @@ namespace Obdeno
 			{
 				await NavService.PresentNoConnectionPage ();
 			}
-			User gU = await UserManager.GetUser (false);
+			User user = await UserManager.GetUser (false);
 			Logging.Log("Initializing Notifications");
 			await NotificationsManager.InitializePushNotification();
 			Logging.Log("Initializing Location Service");
 			await LocationManager.Initialize();
 
 			// GetUserGender is called only when there is no cached user or its Gender is null.
-			Gender gender = gU?.Gender ?? await UserManager.GetUserGender ();
+			Gender gender = user?.Gender ?? await UserManager.GetUserGender ();
             if (gender == Gender.Undefined)
             {
                 await PageFlowManager.ContinueOnboardingFlow();

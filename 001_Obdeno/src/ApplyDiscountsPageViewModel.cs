@@ -87,13 +87,13 @@ namespace Obdeno
         /// </summary>
         protected internal override Task OnAppearing()
         {
-            MessagingCenter.Subscribe<Discount>(this, "DISCOUNT_REMOVED", OnDiscountRemoved);
+            MessagingCenter.Subscribe<Discount>(this, Messages.DISCOUNT_REMOVED, OnDiscountRemoved);
             return base.OnAppearing();
         }
 
         protected internal override Task OnDisappeared()
         {
-            MessagingCenter.Unsubscribe<Discount>(this, "DISCOUNT_REMOVED");
+            MessagingCenter.Unsubscribe<Discount>(this, Messages.DISCOUNT_REMOVED);
             return base.OnDisappeared();
         }
 		
@@ -140,7 +140,7 @@ namespace Obdeno
                 Logging.LogError("error adding coupon to bag", ex);
                 // Only an invalid-code error alerts the shopper; other failures are logged and
                 // dropped.
-                if (ex.ExceptionType.Equals("InvalidCouponCodeException"))
+                if (ex.ExceptionType.Equals(OcapiApiException.INVALID_COUPON_CODE))
                 {
                     await AlertService.DisplayAlertAsync(Localized["ThePromoCodeIsInvalid"], null);
                 }

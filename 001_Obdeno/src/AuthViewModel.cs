@@ -73,7 +73,7 @@ namespace Obdeno
         {
             // The check reads the value before it flips: false here means the shopper is turning
             // unlock on, and the alert shows when the device can't use it.
-            if (IsUseLocalAuthentication == false && !LocalAuthentication.CanUseLocalAuthentication)
+            if (!IsUseLocalAuthentication && !LocalAuthentication.CanUseLocalAuthentication)
             {
                 // Not awaited: the alert shows while the toggle flips right away.
                 AlertService.DisplayAlertAsync(Localized["SetupTouchId"]);

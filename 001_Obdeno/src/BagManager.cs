@@ -60,7 +60,7 @@ namespace Obdeno
             await AddressManager.Initialize();
             await RefreshBag();
 
-            MessagingCenter.Send(this, "BAG_CHANGED_EVENT");
+            MessagingCenter.Send(this, Messages.BAG_CHANGED_EVENT);
         }
 
         /// <summary>
@@ -118,7 +118,7 @@ namespace Obdeno
         /// Gift card payments as discounts. Empty when Payments is null or holds no gift card
         /// payment.
         /// </summary>
-        public IEnumerable<DiscountGiftCard> GiftCards => MyBag.Payments?.Where(p => p.PaymentMethodId == "GIFT_CERTIFICATE")
+        public IEnumerable<DiscountGiftCard> GiftCards => MyBag.Payments?.Where(p => p.PaymentMethodId == PaymentMethod.GIFT_CARD)
             .Select(p => new DiscountGiftCard
             {
                 Name = LocalizationService.GetText("GiftCard"),
@@ -132,7 +132,7 @@ namespace Obdeno
         {
             await AddOrIncrementBagItem(bagItem);
 
-            MessagingCenter.Send(this, "BAG_CHANGED_EVENT");
+            MessagingCenter.Send(this, Messages.BAG_CHANGED_EVENT);
         }
 
         /// <summary>
@@ -291,7 +291,7 @@ namespace Obdeno
             {
                 var time = DateTime.Now - start;
                 Logging.Log($"Edit bag item time: {time}");
-                MessagingCenter.Send(this, "BAG_CHANGED_EVENT");
+                MessagingCenter.Send(this, Messages.BAG_CHANGED_EVENT);
             }
         }
 
@@ -304,7 +304,6 @@ namespace Obdeno
             object exception = null;
             var errorLevel = 0;
 
-            Bag serverBag;
             try
             {
                 // Gift items skip merging and the store lookup and are edited directly.
@@ -348,8 +347,7 @@ namespace Obdeno
                     break;
             }
 
-            serverBag = await GetServerBag();
-            return serverBag;
+            return await GetServerBag();
         }
 
         /// <summary>
@@ -531,12 +529,12 @@ namespace Obdeno
                     serverBag = await UpdateStores(serverBag);
                     await UpdateBag(serverBag);
 
-                    MessagingCenter.Send(this, "BAG_CHANGED_EVENT");
+                    MessagingCenter.Send(this, Messages.BAG_CHANGED_EVENT);
                 }
             }
             finally
             {
-                MessagingCenter.Send(this, "BAG_MERGED_EVENT");
+                MessagingCenter.Send(this, Messages.BAG_MERGED_EVENT);
                 var time = DateTime.Now - start;
                 Logging.Log($"Bag merge time: {time}");
                 _semaphore.Release();
@@ -559,7 +557,7 @@ namespace Obdeno
             {
                 var bag = await SetShippingMethod(shippingMethod);
                 await UpdateBag(bag);
-                MessagingCenter.Send(this, "BAG_CHANGED_EVENT");
+                MessagingCenter.Send(this, Messages.BAG_CHANGED_EVENT);
             }
             catch (Exception e)
             {
@@ -665,9 +663,9 @@ namespace Obdeno
         /// </summary>
         public async Task SetPayment(Payment payment)
         {
-            if (payment.PaymentMethodId != "GIFT_CERTIFICATE")
+            if (payment.PaymentMethodId != PaymentMethod.GIFT_CARD)
             {
-                MyBag.Payments.RemoveAll(p => p.PaymentMethodId != "GIFT_CERTIFICATE");
+                MyBag.Payments.RemoveAll(p => p.PaymentMethodId != PaymentMethod.GIFT_CARD);
                 MyBag.Payments.Add(payment);
                 await SaveBagToCache();
             }
@@ -814,7 +812,7 @@ namespace Obdeno
                             serverBag = await OcapiApi.RemoveFromShoppingBag(item, serverBag.BagId);
                         }
                     }
-                    MessagingCenter.Send(this, "BAG_CHANGED_EVENT");
+                    MessagingCenter.Send(this, Messages.BAG_CHANGED_EVENT);
                 }
             }
             catch (Exception e)
@@ -856,7 +854,7 @@ namespace Obdeno
                 MyBag.Items.FirstOrDefault(i => i.SkuCode == item.SkuCode).Quantity = qtyInStock;
                 item.Quantity = qtyInStock;
                 await SaveBagToCache();
-                MessagingCenter.Send(this, "BAG_CHANGED_EVENT");
+                MessagingCenter.Send(this, Messages.BAG_CHANGED_EVENT);
             }
 
 
@@ -887,7 +885,7 @@ namespace Obdeno
 
                 await SaveBagToCache();
 
-                MessagingCenter.Send(Application.Current, "DISCOUNT_APPLIED");
+                MessagingCenter.Send(Application.Current, Messages.DISCOUNT_APPLIED);
             }
             catch (Exception e)
             {
@@ -903,7 +901,7 @@ namespace Obdeno
         /// </summary>
         public async Task RemoveGiftCard(GiftCard giftCard)
         {
-            var paymentToRemove = MyBag.Payments.FirstOrDefault(p => p.PaymentMethodId == "GIFT_CERTIFICATE" && p.GiftCard.CardNumber.Equals(giftCard.CardNumber));
+            var paymentToRemove = MyBag.Payments.FirstOrDefault(p => p.PaymentMethodId == PaymentMethod.GIFT_CARD && p.GiftCard.CardNumber.Equals(giftCard.CardNumber));
             if (paymentToRemove != null)
             {
                 if (MyBag.BillingAddress != null)
@@ -916,7 +914,7 @@ namespace Obdeno
                 await GiftCardManager.UpdateGiftCards(MyBag);
                 await SaveBagToCache();
 
-                MessagingCenter.Send(giftCard, "DISCOUNT_REMOVED");
+                MessagingCenter.Send(giftCard, Messages.DISCOUNT_REMOVED);
 
             }
         }
@@ -929,7 +927,7 @@ namespace Obdeno
             foreach (var gc in giftCards)
             {
                 await RemoveGiftCard(gc.GiftCard);
-                MessagingCenter.Send((Discount)gc, "DISCOUNT_REMOVED");
+                MessagingCenter.Send((Discount)gc, Messages.DISCOUNT_REMOVED);
             }
         }
 
@@ -1038,7 +1036,7 @@ namespace Obdeno
                     await SaveBagToCache();
                 }
 
-                MessagingCenter.Send(this, "BAG_CHANGED_EVENT");
+                MessagingCenter.Send(this, Messages.BAG_CHANGED_EVENT);
             }
         }
 
@@ -1049,7 +1047,7 @@ namespace Obdeno
 
             MyBag.Items = MyBag.Items.Except(skus).ToList();
             await SaveBagToCache();
-            MessagingCenter.Send(this, "BAG_CHANGED_EVENT");
+            MessagingCenter.Send(this, Messages.BAG_CHANGED_EVENT);
         }
        
 
@@ -1061,7 +1059,7 @@ namespace Obdeno
         {
             var serverBag = await OcapiApi.GetShoppingBag(null);
 
-            foreach (var payment in serverBag.Payments.Where(p => p.PaymentMethodId != "GIFT_CERTIFICATE" && p.Id != paymentId))
+            foreach (var payment in serverBag.Payments.Where(p => p.PaymentMethodId != PaymentMethod.GIFT_CARD && p.Id != paymentId))
             {
                 await OcapiApi.DeletePayment(payment, MyBag.BagId);
             }
@@ -1119,7 +1117,7 @@ namespace Obdeno
 
             return new Payment
             {
-                PaymentMethodId = "GIFT_CERTIFICATE",
+                PaymentMethodId = PaymentMethod.GIFT_CARD,
                 Id = giftCard.CardNumber,
                 Amount = paymentAmount,
                 GiftCard = giftCard
@@ -1163,7 +1161,7 @@ namespace Obdeno
         private async void OnUserLoggedOut(object sender, AuthEventArgs args)
         {
             MyBag = await GetBagFromCache();
-            MessagingCenter.Send(this, "BAG_CHANGED_EVENT");
+            MessagingCenter.Send(this, Messages.BAG_CHANGED_EVENT);
         }
 
         private async Task<Bag> SetShippingMethod(ShippingMethod shippingMethod)
@@ -1277,22 +1275,22 @@ namespace Obdeno
                 serverBag.Payments = serverBag.Payments.Where(p => BillingMgr.IsValid(p.PaymentMethodId, serverBag)).ToList();
 
                 // set the server payment method to the local one if compatible with bag
-                var payment = MyBag.Payments.FirstOrDefault(p => p.PaymentMethodId != "GIFT_CERTIFICATE");
+                var payment = MyBag.Payments.FirstOrDefault(p => p.PaymentMethodId != PaymentMethod.GIFT_CARD);
                 if (payment != null && BillingMgr.IsValid(payment.PaymentMethodId, serverBag))
                 {
-                    serverBag.Payments = serverBag.Payments.Where(p => p.PaymentMethodId == "GIFT_CERTIFICATE").ToList();
+                    serverBag.Payments = serverBag.Payments.Where(p => p.PaymentMethodId == PaymentMethod.GIFT_CARD).ToList();
                     serverBag.Payments.Add(payment);
                 }
                 else
                 {
-                    var serverCreditCard = serverBag.Payments.FirstOrDefault(p => p.PaymentMethodId == "CREDIT_CARD");
+                    var serverCreditCard = serverBag.Payments.FirstOrDefault(p => p.PaymentMethodId == PaymentMethod.CREDIT_CARD);
                     if (serverCreditCard != null)
                     {
                         var localMatchingCreditCard =
                             PaymentMgr.Payments.FirstOrDefault(p => p.PaymentCard.Number == serverCreditCard.PaymentCard.Number);
                         if (localMatchingCreditCard != null)
                         {
-                            serverBag.Payments = serverBag.Payments.Where(p => p.PaymentMethodId == "GIFT_CERTIFICATE").ToList();
+                            serverBag.Payments = serverBag.Payments.Where(p => p.PaymentMethodId == PaymentMethod.GIFT_CARD).ToList();
                             serverBag.Payments.Add(localMatchingCreditCard);
                         }
                     }

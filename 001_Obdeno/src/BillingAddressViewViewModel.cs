@@ -36,20 +36,20 @@ namespace Obdeno
         {
             // Bopis bags and collect points have no shipping address to reuse, so that option
             // stays hidden.
-            if (BagMgr.MyBag.IsBopisBag == false && !BagMgr.HasCollectPoint)
+            if (!BagMgr.MyBag.IsBopisBag && !BagMgr.HasCollectPoint)
             {
                 _shippingAddress = BagMgr.ShippingAddress;
             }
             var addresses = SetupAddresses();
-            this.SelectAddressViewModel = new SelectAddressViewViewModel(addresses) { IsEditButtonVisible = true };
+            SelectAddressViewModel = new SelectAddressViewViewModel(addresses) { IsEditButtonVisible = true };
             // Reuse of the shipping address is preselected when no billing address is set or it
             // equals the shipping one.
-            this.UseShippingAddress = this.HasShippingAddress &&
-                                      (this.BagMgr.MyBag.BillingAddress == null ||
-                                       this.BagMgr.MyBag.BillingAddress.Equals(this._shippingAddress));
-            this.SelectAddressViewModel.OnAddressSelected += this.UpdateAddressBindings;
-            this.SelectAddressViewModel.OnEditAddress += this.EditAddress;
-            this.AddressViewModel.UpdateBindings += this.UpdateAddressBindings;
+            UseShippingAddress = HasShippingAddress &&
+                                 (BagMgr.MyBag.BillingAddress == null ||
+                                  BagMgr.MyBag.BillingAddress.Equals(_shippingAddress));
+            SelectAddressViewModel.OnAddressSelected += UpdateAddressBindings;
+            SelectAddressViewModel.OnEditAddress += EditAddress;
+            AddressViewModel.UpdateBindings += UpdateAddressBindings;
             IsUseShippingAddressVisible = _shippingAddress != null;
             // This value is overwritten below; the later assignment decides the final visibility.
             IsSelectAddressVisible = !IsUseShippingAddressVisible;
@@ -151,7 +151,7 @@ namespace Obdeno
 
             UpdateBindings?.Invoke(this, EventArgs.Empty);
             // The keyboard is hidden whenever the entry form closes.
-            if (IsBillingAddressVisible == false)
+            if (!IsBillingAddressVisible)
             {
                 InputModeManager.HideKeyboard();
             }

@@ -24,7 +24,7 @@ namespace Obdeno.Api.Util
 
         public static Dictionary<string, object> GetPaymentDto(Payment payment, decimal amount)
         {
-            if (payment.PaymentMethodId.Equals("CREDIT_CARD"))
+            if (payment.PaymentMethodId.Equals(PaymentMethod.CREDIT_CARD))
             {
                 return new Dictionary<string, object>
                 {
@@ -34,7 +34,7 @@ namespace Obdeno.Api.Util
                 };
             }
 
-            if (payment.PaymentMethodId.Equals("PayPal"))
+            if (payment.PaymentMethodId.Equals(PaymentMethod.PAYPAL))
             {
                 return new Dictionary<string, object>
                 {
@@ -43,7 +43,7 @@ namespace Obdeno.Api.Util
                 };
             }
 
-            if (payment.PaymentMethodId.Equals("DW_APPLE_PAY"))
+            if (payment.PaymentMethodId.Equals(PaymentMethod.APPLE_PAY))
             {
                 return new Dictionary<string, object>
                 {
@@ -53,7 +53,7 @@ namespace Obdeno.Api.Util
                 };
             }
 
-            if (payment.PaymentMethodId.Equals("DW_GOOGLE_PAY"))
+            if (payment.PaymentMethodId.Equals(PaymentMethod.GOOGLE_PAY))
             {
                 return new Dictionary<string, object>
                 {
@@ -63,7 +63,7 @@ namespace Obdeno.Api.Util
                 };
             }
 
-            if (payment.PaymentMethodId.Equals("GIFT_CERTIFICATE"))
+            if (payment.PaymentMethodId.Equals(PaymentMethod.GIFT_CARD))
             {
                 // The PIN is Base64-encoded twice. GetPaymentFromDto (PaymentDto) decodes it twice
                 // when it reads a gift card back, so the two sides have to change together.
@@ -116,13 +116,13 @@ namespace Obdeno.Api.Util
         }
 
         public static PaymentMethod GetPaymentMethodFromDto(OcapiPaymentMethodDto paymentMethodDto) {
-            if (paymentMethodDto.Id == "PayPal") {
+            if (paymentMethodDto.Id == PaymentMethod.PAYPAL) {
                 return new PaymentMethod {
                     Id = paymentMethodDto.Id,
                     Name = paymentMethodDto.Name,
-                    Image = "icon_paypal"
+                    Image = Images.ICON_PAYPAL
                 };
-            } else if (paymentMethodDto.Id == "CREDIT_CARD") {
+            } else if (paymentMethodDto.Id == PaymentMethod.CREDIT_CARD) {
                 return new CreditCardPaymentMethod {
                     Id = paymentMethodDto.Id,
                     Name = paymentMethodDto.Name,
@@ -135,28 +135,28 @@ namespace Obdeno.Api.Util
                         SecurityCodeLength = c.SecurityCodeLength
                     })
                 };
-            } else if (paymentMethodDto.Id == "DW_APPLE_PAY") {
+            } else if (paymentMethodDto.Id == PaymentMethod.APPLE_PAY) {
                 return new PaymentMethod {
                     Id = paymentMethodDto.Id,
                     Name = paymentMethodDto.Name,
-                    Image = "icon_apple_pay"
+                    Image = Images.ICON_APPLE_PAY
                 };
-            } else if (paymentMethodDto.Id == "DW_GOOGLE_PAY") {
+            } else if (paymentMethodDto.Id == PaymentMethod.GOOGLE_PAY) {
                 return new PaymentMethod {
                     Id = paymentMethodDto.Id,
                     Name = paymentMethodDto.Name,
-                    Image = "icon_google"
+                    Image = Images.ICON_GOOGLE
                 };
-            } else if (paymentMethodDto.Id == "GIFT_CERTIFICATE") {
+            } else if (paymentMethodDto.Id == PaymentMethod.GIFT_CARD) {
                 return new PaymentMethod {
                     Id = paymentMethodDto.Id,
                     Name = LocalizationService.GetText("GiftCard")
                 };
-            } else if (paymentMethodDto.Id == "KLARNA_PAYMENTS") {
+            } else if (paymentMethodDto.Id == PaymentMethod.KLARNA) {
                 return new PaymentMethod {
                     Id = paymentMethodDto.Id,
                     Name = "Klarna",
-                    Image = "klarna"
+                    Image = Images.KLARNA
                 };
             } else {
             return new PaymentMethod {
@@ -403,7 +403,7 @@ namespace Obdeno.Api.Util
         /// </summary>
         public static Dictionary<string, object> GetPaymentDto(Payment payment)
         {
-            if (payment.PaymentMethodId.Equals("CREDIT_CARD"))
+            if (payment.PaymentMethodId.Equals(PaymentMethod.CREDIT_CARD))
             {
                 return new Dictionary<string, object>
                 {
@@ -416,7 +416,7 @@ namespace Obdeno.Api.Util
                 };
             }
 
-            if (payment.PaymentMethodId.Equals("DW_GOOGLE_PAY"))
+            if (payment.PaymentMethodId.Equals(PaymentMethod.GOOGLE_PAY))
             {
                 return new Dictionary<string, object>
                 {
@@ -530,8 +530,7 @@ namespace Obdeno.Api.Util
 
         public static IEnumerable<DiscountCoupon> GetCouponsFromDto(BasketDto basket)
         {
-            var coupons = basket.CouponItems?.Select(ci => GetCoupon(basket, ci)) ?? Enumerable.Empty<DiscountCoupon>();
-            return coupons;
+            return basket.CouponItems?.Select(ci => GetCoupon(basket, ci)) ?? Enumerable.Empty<DiscountCoupon>();
         }
 
         public static List<ShippingItem> GetShippingItemsFromDto(IEnumerable<ShippingItemDto> dtos)
@@ -634,11 +633,11 @@ namespace Obdeno.Api.Util
             return new User
             {
                 Email = dto.Email,
-                Password = password ?? null,
+                Password = password,
                 FirstName = dto.FirstName,
                 LastName = dto.LastName,
                 CustomerNo = dto.CustomerNo,
-                Token = token ?? null,
+                Token = token,
                 CustomerId = dto.CustomerId,
                 ContactId = dto.SSCCId,
                 Gender = dto.Gender ?? 0,
@@ -652,11 +651,11 @@ namespace Obdeno.Api.Util
             var region = RegionMgr.GetRegionCode();
             // The US region reads the US loyalty fields. Every other region reads the CA-prefixed
             // fields.
-            var cardNumber = region == "US" ? dto.LoyaltyCardNumber : dto.CALoyaltyCardNumber;
-            var loyaltyLevel = region == "US" ? dto.LoyaltyLevel : dto.CALoyaltyLevel;
-            var points = region == "US" ? dto.LoyaltyPoints : dto.CALoyaltyPoints;
-            var awards = region == "US" ? dto.TotalAwards : dto.CATotalAwards;
-            var expDate = region == "US" ? dto.RewardExpiration : dto.CARewardExpiration;
+            var cardNumber = region == RegionManager.US ? dto.LoyaltyCardNumber : dto.CALoyaltyCardNumber;
+            var loyaltyLevel = region == RegionManager.US ? dto.LoyaltyLevel : dto.CALoyaltyLevel;
+            var points = region == RegionManager.US ? dto.LoyaltyPoints : dto.CALoyaltyPoints;
+            var awards = region == RegionManager.US ? dto.TotalAwards : dto.CATotalAwards;
+            var expDate = region == RegionManager.US ? dto.RewardExpiration : dto.CARewardExpiration;
             return new LoyaltyData
             {
                 CardNumber = cardNumber,
@@ -735,7 +734,7 @@ namespace Obdeno.Api.Util
             IEnumerable<ProductSizeDefinition> productSize = variationAttributes?.FirstOrDefault(va => va.Id.Equals("size"))?.Values?
             .Select(v => new ProductSizeDefinition { Value = v.Value })?
             .Where(d => sizes.Any(s => s.Equals(d.Value)))?.OrderBy(s => s.Value, new SizeComparer());
-	        return productSize ?? (IEnumerable < ProductSizeDefinition > ) Enumerable.Empty<ProductSizeDefinition>();
+	        return productSize ?? Enumerable.Empty<ProductSizeDefinition>();
         }
 
         private static IEnumerable<ProductDimensionDefinition> GetDimensionsFromDto(IEnumerable<VariationAttributeDto> variationAttributes)
@@ -745,7 +744,7 @@ namespace Obdeno.Api.Util
             IEnumerable<ProductDimensionDefinition> productDimension = variationAttributes?.FirstOrDefault(va => va.Id.Equals("drop"))?.Values?
             .Select(v => new ProductDimensionDefinition { Value = v.Value })?
             .Where(d => sizes.Any(s => s.Equals(d.Value)))?.OrderBy(s => s.Value, new SizeComparer());
-			return productDimension ?? (IEnumerable<ProductDimensionDefinition>)Enumerable.Empty<ProductDimensionDefinition>();
+			return productDimension ?? Enumerable.Empty<ProductDimensionDefinition>();
         }
 
         private static IEnumerable<OcapiImageDto> FindImages(VariantDto variant, IEnumerable<ImageGroupDto> imageGroups)
@@ -1029,7 +1028,7 @@ namespace Obdeno.Api.Util
 
         private static Payment GetPaymentFromDto(PaymentDto paymentDto)
         {
-            if (paymentDto.PaymentMethodId.Equals("CREDIT_CARD"))
+            if (paymentDto.PaymentMethodId.Equals(PaymentMethod.CREDIT_CARD))
             {
                 return new Payment
                 {
@@ -1044,7 +1043,7 @@ namespace Obdeno.Api.Util
                     }
                 };
             }
-            if (paymentDto.PaymentMethodId.Equals("GIFT_CERTIFICATE"))
+            if (paymentDto.PaymentMethodId.Equals(PaymentMethod.GIFT_CARD))
             {
                 // Undoes the double Base64 encoding applied in GetPaymentDto. A value that isn't
                 // valid Base64 throws FormatException here.
@@ -1070,7 +1069,7 @@ namespace Obdeno.Api.Util
                     }
                 };
             }
-            if (paymentDto.PaymentMethodId.Equals("PayPal"))
+            if (paymentDto.PaymentMethodId.Equals(PaymentMethod.PAYPAL))
             {
                 return new Payment
                 {
