@@ -132,10 +132,9 @@ namespace Obdeno
         {
             // Values that are not strings are dropped, because "as string" gives null for them. A
             // key holding a number is therefore treated as absent.
-            var dataToProcess = data.Select(kvp => new KeyValuePair<string, string>(kvp.Key, kvp.Value as string))
+            return data.Select(kvp => new KeyValuePair<string, string>(kvp.Key, kvp.Value as string))
                                     .Where(kvp => kvp.Value != null)
                                     .ToDictionary(d => d.Key, d => d.Value);
-            return dataToProcess;
         }
 
         protected async Task HandleLinkInternal(Dictionary<string, string> data)

@@ -116,12 +116,12 @@ namespace Obdeno
                 {
                     // A string converts implicitly to a file image source, so the URI cache
                     // validity below does not apply to it.
-                    this.Source = PlaceholderImage;
+                    Source = PlaceholderImage;
                 }
             }
 
             // Runs even without a Layout parent. Only a URI source gets the cache validity.
-            var uriSource = this.Source as UriImageSource;
+            var uriSource = Source as UriImageSource;
             if (uriSource != null)
             {
                 // One hour.

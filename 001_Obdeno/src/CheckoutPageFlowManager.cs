@@ -161,7 +161,7 @@ namespace Obdeno
         /// </summary>
         public static async Task SelectPaymentMethod(PaymentMethod paymentMethod)
         {
-            MessagingCenter.Send(Application.Current, "PAYMENT_METHOD_SELECTED_START");
+            MessagingCenter.Send(Application.Current, Messages.PAYMENT_METHOD_SELECTED_START);
 
             try
             {
@@ -181,7 +181,7 @@ namespace Obdeno
             }
             finally
             {
-                MessagingCenter.Send(Application.Current, "PAYMENT_METHOD_SELECTED_FINISH");
+                MessagingCenter.Send(Application.Current, Messages.PAYMENT_METHOD_SELECTED_FINISH);
             }
         }
 
@@ -283,7 +283,7 @@ namespace Obdeno
         /// </summary>
         public static async Task CompletePurchase()
         {
-            if (BagMgr.GiftCards.Any() && BagMgr.MyBag.Payments.Any(p => p.PaymentMethodId.Equals("PayPal")))
+            if (BagMgr.GiftCards.Any() && BagMgr.MyBag.Payments.Any(p => p.PaymentMethodId.Equals(PaymentMethod.PAYPAL)))
             {
                 await AlertService.DisplayAlertAsync("You cannot use PayPal with a gift card. Please choose another payment mentod or remove the gift card.", null);
                 await CancelCompletePurchase();
@@ -291,7 +291,7 @@ namespace Obdeno
                 return;
             }
 
-            MessagingCenter.Send(Application.Current, "PAY_ORDER_START");
+            MessagingCenter.Send(Application.Current, Messages.PAY_ORDER_START);
 
             // Failures while placing the order are reported through the app handler, and the
             // finish message is always sent so listeners can end their busy state.
@@ -305,7 +305,7 @@ namespace Obdeno
             }
             finally
             {
-                MessagingCenter.Send(Application.Current, "PAY_ORDER_FINISH");
+                MessagingCenter.Send(Application.Current, Messages.PAY_ORDER_FINISH);
             }
         }
 
@@ -408,15 +408,15 @@ namespace Obdeno
         /// </summary>
         static async Task<Payment> RequestPayment(string paymentMethodId)
         {
-            if (paymentMethodId.Equals("CREDIT_CARD"))
+            if (paymentMethodId.Equals(PaymentMethod.CREDIT_CARD))
             {
                 return await RequestCreditCard();
             }
-            else if (paymentMethodId.Equals("GIFT_CERTIFICATE"))
+            else if (paymentMethodId.Equals(PaymentMethod.GIFT_CARD))
             {
                 return await RequestGiftCard();
             }
-            else if (paymentMethodId.Equals("KLARNA_PAYMENTS"))
+            else if (paymentMethodId.Equals(PaymentMethod.KLARNA))
             {
                 return await RequestKlarna();
             }
@@ -533,7 +533,7 @@ namespace Obdeno
 
             if (addressPage != null)
             {
-                var payment = new Payment { PaymentMethodId = "KLARNA_PAYMENTS" };
+                var payment = new Payment { PaymentMethodId = PaymentMethod.KLARNA };
 
                 var bag = await SetBillingAddress(new PaymentResult { Payment = payment, BillingAddress = addressPage.Item1, Addresses = addressPage.Item2 });
                 await BagMgr.RefreshBag(bag);
@@ -551,7 +551,7 @@ namespace Obdeno
         /// </summary>
         static async Task<PaymentRequestResult> GetPayment()
         {
-            if (BagMgr.MyBag.Payments.Any(p => p.PaymentMethodId.Equals("CREDIT_CARD")))
+            if (BagMgr.MyBag.Payments.Any(p => p.PaymentMethodId.Equals(PaymentMethod.CREDIT_CARD)))
             {
                 return await GetCreditCard();
             }
@@ -559,11 +559,11 @@ namespace Obdeno
             {
                 return await GetNativePay();
             }
-            else if (BagMgr.MyBag.Payments.Any(p => p.PaymentMethodId.Equals("KLARNA_PAYMENTS")))
+            else if (BagMgr.MyBag.Payments.Any(p => p.PaymentMethodId.Equals(PaymentMethod.KLARNA)))
             {
                 return await GetKlarna();
             }
-            else if (BagMgr.MyBag.Payments.Any(p => p.PaymentMethodId.Equals("GIFT_CERTIFICATE")))
+            else if (BagMgr.MyBag.Payments.Any(p => p.PaymentMethodId.Equals(PaymentMethod.GIFT_CARD)))
             {
                 return GetGiftCard();
             }
@@ -573,7 +573,7 @@ namespace Obdeno
 
         static async Task<PaymentRequestResult> GetCreditCard()
         {
-            Payment creditCardPayment = BagMgr.MyBag.Payments.First(p => p.PaymentMethodId.Equals("CREDIT_CARD"));
+            Payment creditCardPayment = BagMgr.MyBag.Payments.First(p => p.PaymentMethodId.Equals(PaymentMethod.CREDIT_CARD));
             Payment payment = PaymentMgr.Payments.FirstOrDefault(p => p.CustomerPaymentId.Equals(creditCardPayment.CustomerPaymentId));
 
             // When the saved card has no stored security code, the shopper is asked for one, and
@@ -581,9 +581,7 @@ namespace Obdeno
             if (String.IsNullOrEmpty(payment.PaymentCard.SecurityCode))
             {
                 var result = await CheckoutNavService.PresentSecurityCodePage(payment);
-                PaymentResult paymentResult = result.Payment;
-
-                if (paymentResult.Payment != null)
+                if (result.Payment.Payment != null)
                 {
                     await SetBillingAddress(result.Payment);
                 }

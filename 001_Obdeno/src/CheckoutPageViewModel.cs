@@ -191,11 +191,11 @@ namespace Obdeno
         {
             // Gift certificates are skipped, so this picks the first real payment method in the
             // bag.
-            var payment = BagMgr.MyBag.Payments.FirstOrDefault(p => p.PaymentMethodId != "GIFT_CERTIFICATE");
+            var payment = BagMgr.MyBag.Payments.FirstOrDefault(p => p.PaymentMethodId != PaymentMethod.GIFT_CARD);
             // A credit card counts as saved only if its CustomerPaymentId is among the customer's
             // stored payments.
             if (payment != null 
-                && payment.PaymentMethodId.Equals("CREDIT_CARD")
+                && payment.PaymentMethodId.Equals(PaymentMethod.CREDIT_CARD)
                 && PaymentMgr.Payments.Any(p => p.CustomerPaymentId.Equals(payment.CustomerPaymentId)) == false)
             {
                 //delete payment if it was added in Billing (with Continue button) but not saved as a Payment
@@ -206,7 +206,7 @@ namespace Obdeno
             {
                 // All() is true for an empty list too, so an empty bag reaches the gift-card check
                 // with a sum of 0.
-                if (BagMgr.MyBag.Payments.All(p => p.PaymentMethodId == "GIFT_CERTIFICATE"))
+                if (BagMgr.MyBag.Payments.All(p => p.PaymentMethodId == PaymentMethod.GIFT_CARD))
                 {
                     var giftCardDiscountsAmount = BagMgr.MyBag.Payments.Sum(p => p.Amount);
                     // A bag total of 0 falls back to subtotal plus shipping, e.g. 40 + 5 = 45, and

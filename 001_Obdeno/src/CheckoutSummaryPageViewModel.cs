@@ -51,24 +51,22 @@ namespace Obdeno
             try
             {
                 await base.Initialize();
-                IEnumerable<SummaryBagItemViewModel> items = BagMgr.MyBag.Items.Select(bi => new SummaryBagItemViewModel(bi));
-                Items = new ObservableCollection<SummaryBagItemViewModel>(items);
+                Items = new ObservableCollection<SummaryBagItemViewModel>(BagMgr.MyBag.Items.Select(bi => new SummaryBagItemViewModel(bi)));
                 SubTotal = BagMgr.MyBag.SubTotal;
                 ShippingTotal = BagMgr.MyBag.ShippingTotal;
                 Tax = BagMgr.MyBag.Tax;
-                IEnumerable<DiscountItemViewModel> discounts = await GetDiscounts();
-                Discounts = new ObservableCollection<DiscountItemViewModel>(discounts);
+                Discounts = new ObservableCollection<DiscountItemViewModel>(await GetDiscounts());
                 HasGiftCards = BagMgr.GiftCards.Any();
                 // Stored as a negative so it can be shown as a deduction; two cards of 10 and 15
                 // give -25.
                 GiftCardAmount = -BagMgr.GiftCards.Sum(gc => gc.Amount);
                 // The first non gift card payment is the default one to show on the summary.
-                _paymentMethod = BagMgr.MyBag.Payments.FirstOrDefault(p => p.PaymentMethodId != "GIFT_CERTIFICATE");
+                _paymentMethod = BagMgr.MyBag.Payments.FirstOrDefault(p => p.PaymentMethodId != PaymentMethod.GIFT_CARD);
                 // When gift cards cover the whole bag total, the gift card is shown instead; with
                 // a total of 40 and cards summing to 50, -GiftCardAmount is 50 and 50 >= 40 holds.
                 if (HasGiftCards && -GiftCardAmount >= BagMgr.MyBag.Total)
                 {
-                    _paymentMethod = BagMgr.MyBag.Payments.LastOrDefault(p => p.PaymentMethodId == "GIFT_CERTIFICATE");
+                    _paymentMethod = BagMgr.MyBag.Payments.LastOrDefault(p => p.PaymentMethodId == PaymentMethod.GIFT_CARD);
                 }
                 GrandTotal = BagMgr.GrandTotal;
 
@@ -215,8 +213,7 @@ namespace Obdeno
             }
             IEnumerable<DiscountPromotion> promotions = await DiscountManager.GetPromotions();
             discountVMs.AddRange(promotions.Select(p => new DiscountItemViewModel(p)));
-            List<DiscountShipping> shippingDiscounts = BagMgr.ShippingDiscounts;
-            discountVMs.AddRange(shippingDiscounts.Select(sd => new DiscountItemViewModel(sd)));
+            discountVMs.AddRange(BagMgr.ShippingDiscounts.Select(sd => new DiscountItemViewModel(sd)));
             return discountVMs;
         }
     }

@@ -41,7 +41,7 @@ namespace Obdeno
         public CollapsibleSection()
         {
             this.InitializeComponent();
-            this.StateImage = "arrowDown";
+            this.StateImage = Images.COLLAPSIBLE_SECTION_CLOSED;
             this.BindingContext = this;
         }
 
@@ -110,7 +110,7 @@ namespace Obdeno
                 {
                     this._isDetailVisible = value;
                     this.OnPropertyChanged(nameof(this.IsDetailVisible));
-                    this.StateImage = value ? "arrowUp" : "arrowDown";
+                    this.StateImage = value ? Images.COLLAPSIBLE_SECTION_OPENED : Images.COLLAPSIBLE_SECTION_CLOSED;
                     // The fade is queued on the main thread; the arrow image and IsDetailVisible
                     // have already changed by the time it runs.
                     Device.BeginInvokeOnMainThread(async () => await this.IsDetailVisibleChanged());

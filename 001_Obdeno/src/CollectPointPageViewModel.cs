@@ -163,8 +163,8 @@ namespace Obdeno
             IsAddressListVisible = isLocationAvailable && LocationService.Location != null;
             // These subscriptions are removed in OnPopped; without that, this popped page would
             // keep reacting to permission and postal code messages.
-            MessagingCenter.Subscribe<Application, PermissionStatusPref>(this, "LOCATION_PERMISSION_CHANGED", OnLocationStatusChanged);
-            MessagingCenter.Subscribe<Application>(this, "POSTAL_CODE_CHANGED", OnLocationChanged);
+            MessagingCenter.Subscribe<Application, PermissionStatusPref>(this, Messages.LOCATION_PERMISSION_CHANGED, OnLocationStatusChanged);
+            MessagingCenter.Subscribe<Application>(this, Messages.LOCATION_CHANGED, OnLocationChanged);
             await UpdateCollectionPoints();
         }
 
@@ -172,8 +172,8 @@ namespace Obdeno
         {
             _collectPointSource.TrySetResult(null);
             await base.OnPopped();
-            MessagingCenter.Unsubscribe<Application, PermissionStatusPref>(this, "LOCATION_PERMISSION_CHANGED");
-            MessagingCenter.Unsubscribe<Application>(this, "POSTAL_CODE_CHANGED");
+            MessagingCenter.Unsubscribe<Application, PermissionStatusPref>(this, Messages.LOCATION_PERMISSION_CHANGED);
+            MessagingCenter.Unsubscribe<Application>(this, Messages.LOCATION_CHANGED);
         }
 
         protected override void Close()

@@ -43,7 +43,7 @@ namespace Obdeno
         /// </summary>
         public override int GetHashCode()
         {
-            return ((((unchecked(17 * 23) + ImageSource?.GetHashCode() ?? 0) * 23) + ColorSource?.GetHashCode() ?? 0) * 23) + Value?.GetHashCode() ?? 0;
+            return ((((17 * 23 + ImageSource?.GetHashCode() ?? 0) * 23) + ColorSource?.GetHashCode() ?? 0) * 23) + Value?.GetHashCode() ?? 0;
         }
 
         public override string ToString()

@@ -355,8 +355,7 @@ namespace Obdeno
 					var jsonRawData = await streamReader.ReadToEndAsync();
 					// This can also return null without throwing when the file holds no object,
 					// for example when it is empty.
-					var defaultsDto = JsonConvert.DeserializeObject<DefaultConfigDto>(jsonRawData);
-					return defaultsDto;
+					return JsonConvert.DeserializeObject<DefaultConfigDto>(jsonRawData);
 				}
 			}
 			catch (Exception e)

@@ -234,8 +234,7 @@ namespace Obdeno
 
         private async void OnSourceCollectionChanged(NotifyCollectionChangedEventArgs e)
         {
-            var action = e.Action;
-            switch (action)
+            switch (e.Action)
             {
                 case NotifyCollectionChangedAction.Remove:
                     RemoveChildren(e.OldStartingIndex, e.OldItems);

@@ -271,7 +271,7 @@ namespace Obdeno
         /// </summary>
         private async Task ShowCategoryLocalized(List<string> arguments)
         {
-            var categoryId = RegionMgr.GetRegionCode() == "US" ? arguments.ElementAtOrDefault(0) : arguments.ElementAtOrDefault(1);
+            var categoryId = RegionMgr.GetRegionCode() == RegionManager.US ? arguments.ElementAtOrDefault(0) : arguments.ElementAtOrDefault(1);
 
             if (categoryId != null)
                 await NavigationService.NavigateToCategory(categoryId);
@@ -287,7 +287,7 @@ namespace Obdeno
 
         private async Task ShowCategoryListLocalized(List<string> arguments)
         {
-            var categoryListId = RegionMgr.GetRegionCode() == "US" ? arguments.ElementAtOrDefault(0) : arguments.ElementAtOrDefault(1);
+            var categoryListId = RegionMgr.GetRegionCode() == RegionManager.US ? arguments.ElementAtOrDefault(0) : arguments.ElementAtOrDefault(1);
 
             if (categoryListId != null)
                 await NavigationService.NavigateToCategoryList(categoryListId);
@@ -303,7 +303,7 @@ namespace Obdeno
 
         private async Task ShowProductsLocalized(List<string> arguments)
         {
-            var criteria = RegionMgr.GetRegionCode() == "US" ? arguments.ElementAtOrDefault(0) : arguments.ElementAtOrDefault(1);
+            var criteria = RegionMgr.GetRegionCode() == RegionManager.US ? arguments.ElementAtOrDefault(0) : arguments.ElementAtOrDefault(1);
 
             if (criteria != null)
                 await NavigationService.NavigateToShopCategory(criteria, false);
@@ -329,7 +329,7 @@ namespace Obdeno
 
         private async Task ShowProductsLocalizedFilter(List<string> arguments)
         {
-            var criteria = RegionMgr.GetRegionCode() == "US" ? arguments.ElementAtOrDefault(0) : arguments.ElementAtOrDefault(1);
+            var criteria = RegionMgr.GetRegionCode() == RegionManager.US ? arguments.ElementAtOrDefault(0) : arguments.ElementAtOrDefault(1);
             var filter = arguments.ElementAtOrDefault(2);
             var refinements = GetRefinements(filter);
 
@@ -453,7 +453,7 @@ namespace Obdeno
                 // confirmation is shown over the bag itself.
                 await NavigationService.SelectTab(TabType.MyBag);
                 await NavigationService.PopToRootAsync();
-                await NavigationService.ShowMessage(LocalizationService.GetText("AddedToBag"), "bag_white");
+                await NavigationService.ShowMessage(LocalizationService.GetText("AddedToBag"), Images.BAG_WHITE);
             }
             catch (Exception ex)
             {
