@@ -87,7 +87,7 @@ namespace Obdeno
                 else
                 {
                     await BagMgr.ApplyRewards();
-                    MessagingCenter.Send(Application.Current, "DISCOUNT_APPLIED");
+                    MessagingCenter.Send(Application.Current, Messages.DISCOUNT_APPLIED);
                 }
             }
             return null;
@@ -102,17 +102,17 @@ namespace Obdeno
             if (discount is DiscountCoupon coupon)
             {
                 await BagMgr.RemoveCoupon(coupon);
-                MessagingCenter.Send(discount, "DISCOUNT_REMOVED");
+                MessagingCenter.Send(discount, Messages.DISCOUNT_REMOVED);
             }
             else if (discount is DiscountGiftCard giftCard)
             {
                 await BagMgr.RemoveGiftCard(giftCard.GiftCard);
-                MessagingCenter.Send(discount, "DISCOUNT_REMOVED");
+                MessagingCenter.Send(discount, Messages.DISCOUNT_REMOVED);
             }
             else
             {
                 await BagMgr.RemoveRewards();
-                MessagingCenter.Send(discount, "DISCOUNT_REMOVED");
+                MessagingCenter.Send(discount, Messages.DISCOUNT_REMOVED);
             }
         }
 
@@ -163,7 +163,7 @@ namespace Obdeno
         private static async Task<DiscountCoupon> ApplyCoupon(DiscountCoupon coupon)
         {
             var res = await BagMgr.AddCoupon(coupon);
-            MessagingCenter.Send(Application.Current, "DISCOUNT_APPLIED");
+            MessagingCenter.Send(Application.Current, Messages.DISCOUNT_APPLIED);
             return res;
         }
     }

@@ -79,13 +79,13 @@ namespace Obdeno
             // Every subscription made here is removed in OnPopped.
             UserMgr.LoggedIn += OnLoggedIn;
             UserMgr.LoggedOut += OnLoggedOut;
-            MessagingCenter.Subscribe<WishlistManager, WishlistItem>(this, "WISHLIST_PRODUCT_ADDED", 
+            MessagingCenter.Subscribe<WishlistManager, WishlistItem>(this, Messages.WISHLIST_PRODUCT_ADDED, 
                 OnWishlistItemAdded);
-            MessagingCenter.Subscribe<WishlistManager, WishlistItem>(this, "WISHLIST_PRODUCT_REMOVED", 
+            MessagingCenter.Subscribe<WishlistManager, WishlistItem>(this, Messages.WISHLIST_PRODUCT_REMOVED, 
                 OnWishlistItemRemoved);
             // Shows the busy state while local authentication runs.
-            MessagingCenter.Subscribe<UserManager>(this, "BEGIN_LOCAL_AUTH", um => IsBusy = true);
-            MessagingCenter.Subscribe<UserManager>(this, "END_LOCAL_AUTH", um => IsBusy = false);
+            MessagingCenter.Subscribe<UserManager>(this, Messages.BEGIN_LOCAL_AUTH, um => IsBusy = true);
+            MessagingCenter.Subscribe<UserManager>(this, Messages.END_LOCAL_AUTH, um => IsBusy = false);
         }
 
         protected internal override async Task OnPopped()
@@ -93,10 +93,10 @@ namespace Obdeno
             await base.OnPopped();
             UserMgr.LoggedIn -= OnLoggedIn;
             UserMgr.LoggedOut -= OnLoggedOut;
-            MessagingCenter.Unsubscribe<WishlistManager, WishlistItem>(this, "WISHLIST_PRODUCT_ADDED");
-            MessagingCenter.Unsubscribe<WishlistManager, WishlistItem>(this, "WISHLIST_PRODUCT_REMOVED");
-            MessagingCenter.Unsubscribe<UserManager>(this, "BEGIN_LOCAL_AUTH");
-            MessagingCenter.Unsubscribe<UserManager>(this, "END_LOCAL_AUTH");
+            MessagingCenter.Unsubscribe<WishlistManager, WishlistItem>(this, Messages.WISHLIST_PRODUCT_ADDED);
+            MessagingCenter.Unsubscribe<WishlistManager, WishlistItem>(this, Messages.WISHLIST_PRODUCT_REMOVED);
+            MessagingCenter.Unsubscribe<UserManager>(this, Messages.BEGIN_LOCAL_AUTH);
+            MessagingCenter.Unsubscribe<UserManager>(this, Messages.END_LOCAL_AUTH);
         }
 
         protected internal override async Task OnNetworkReconnected()

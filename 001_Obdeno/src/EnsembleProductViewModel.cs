@@ -83,7 +83,7 @@ namespace Obdeno
                 };
                 await BagMgr.AddToBag(bagItem);
                 AnalyticsTracker.TrackAddToBag(bagItem, sku);
-                await NavService.ShowMessage(Localized["AddedToBag"], "bag_white");
+                await NavService.ShowMessage(Localized["AddedToBag"], Images.BAG_WHITE);
             }
             catch (ProductNotAvailableException e)
             {

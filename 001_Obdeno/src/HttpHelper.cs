@@ -83,8 +83,7 @@ namespace Obdeno
             where T : class
         {
             var client = CreateClient(baseUrl);
-            var response = await ExecuteRequest<T>(request, client, responseHandler);
-            return response;
+            return await ExecuteRequest<T>(request, client, responseHandler);
         }
 
         private static RestRequest CreateRequest(

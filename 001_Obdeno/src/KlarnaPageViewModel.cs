@@ -30,8 +30,8 @@ namespace Obdeno
         {
             // The loaded and failed notifications are sent on the Application, so they can only
             // reach this page while it is on the stack. OnPopped removes them.
-            MessagingCenter.Subscribe<Xamarin.Forms.Application>(this, "KLARNA_FAILED", KlarnaFailed);
-            MessagingCenter.Subscribe<Xamarin.Forms.Application>(this, "KLARNA_LOADED", KlarnaLoaded);
+            MessagingCenter.Subscribe<Xamarin.Forms.Application>(this, KlarnaPayService.KLARNA_FAILED, KlarnaFailed);
+            MessagingCenter.Subscribe<Xamarin.Forms.Application>(this, KlarnaPayService.KLARNA_LOADED, KlarnaLoaded);
             // Stays busy until KLARNA_LOADED arrives. A failure closes the page instead.
             IsBusy = true;
             await base.OnPushed();
@@ -39,20 +39,20 @@ namespace Obdeno
 
         protected internal override async Task OnPopped()
         {
-            MessagingCenter.Unsubscribe<Xamarin.Forms.Application>(this, "KLARNA_FAILED");
-            MessagingCenter.Unsubscribe<Xamarin.Forms.Application>(this, "KLARNA_LOADED");
+            MessagingCenter.Unsubscribe<Xamarin.Forms.Application>(this, KlarnaPayService.KLARNA_FAILED);
+            MessagingCenter.Unsubscribe<Xamarin.Forms.Application>(this, KlarnaPayService.KLARNA_LOADED);
             // Completes with null so an awaiting caller is released when the page leaves without
             // authorizing. If Continue already set a result, TrySetResult ignores this one.
             _taskCompletionSource.TrySetResult(null);
             await base.OnPopped();
         }
 
-        void KlarnaFailed(Xamarin.Forms.Application srvc)
+        void KlarnaFailed(Xamarin.Forms.Application sender)
         {
             Close();
         }
 
-        void KlarnaLoaded(Xamarin.Forms.Application srvc)
+        void KlarnaLoaded(Xamarin.Forms.Application sender)
         {
             IsBusy = false;
         }

@@ -42,7 +42,7 @@ namespace Obdeno
         /// id.
         /// </summary>
         public static Payment KlarnaPayment
-            => BagMgr.MyBag.Payments.FirstOrDefault(p => p.PaymentMethodId == "KLARNA_PAYMENTS");
+            => BagMgr.MyBag.Payments.FirstOrDefault(p => p.PaymentMethodId == PaymentMethod.KLARNA);
 
         public static async Task<bool> IsEnabled()
         {
@@ -51,7 +51,7 @@ namespace Obdeno
                 return false;
 
             await BillingMgr.Initialize();
-            return BillingMgr.PaymentMethods.Any(pm => pm.Id == "KLARNA_PAYMENTS");
+            return BillingMgr.PaymentMethods.Any(pm => pm.Id == PaymentMethod.KLARNA);
         }
 
         public static IKlarnaPayServiceImp KlarnaPayImp { get; set; }
@@ -72,7 +72,7 @@ namespace Obdeno
                 // The server bag replaces the local one before the payment id is copied, so
                 // KlarnaPayment below reads the updated bag.
                 await BagMgr.UpdateBag(bag);
-                var klarnaPayment = bag.Payments.FirstOrDefault(p => p.PaymentMethodId == "KLARNA_PAYMENTS");
+                var klarnaPayment = bag.Payments.FirstOrDefault(p => p.PaymentMethodId == PaymentMethod.KLARNA);
                 // Throws if the updated bag has no matching payment, which lands in the catch and
                 // reports failure.
                 KlarnaPayment.Id = klarnaPayment?.Id;
@@ -147,7 +147,7 @@ namespace Obdeno
         private static async Task<Bag> CreateOrReuseSession()
         {
             var serverBag = await BagMgr.GetServerBag();
-            var serverKlarnaPayment = serverBag.Payments.FirstOrDefault(p => p.PaymentMethodId == "KLARNA_PAYMENTS");
+            var serverKlarnaPayment = serverBag.Payments.FirstOrDefault(p => p.PaymentMethodId == PaymentMethod.KLARNA);
             var sessionId = BagMgr.MyBag.KlarnaSession?.SessionId;
             return !string.IsNullOrEmpty(sessionId) && serverKlarnaPayment != null
                 ? await ReuseSession()

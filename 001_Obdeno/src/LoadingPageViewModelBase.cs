@@ -111,7 +111,7 @@ namespace Obdeno
                 NavService.PopToRootAsync(TabType.MyBag),
                 NavService.PopToRootAsync(TabType.Wishlist));
 
-            MessagingCenter.Send<Application>(Application.Current, "LANGUAGE_CHANGED");
+            MessagingCenter.Send<Application>(Application.Current, Messages.LANGUAGE_CHANGED);
         }
     }
 }

@@ -8,6 +8,6 @@ namespace Obdeno
         private static ILocalizationService LocalizationServiceImp => AppContainer.Resolve<ILocalizationService>();
 
         public static string GetText(string key)
-            => LocalizationService.LocalizationServiceImp.GetText(key);
+            => LocalizationServiceImp.GetText(key);
     }
 }

@@ -23,11 +23,11 @@ namespace Obdeno
             SetLanguage();
             Xamarin.Forms.MessagingCenter.Subscribe<Xamarin.Forms.Application>(
                 Xamarin.Forms.Application.Current,
-                "LANGUAGE_CHANGED",
+                Messages.LANGUAGE_CHANGED,
                 OnLanguageChanged);
             Xamarin.Forms.MessagingCenter.Subscribe<Xamarin.Forms.Application>(
                 Xamarin.Forms.Application.Current,
-                "CONFIG_FETCHED",
+                Messages.CONFIG_FETCHED,
                 OnConfigFetched);
         }
 

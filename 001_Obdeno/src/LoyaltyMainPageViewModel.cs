@@ -42,7 +42,7 @@ namespace Obdeno
         public LoyaltyMainPageViewModel()
         {
             Tabs = GetTabTitles();
-            MessagingCenter.Subscribe<Application>(this, "LANGUAGE_CHANGED", sender => Tabs = GetTabTitles());
+            MessagingCenter.Subscribe<Application>(this, Messages.LANGUAGE_CHANGED, sender => Tabs = GetTabTitles());
         }
 
         protected override string ScreenName => "Loyalty";

@@ -27,7 +27,7 @@ namespace Obdeno
 			InitializeTable();
 
 			// Any Application that sends "LANGUAGE_CHANGED" causes the whole table to be rebuilt.
-			MessagingCenter.Subscribe<Application>(this, "LANGUAGE_CHANGED", (sender) =>
+			MessagingCenter.Subscribe<Application>(this, Messages.LANGUAGE_CHANGED, (sender) =>
 			{
 				OnLanguageChanged();
 			});
@@ -160,7 +160,7 @@ namespace Obdeno
 
 		View CreateTitleCell(string style, string text, Color color)
 		{
-			var contentView = new ContentView
+			return new ContentView
 			{
 				WidthRequest = VisualDesign.ScaleWidth(188),
 				Padding = VisualDesign.ScalePadding(new Thickness(20, 0, 0, 0)),
@@ -173,13 +173,11 @@ namespace Obdeno
 					HorizontalOptions = LayoutOptions.Start
 				}
 			};
-
-			return contentView;
 		}
 
 		View CreateRowCell(string text)
 		{
-			var label = new Label
+			return new Label
 			{
 				WidthRequest = BOGUS_WIDTH,
 				Style = (Style)Resources["RowCellText"],
@@ -189,13 +187,11 @@ namespace Obdeno
 				VerticalTextAlignment = TextAlignment.Center,
 				HorizontalTextAlignment = TextAlignment.Center
 			};
-
-			return label;
 		}
 
 		View CreatePerkCell(bool levelHas)
 		{
-			var contentView = new ContentView
+			return new ContentView
 			{
 				WidthRequest = BOGUS_WIDTH,
 				HorizontalOptions = LayoutOptions.FillAndExpand,
@@ -203,11 +199,9 @@ namespace Obdeno
 				BackgroundColor = Colors.BRAND_WHITE,
 				Content = new Image
 				{
-					Source = levelHas ? "Obdeno_Check" : null
+					Source = levelHas ? Images.OBDENO_CHECK : null
 				}
 			};
-
-			return contentView;
 		}
 	}
 }

@@ -55,7 +55,7 @@ namespace Obdeno
 
             DrawCircle(canvas, "#2f2f2f", basicPadding, rimRect);
 
-            float progressTowardNextReward = (float)GetProgressTowardNextReward();
+            float progressTowardNextReward = GetProgressTowardNextReward();
 
             // The sweep is progress × 360 degrees, starting at 270 (the top).
             DrawArc(canvas, "#eb3b37", basicPadding, rimRect, progressTowardNextReward * 360);
@@ -82,7 +82,7 @@ namespace Obdeno
                 DrawCircle(canvas, "#D7BC83", borderPadding, borderRect);
             }
 
-            float progressTowardNextLevel = (float)GetProgressTowardNextLevel();
+            float progressTowardNextLevel = GetProgressTowardNextLevel();
 
             DrawArc(canvas, "#D7BC83", borderPadding, borderRect, progressTowardNextLevel * 360);
         }
