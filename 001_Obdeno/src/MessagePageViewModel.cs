@@ -22,7 +22,7 @@ namespace Obdeno
 
         public MessagePageViewModel(string message, string image)
         {
-            this.Message = message;
+            Message = message;
             Image = image;
         }
 
@@ -31,7 +31,7 @@ namespace Obdeno
         protected void OnCancelRequested()
         {
             // Raised with no sender state; the owner of the screen decides how to close it.
-            this.CancelRequested?.Invoke(this, EventArgs.Empty);
+            CancelRequested?.Invoke(this, EventArgs.Empty);
         }
         #endregion
 

@@ -91,7 +91,7 @@ namespace Obdeno
 
         private Order GetOrderFromDto(ApiOrderDto dto)
         {
-            var order = new Order
+            return new Order
             {
                 CustomerOrderNumber = dto.CustomerOrderNumber,
                 FulfillmentStatus = GetOrderStatus(dto.Summary?.FulfillmentStatus),
@@ -112,8 +112,6 @@ namespace Obdeno
                     PostalCode = dto.ShippingInfo?.PostalCode
                 }
             };
-
-            return order;
         }
 
         /// <summary>

@@ -38,14 +38,14 @@ namespace Obdeno
         /// </summary>
         public MyBagPageViewModel()
         {
-            MessagingCenter.Subscribe<BagManager>(this, "BAG_CHANGED_EVENT", sender => Refresh());
-            MessagingCenter.Subscribe<BagManager>(this, "BAG_MERGED_EVENT", sender =>
+            MessagingCenter.Subscribe<BagManager>(this, Messages.BAG_CHANGED_EVENT, sender => Refresh());
+            MessagingCenter.Subscribe<BagManager>(this, Messages.BAG_MERGED_EVENT, sender =>
             {
                 _bagMergedSource?.TrySetResult(true);
                 Refresh();
             });
-            MessagingCenter.Subscribe<Application>(this, "DISCOUNT_APPLIED", sender => UpdateTotals());
-            MessagingCenter.Subscribe<Discount>(this, "DISCOUNT_REMOVED", sender => UpdateTotals());
+            MessagingCenter.Subscribe<Application>(this, Messages.DISCOUNT_APPLIED, sender => UpdateTotals());
+            MessagingCenter.Subscribe<Discount>(this, Messages.DISCOUNT_REMOVED, sender => UpdateTotals());
         }
 
         protected override string ScreenName => "My Bag";

@@ -19,8 +19,8 @@ namespace Obdeno
         /// ExceptionType holds the server fault type, so these flags are true only when the
         /// response handler copied it in.
         /// </summary>
-        public bool AccountExists => this.ExceptionType == "LoginAlreadyInUseException";
+        public bool AccountExists => ExceptionType == "LoginAlreadyInUseException";
 
-        public bool IsUsernameOrPasswordIncorrect => this.ExceptionType == "AuthenticationFailedException";
+        public bool IsUsernameOrPasswordIncorrect => ExceptionType == "AuthenticationFailedException";
     }
 }

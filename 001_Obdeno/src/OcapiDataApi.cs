@@ -91,10 +91,8 @@ namespace Obdeno
         {
             var resource = "customer_lists/" + SiteId + "/customers/" + customerNo;
             var headers = await GetHeaders();
-            var response =
-                await HttpHelper.ExecuteRequest<OcapiErrorResponseDto>(DataUrl, resource, null, null,
-                    headers, _responseHandler);
-            return response;
+            return await HttpHelper.ExecuteRequest<OcapiErrorResponseDto>(DataUrl, resource, null, null,
+                headers, _responseHandler);
         }
 
         /// <summary>
@@ -160,10 +158,8 @@ namespace Obdeno
         {
             var resource = "custom_objects/NotifyMeRequests/" + email;
             var headers = await GetHeaders();
-            var notifyMeRequest =
-                await HttpHelper.ExecuteRequest<NotifyMeRequestsDto>(DataUrl, resource, null, null,
-                    headers, _responseHandler);
-            return notifyMeRequest;
+            return await HttpHelper.ExecuteRequest<NotifyMeRequestsDto>(DataUrl, resource, null, null,
+                headers, _responseHandler);
         }
 
         private async Task AddNewNotifyMeRequest(string email, string code, string resource,

@@ -67,7 +67,7 @@ namespace Obdeno
 
                 // Strips the "Bearer " scheme prefix, for example "Bearer abc" leaves "abc".
                 int startPosition = "Bearer ".Length;
-                this.JWTToken = tokenString.Substring(startPosition, tokenString.Length - startPosition);
+                JWTToken = tokenString.Substring(startPosition, tokenString.Length - startPosition);
             }
         }
 

@@ -204,8 +204,7 @@ namespace Obdeno
                 var response = await HttpHelper.ExecuteRequest<OcapiUserDto>(Url, resource, HttpMethod.Post, body, headers, responseHandler);
                 // The JWT read from this same handler instance becomes the user's token. A fresh
                 // ResponseHandler would not hold it.
-                var user = OcapiUtils.GetUserFromDto(response, password, responseHandler.JWTToken);
-                return user;
+                return OcapiUtils.GetUserFromDto(response, password, responseHandler.JWTToken);
             } 
             finally
             {
@@ -601,13 +600,12 @@ namespace Obdeno
             // null, this throws.
             var user = await UserMgr.GetUser(false);
             var resource = $"customers/{user.CustomerId}/payment_instruments?locale={Locale}";
-            var paymentCreditCard = payment;
             var headers = await GetAuthHeaders();
             var body = new Dictionary<string, object>
             {
                 { "payment_method_id", payment.PaymentMethodId},
-                { "c_security_code", paymentCreditCard.PaymentCard.SecurityCode},
-                { "payment_card", OcapiUtils.GetCreditCardFromDto(paymentCreditCard.PaymentCard) }
+                { "c_security_code", payment.PaymentCard.SecurityCode},
+                { "payment_card", OcapiUtils.GetCreditCardFromDto(payment.PaymentCard) }
             };
             var response = await HttpHelper.ExecuteRequest<CustomerPaymentInstrumentDto>(Url, resource, HttpMethod.Post, body, headers, ResponseHandler);
             return OcapiUtils.GetPaymentFromPaymentInstrumentDto(response);

@@ -127,7 +127,7 @@ namespace Obdeno
             else
             {
                 await NavService.PresentLoadingPageModal(false);
-                MessagingCenter.Send(Application.Current, "LANGUAGE_CHANGED");
+                MessagingCenter.Send(Application.Current, Messages.LANGUAGE_CHANGED);
             }
         }
 
@@ -211,8 +211,7 @@ namespace Obdeno
         public static async Task<User> DoLoginFlow(bool isRapid)
         {
             var loginResult = await NavService.PresentPreLogInPage(isRapid);
-            var user = await DoLoginFlowInternal(loginResult, isRapid);
-            return user;
+            return await DoLoginFlowInternal(loginResult, isRapid);
         }
 
         public static async Task DoScanFlow()
@@ -463,7 +462,7 @@ namespace Obdeno
             // country code.
             RegionMgr.SetLocaleInfo(region.Name, language.Id);
 
-            MessagingCenter.Send(Application.Current, "LANGUAGE_CHANGED");
+            MessagingCenter.Send(Application.Current, Messages.LANGUAGE_CHANGED);
         }
 
         private static async Task SelectLanguage(Region region, bool isFirstRun, bool isRapidOnboarding = false)
