@@ -13,21 +13,21 @@ namespace Obdeno
         {
             get
             {
-                if (PaymentMethodId.Equals("CREDIT_CARD"))
+                if (PaymentMethodId.Equals(PaymentMethod.CREDIT_CARD))
                 {
                     // Shows the last four card digits; a number under four characters throws.
                     return PaymentCard?.Number?.Substring(PaymentCard.Number.Length - 4, 4) ?? string.Empty;
                 }
-                else if (PaymentMethodId.Equals("GIFT_CERTIFICATE"))
+                else if (PaymentMethodId.Equals(PaymentMethod.GIFT_CARD))
                 {
                     // Gift card shows its localized label and amount.
                     return $"{LocalizationService.GetText("GiftCard")} - {MoneyHelper.FormatWithCurrency(Amount)}";
                 }
-                else if (PaymentMethodId.Equals("PayPal"))
+                else if (PaymentMethodId.Equals(PaymentMethod.PAYPAL))
                 {
                     return "PayPal";
                 }
-                else if (PaymentMethodId.Equals("KLARNA_PAYMENTS"))
+                else if (PaymentMethodId.Equals(PaymentMethod.KLARNA))
                 {
                     return "Klarna";
                 }
@@ -41,43 +41,43 @@ namespace Obdeno
         {
             get
             {
-                if (PaymentMethodId.Equals("DW_APPLE_PAY"))
+                if (PaymentMethodId.Equals(PaymentMethod.APPLE_PAY))
                 {
-                    return "icon_apple_pay";
+                    return Images.ICON_APPLE_PAY;
                 }
-                else if (PaymentMethodId.Equals("DW_GOOGLE_PAY"))
+                else if (PaymentMethodId.Equals(PaymentMethod.GOOGLE_PAY))
                 {
-                    return "icon_google";
+                    return Images.ICON_GOOGLE;
                 }
-                else if (PaymentMethodId.Equals("PayPal"))
+                else if (PaymentMethodId.Equals(PaymentMethod.PAYPAL))
                 {
-                    return "icon_paypal";
+                    return Images.ICON_PAYPAL;
                 }
-                else if (PaymentMethodId.Equals("KLARNA_PAYMENTS"))
+                else if (PaymentMethodId.Equals(PaymentMethod.KLARNA))
                 {
-                    return "klarna";
+                    return Images.KLARNA;
                 }
-                else if (PaymentMethodId.Equals("CREDIT_CARD"))
+                else if (PaymentMethodId.Equals(PaymentMethod.CREDIT_CARD))
                 {
                     // Assumes PaymentCard is set for card payments; both "Master" and "MasterCard"
                     // get the same icon.
                     switch (PaymentCard.CardType)
                     {
                         case "Visa":
-                            return "icon_visa";
+                            return Images.ICON_VISA;
                         case "Amex":
-                            return "icon_american_express";
+                            return Images.ICON_AMERICAN_EXPRESS;
                         case "Discover":
-                            return "icon_american_discover";
+                            return Images.ICON_AMERICAN_DISCOVER;
                         case "Master":
                         case "MasterCard":
-                            return "icon_mastercard";
+                            return Images.ICON_MASTERCARD;
                         case "DinersClub":
-                            return "icon_dinersclub";
+                            return Images.ICON_DINERSCLUB;
                         case "JCB":
-                            return "icon_jcb";
+                            return Images.ICON_JCB;
                         case "UnionPay":
-                            return "icon_unionpay";
+                            return Images.ICON_UNIONPAY;
                         default:
                             return null;
                     }
@@ -92,7 +92,7 @@ namespace Obdeno
         /// <summary>
         /// Apple Pay and Google Pay count as native wallet payments.
         /// </summary>
-        public bool IsNative => PaymentMethodId.Equals("DW_APPLE_PAY") || PaymentMethodId.Equals("DW_GOOGLE_PAY");
+        public bool IsNative => PaymentMethodId.Equals(PaymentMethod.APPLE_PAY) || PaymentMethodId.Equals(PaymentMethod.GOOGLE_PAY);
         public GiftCard GiftCard { get; set; }
     }
 }

@@ -29,15 +29,14 @@ namespace Obdeno
         public PaymentMethodPageViewModel()
         {
             _paymentSource = new TaskCompletionSource<PaymentResult>();
-            var pams = GetPayments();
-            PaymentMethods = new ObservableCollection<PaymentMethodItemViewModel>(pams);
+            PaymentMethods = new ObservableCollection<PaymentMethodItemViewModel>(GetPayments());
             HasPaymentMethods = PaymentMethods.Any();
             BillingAddressViewModel = new BillingAddressViewViewModel();
             if (HasPaymentMethods)
             {
                 // Gift certificates are skipped, so the preselection follows the bag's first other
                 // payment.
-                var pam = BagMgr.MyBag?.Payments.FirstOrDefault(p => p.PaymentMethodId != "GIFT_CERTIFICATE");
+                var pam = BagMgr.MyBag?.Payments.FirstOrDefault(p => p.PaymentMethodId != PaymentMethod.GIFT_CARD);
                 if (pam != null)
                 {
                     SelectInitialPayment(pam);
@@ -113,14 +112,13 @@ namespace Obdeno
                 pams.Add(new PaymentMethodItemViewModel(new Payment { PaymentMethodId = nativeMethod.Id }, false));
             }
 
-            var klarnaMethod = BillingMgr.PaymentMethods?.FirstOrDefault(p => p.Id == "KLARNA_PAYMENTS");
+            var klarnaMethod = BillingMgr.PaymentMethods?.FirstOrDefault(p => p.Id == PaymentMethod.KLARNA);
             if (klarnaMethod != null)
             {
                 pams.Add(new PaymentMethodItemViewModel(new Payment { PaymentMethodId = klarnaMethod.Id }, false));
             }
 
-            var pMethods = PaymentMgr.Payments.Select(pm => new PaymentMethodItemViewModel(pm, true));
-            pams.AddRange(pMethods);
+            pams.AddRange(PaymentMgr.Payments.Select(pm => new PaymentMethodItemViewModel(pm, true)));
             return pams;
         }
 
@@ -128,7 +126,7 @@ namespace Obdeno
         {
             // Credit cards are matched by customer payment id because several stored cards share
             // the CREDIT_CARD method id. Other methods are matched by method id.
-            if (payment.PaymentMethodId.Equals("CREDIT_CARD"))
+            if (payment.PaymentMethodId.Equals(PaymentMethod.CREDIT_CARD))
             {
                 var payMethod = PaymentMethods.FirstOrDefault(pm => pm.Payment.CustomerPaymentId != null && pm.Payment.CustomerPaymentId.Equals(payment.CustomerPaymentId));
                 if (payMethod != null)

@@ -126,7 +126,7 @@ namespace Obdeno
         private async Task ScrollToSelectedItem()
         {
             // Same offset as ScrollToClosestItem; exactly one item is expected to be selected.
-            var scrollTo = (double)(Items.ToList().FindIndex(x => x.IsSelected) * ItemHeight);
+            var scrollTo = Items.ToList().FindIndex(x => x.IsSelected) * ItemHeight;
             
             await ScrollToAsync(0, scrollTo, animated: false);
         }

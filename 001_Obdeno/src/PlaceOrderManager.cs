@@ -61,7 +61,7 @@ namespace Obdeno
                 BagMgr.MyBag.BagId = newBag.BagId;
                 await BagMgr.UpdateBag(newBag);
 
-                MessagingCenter.Send(BagMgr, "BAG_CHANGED_EVENT");
+                MessagingCenter.Send(BagMgr, Messages.BAG_CHANGED_EVENT);
             }
             catch (Exception e)
             {

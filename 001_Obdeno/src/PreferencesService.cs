@@ -34,7 +34,7 @@ namespace Obdeno
 
         public string GetRegionCode()
         {
-            return Preferences.Get(REGION_CODE_KEY, "US");
+            return Preferences.Get(REGION_CODE_KEY, RegionManager.US);
         }
 
         public void SetLanguage(string language)

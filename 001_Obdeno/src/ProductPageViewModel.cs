@@ -701,34 +701,34 @@ namespace Obdeno
         protected internal override async Task OnPushed()
         {
             await base.OnPushed();
-            MessagingCenter.Subscribe<Application>(this, "LANGUAGE_CHANGED", (sender) =>
+            MessagingCenter.Subscribe<Application>(this, Messages.LANGUAGE_CHANGED, (sender) =>
             {
                 OnLanguageChanged();
             });
-            MessagingCenter.Subscribe<Application>(this, "POSTAL_CODE_CHANGED", OnlocationChanged);
-            MessagingCenter.Subscribe<Application, PermissionStatusPref>(this, "LOCATION_PERMISSION_CHANGED", OnLocationStatusChanged);
-            MessagingCenter.Subscribe<UserManager>(this, "BEGIN_LOCAL_AUTH", (um) =>
+            MessagingCenter.Subscribe<Application>(this, Messages.LOCATION_CHANGED, OnlocationChanged);
+            MessagingCenter.Subscribe<Application, PermissionStatusPref>(this, Messages.LOCATION_PERMISSION_CHANGED, OnLocationStatusChanged);
+            MessagingCenter.Subscribe<UserManager>(this, Messages.BEGIN_LOCAL_AUTH, (um) =>
             {
                 IsBusy = true;
             });
-            MessagingCenter.Subscribe<UserManager>(this, "END_LOCAL_AUTH", (um) =>
+            MessagingCenter.Subscribe<UserManager>(this, Messages.END_LOCAL_AUTH, (um) =>
             {
                 IsBusy = false;
             });
-            MessagingCenter.Subscribe<WishlistManager, WishlistItem>(this, "WISHLIST_PRODUCT_ADDED", (WishlistManager sender, WishlistItem item) =>
+            MessagingCenter.Subscribe<WishlistManager, WishlistItem>(this, Messages.WISHLIST_PRODUCT_ADDED, (WishlistManager sender, WishlistItem item) =>
             {
                 UpdateIsInWishlist(CurrentSku?.Code ?? _productCode);
             });
-            MessagingCenter.Subscribe<WishlistManager, WishlistItem>(this, "WISHLIST_PRODUCT_REMOVED", (WishlistManager sender, WishlistItem item) =>
+            MessagingCenter.Subscribe<WishlistManager, WishlistItem>(this, Messages.WISHLIST_PRODUCT_REMOVED, (WishlistManager sender, WishlistItem item) =>
             {
                 UpdateIsInWishlist(CurrentSku?.Code ?? _productCode);
             });
             
-            MessagingCenter.Subscribe<Application>(this, "PAY_ORDER_START", (sender) =>
+            MessagingCenter.Subscribe<Application>(this, Messages.PAY_ORDER_START, (sender) =>
             {
                 IsBusy = true;
             });
-            MessagingCenter.Subscribe<Application>(this, "PAY_ORDER_FINISH", (sender) =>
+            MessagingCenter.Subscribe<Application>(this, Messages.PAY_ORDER_FINISH, (sender) =>
             {
                 IsBusy = false;
             });
@@ -736,15 +736,15 @@ namespace Obdeno
 
         protected internal override async Task OnPopped()
         {
-            MessagingCenter.Unsubscribe<Application>(this, "LANGUAGE_CHANGED");
-            MessagingCenter.Unsubscribe<Application>(this, "POSTAL_CODE_CHANGED");
-            MessagingCenter.Unsubscribe<Application, PermissionStatusPref>(this, "LOCATION_PERMISSION_CHANGED");
-            MessagingCenter.Unsubscribe<UserManager>(this, "BEGIN_LOCAL_AUTH");
-            MessagingCenter.Unsubscribe<UserManager>(this, "END_LOCAL_AUTH");
-            MessagingCenter.Unsubscribe<WishlistManager, WishlistItem>(this, "WISHLIST_PRODUCT_ADDED");
-            MessagingCenter.Unsubscribe<WishlistManager, WishlistItem>(this, "WISHLIST_PRODUCT_REMOVED");
-            MessagingCenter.Unsubscribe<Application>(this, "PAY_ORDER_START");
-            MessagingCenter.Unsubscribe<Application>(this, "PAY_ORDER_FINISH");
+            MessagingCenter.Unsubscribe<Application>(this, Messages.LANGUAGE_CHANGED);
+            MessagingCenter.Unsubscribe<Application>(this, Messages.LOCATION_CHANGED);
+            MessagingCenter.Unsubscribe<Application, PermissionStatusPref>(this, Messages.LOCATION_PERMISSION_CHANGED);
+            MessagingCenter.Unsubscribe<UserManager>(this, Messages.BEGIN_LOCAL_AUTH);
+            MessagingCenter.Unsubscribe<UserManager>(this, Messages.END_LOCAL_AUTH);
+            MessagingCenter.Unsubscribe<WishlistManager, WishlistItem>(this, Messages.WISHLIST_PRODUCT_ADDED);
+            MessagingCenter.Unsubscribe<WishlistManager, WishlistItem>(this, Messages.WISHLIST_PRODUCT_REMOVED);
+            MessagingCenter.Unsubscribe<Application>(this, Messages.PAY_ORDER_START);
+            MessagingCenter.Unsubscribe<Application>(this, Messages.PAY_ORDER_FINISH);
             await base.OnPopped();
         }
 
@@ -827,8 +827,7 @@ namespace Obdeno
         {
             try
             {
-                var productDetails = await ProductManager.GetProductDetails(_productCode);
-                await UpdateData(productDetails);
+                await UpdateData(await ProductManager.GetProductDetails(_productCode));
             }
             catch (Exception exception)
             {
@@ -1222,8 +1221,7 @@ namespace Obdeno
                     // Details are fetched with the SKU code, not the product code. Assigning
                     // ProductDetails runs OnProductDetailsChanged, which may choose its own SKU;
                     // CurrentSku is set to newSku afterward, so the shopper's choice wins.
-                    var productDetails = await ProductManager.GetProductDetails(newSku.Code);
-                    this.ProductDetails = productDetails;
+                    this.ProductDetails = await ProductManager.GetProductDetails(newSku.Code);
                     this.CurrentSku = newSku;
                     UpdateIsInWishlist(newSku.Code);
                 }
@@ -1396,7 +1394,7 @@ namespace Obdeno
 
         private async Task ShowAddedToBagMessage()
         {
-            await NavService.ShowMessage(Localized["AddedToBag"], "bag_white");
+            await NavService.ShowMessage(Localized["AddedToBag"], Images.BAG_WHITE);
         }
 
         private async void OpenRelatedProduct(string code)

@@ -33,7 +33,7 @@ namespace Obdeno
         {
             // Sent with the current Application as sender, so subscribers must register for that
             // sender type and this exact message name.
-            MessagingCenter.Send(Application.Current, "CONFIG_FETCHED");
+            MessagingCenter.Send(Application.Current, Messages.CONFIG_FETCHED);
         }
     }
 }

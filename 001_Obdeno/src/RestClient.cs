@@ -35,7 +35,7 @@ namespace Obdeno
             // each attempt, so each client sends one call.
             _client.DefaultRequestHeaders.Add("user-agent", _userAgent);
 
-            var requestMessage = new HttpRequestMessage(request.Method, request.GetResourceUri(this.BaseUrl));
+            var requestMessage = new HttpRequestMessage(request.Method, request.GetResourceUri(BaseUrl));
 
             foreach (var h in request.Headers)
             {
@@ -52,8 +52,7 @@ namespace Obdeno
                 }
             }
 
-            var content = new StringContent(request.GetRequestBody(), Encoding.UTF8, "application/json");
-            requestMessage.Content = content;
+            requestMessage.Content = new StringContent(request.GetRequestBody(), Encoding.UTF8, "application/json");
 
             try
             {
@@ -62,8 +61,7 @@ namespace Obdeno
 
                 try
                 {
-                    var items = JsonConvert.DeserializeObject<T>(json);
-                    return new RestResponse<T>(responseMessage, items);
+                    return new RestResponse<T>(responseMessage, JsonConvert.DeserializeObject<T>(json));
                 }
                 catch (Exception e)
                 {
