@@ -16,7 +16,7 @@ namespace Obdeno
         /// </summary>
         public static ShippingMethod StorePickUp => _shippingMethods.FirstOrDefault(sm => sm.IsStorePickup);
         public static ShippingMethod DefaultShippingMethod => _shippingMethods.FirstOrDefault(sm => sm.IsDefault);
-        public static string DefaultShippingMethodId => ShippingManager.DefaultShippingMethod?.Id;
+        public static string DefaultShippingMethodId => DefaultShippingMethod?.Id;
 
         private static IOcapiShopApi OcapiApi => AppContainer.Resolve<IOcapiShopApi>();
         private static IHubBoxApi HubBoxApi => AppContainer.Resolve<IHubBoxApi>();
@@ -27,10 +27,10 @@ namespace Obdeno
         {
             // Shipping methods are only loaded for a logged-in user; otherwise ShippingMethods
             // stays null until Refresh runs.
-            bool isLoggedIn = await ShippingManager.UserMgr.IsLoggedIn();
+            bool isLoggedIn = await UserMgr.IsLoggedIn();
             if (isLoggedIn)
             {
-                await ShippingManager.Refresh(ShippingManager.BagMgr.MyBag);
+                await Refresh(BagMgr.MyBag);
             }
         }
 
@@ -38,10 +38,10 @@ namespace Obdeno
         {
             try
             {
-                Shipment shipment = ShippingManager.BagMgr.GetDefaultShipment(bag);
+                Shipment shipment = BagMgr.GetDefaultShipment(bag);
                 // "me" stands for the bag's own shipment when none is present.
                 string shipmentId = shipment?.Id ?? "me";
-                _shippingMethods = (await ShippingManager.OcapiApi.GetShippingMethods(bag.BagId, shipmentId)).ToList();
+                _shippingMethods = (await OcapiApi.GetShippingMethods(bag.BagId, shipmentId)).ToList();
 
                 // Express methods are not valid if the shippping address is a P.O Box.
                 // If any of the shipping methods are express, validate the address and fill this value accordingly.
@@ -69,14 +69,14 @@ namespace Obdeno
         {
             if (shipment?.ShippingMethod != null)
             {
-                await ShippingManager.BagMgr.SelectShippingMethod(shipment.ShippingMethod);
+                await BagMgr.SelectShippingMethod(shipment.ShippingMethod);
                 // Tracking uses the items of MyBag, not of the bag the shipment came from.
-                AnalyticsTracker.TrackAddShippingInfo(shipment.ShippingMethod, ShippingManager.BagMgr.MyBag.Items);
+                AnalyticsTracker.TrackAddShippingInfo(shipment.ShippingMethod, BagMgr.MyBag.Items);
             }
 
             if (shipment?.ShippingAddress != null)
             {
-                await ShippingManager.BagMgr.SetShippingAddress(shipment.ShippingAddress);
+                await BagMgr.SetShippingAddress(shipment.ShippingAddress);
             }
         }
 
@@ -88,7 +88,7 @@ namespace Obdeno
             {
                 try
                 {
-                    collectPoints = await ShippingManager.HubBoxApi.GetCollectPoints(location.Latitude, location.Longitude);
+                    collectPoints = await HubBoxApi.GetCollectPoints(location.Latitude, location.Longitude);
                 }
                 catch(Exception e)
                 {
@@ -101,7 +101,7 @@ namespace Obdeno
         public static async Task<IEnumerable<CollectPoint>> GetCollectPoints(string zipCode)
         {
             // Unlike the location overload, errors from the lookup by postcode reach the caller.
-            return await ShippingManager.HubBoxApi.GetCollectPoints(zipCode);
+            return await HubBoxApi.GetCollectPoints(zipCode);
         }
 
         private static bool IsValidShippingMethod(ShippingMethod shippingMethod, Bag bag, bool isPOBox)
@@ -127,9 +127,9 @@ namespace Obdeno
             {
                 // Local pickup is hidden when MyBag already has a Klarna or Apple Pay payment,
                 // checked against MyBag rather than the bag passed in.
-                return !ShippingManager.BagMgr
+                return !BagMgr
                                         .MyBag
-                                        .Payments.Any(p => p.PaymentMethodId == "KLARNA_PAYMENTS" || p.PaymentMethodId == "DW_APPLE_PAY");
+                                        .Payments.Any(p => p.PaymentMethodId == PaymentMethod.KLARNA || p.PaymentMethodId == PaymentMethod.APPLE_PAY);
             }
             else
             {

@@ -13,12 +13,12 @@ namespace Obdeno
 		public ShippingMethodPage()
 		{
 			ViewModel = new ShippingMethodPageViewModel();
-            var selectDateView = FindByName("selectAddressView") as SelectAddressView;
+            var selectAddressView = FindByName("selectAddressView") as SelectAddressView;
             // Two separate address pickers each get their own view model, one for delivery and one
             // for pickup.
-            selectDateView.BindingContext = ViewModel.SelectAddressViewModel;
-            var selectDateViewPickup = FindByName("selectAddressViewPickup") as SelectAddressView;
-            selectDateViewPickup.BindingContext = ViewModel.SelectAddressViewModelPickup;
+            selectAddressView.BindingContext = ViewModel.SelectAddressViewModel;
+            var selectAddressViewPickup = FindByName("selectAddressViewPickup") as SelectAddressView;
+            selectAddressViewPickup.BindingContext = ViewModel.SelectAddressViewModelPickup;
 		}
 
         /// <summary>

@@ -66,7 +66,7 @@ namespace Obdeno
         {
             // The loyalty tab is hidden unless the loyalty feature flag is on. Every other tab is
             // always visible.
-            var tab = new TabViewModel
+            return new TabViewModel
             {
                 Type = type,
                 TitleKey = titleKey,
@@ -78,7 +78,6 @@ namespace Obdeno
                 RequiresAuthentication = requiresAuthentication,
                 IsVisible = type != TabType.Loyalty || FeatureFlagManager.IsUsingLoyalty
             };
-            return tab;
         }
 
         protected internal override async Task OnPopped()

@@ -79,9 +79,9 @@ namespace Obdeno
             if (user?.Token != null && !_isLocallyAuthenticated && PrefsService.GetUseLocalAuthentication()
                 && LocalAuthentication.CanUseLocalAuthentication)
             {
-                MessagingCenter.Send(this, "BEGIN_LOCAL_AUTH");
+                MessagingCenter.Send(this, Messages.BEGIN_LOCAL_AUTH);
                 var isAuthenticated = LocalAuthentication.Authenticate();
-                MessagingCenter.Send(this, "END_LOCAL_AUTH");
+                MessagingCenter.Send(this, Messages.END_LOCAL_AUTH);
 
                 if (!isAuthenticated)
                 {

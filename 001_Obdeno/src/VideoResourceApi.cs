@@ -19,9 +19,7 @@ namespace Obdeno
                 var response = await HttpHelper.ExecuteRequest<ProductVideoSpecDto>(base_url, resource);
 
                 // Only the first resource is returned, or null if the list is missing or empty.
-                var result = response?.Resources?.FirstOrDefault();
-
-                return result;
+                return response?.Resources?.FirstOrDefault();
             }
             catch (Exception ex)
             {

@@ -80,7 +80,7 @@ namespace Obdeno
                 }
             }
 
-            MessagingCenter.Send(this, "WISHLIST_PRODUCT_ADDED", item);
+            MessagingCenter.Send(this, Messages.WISHLIST_PRODUCT_ADDED, item);
             return true;
         }
 
@@ -120,7 +120,7 @@ namespace Obdeno
                 await OcapiApi.RemoveItemFromWishlist(user, item, _wishlist.Id);
                 _wishlist.Items.Remove(item);
 
-                MessagingCenter.Send(this, "WISHLIST_PRODUCT_REMOVED", item);
+                MessagingCenter.Send(this, Messages.WISHLIST_PRODUCT_REMOVED, item);
             }
 
             return true;
@@ -146,7 +146,7 @@ namespace Obdeno
         private void OnUserLoggedOut(object sender, AuthEventArgs args)
         {
             _wishlist = null;
-            MessagingCenter.Send(this, "WISHLIST_CLEARED");
+            MessagingCenter.Send(this, Messages.WISHLIST_CLEARED);
         }
     }
 }

@@ -40,10 +40,10 @@ namespace Obdeno
         {
             IsBusy = true;
 
-            MessagingCenter.Subscribe<WishlistManager, WishlistItem>(this, "WISHLIST_PRODUCT_ADDED", OnWishlistProductAdded);
-            MessagingCenter.Subscribe<WishlistManager, WishlistItem>(this, "WISHLIST_PRODUCT_REMOVED", OnWishlistProductRemoved);
-            MessagingCenter.Subscribe<WishlistManager>(this, "WISHLIST_CLEARED", OnWishlistCleared);
-            MessagingCenter.Subscribe<Xamarin.Forms.Application>(this, "LANGUAGE_CHANGED", async(sender) =>
+            MessagingCenter.Subscribe<WishlistManager, WishlistItem>(this, Messages.WISHLIST_PRODUCT_ADDED, OnWishlistProductAdded);
+            MessagingCenter.Subscribe<WishlistManager, WishlistItem>(this, Messages.WISHLIST_PRODUCT_REMOVED, OnWishlistProductRemoved);
+            MessagingCenter.Subscribe<WishlistManager>(this, Messages.WISHLIST_CLEARED, OnWishlistCleared);
+            MessagingCenter.Subscribe<Xamarin.Forms.Application>(this, Messages.LANGUAGE_CHANGED, async(sender) =>
             {
                 // reload items
                 await ReloadList();
@@ -84,8 +84,7 @@ namespace Obdeno
                     {
                         try
                         {
-                            ProductListItemViewModel productViewModel = null;
-                            productViewModel = await GetItemViewModel(item);
+                            ProductListItemViewModel productViewModel = await GetItemViewModel(item);
                             // Products with no details or a price of zero or less are left out, so
                             // a page can hold fewer than pageSize items.
                             if ((productViewModel != null) && productViewModel.Price > 0)
