@@ -37,7 +37,7 @@ namespace Obdeno
             get { return _itemsGridColumnsCount; }
             set { SetProperty(ref _itemsGridColumnsCount, value); }
         }
-        public bool AutoDimissOnItemSelected { get; set; }
+        public bool AutoDismissOnItemSelected { get; set; }
 
         /// <summary>
         /// Because this is async void, callers cannot await the dismissal, so failures are reported
@@ -73,7 +73,7 @@ namespace Obdeno
             if (result != null && result.CanExecute(valueModel))
                 result.Execute(valueModel);
 
-            if (AutoDimissOnItemSelected)
+            if (AutoDismissOnItemSelected)
                 CloseActionSheet();
         }
     }

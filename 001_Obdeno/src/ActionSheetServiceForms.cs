@@ -54,7 +54,7 @@ namespace Obdeno
                 ActionSheetTitle = caption,
                 Items = new ObservableCollection<T>(items),
                 ValueResultCommand = command == null ? null : new Command<T>(command),
-                AutoDimissOnItemSelected = true
+                AutoDismissOnItemSelected = true
             };
 
             var actionSheet = new ActionSheetPage(viewModel);

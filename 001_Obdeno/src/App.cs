@@ -49,7 +49,7 @@ namespace Obdeno
 		public static bool IsAppStopped { get; private set; }
 
 		public static App CurrentApp => (App)Current;
-		public static bool IsTabbedPageInitalized {get; set;} = false;
+		public static bool IsTabbedPageInitialized {get; set;} = false;
 
 		public App (double deviceWidth, double deviceHeight, double density)
 		{
@@ -65,7 +65,7 @@ namespace Obdeno
 			};
 			// This is a static flag. It is reset here so a newly constructed App starts with it
 			// false.
-			IsTabbedPageInitalized = false;
+			IsTabbedPageInitialized = false;
 			Screen.HideStatusBar ();
 			InitializeDeepLinkService ();
 		}
@@ -81,7 +81,7 @@ namespace Obdeno
 
 		/// <summary>
 		/// When an update is forced, InitializeApp never runs. The tabbed page is then never
-		/// created and IsTabbedPageInitalized stays false.
+		/// created and IsTabbedPageInitialized stays false.
 		/// </summary>
 		protected internal async Task OnAppLoaded()
 		{
@@ -347,7 +347,7 @@ namespace Obdeno
 			await InitializeBag();
 
 			// The flag is set, and the event raised, only after the tabbed page exists.
-			App.IsTabbedPageInitalized = true;
+			App.IsTabbedPageInitialized = true;
 
 			App.TabbedPageInitialized?.Invoke(this, EventArgs.Empty);
 

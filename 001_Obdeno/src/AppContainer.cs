@@ -75,7 +75,7 @@ namespace Obdeno
             builder.RegisterType<OcapiShopApi>().As<IOcapiShopApi>().SingleInstance();
             builder.RegisterType<OcapiExApi>().As<IOcapiExApi>().SingleInstance();
             builder.RegisterType<VideoResourceApi>().As<IVideoResourceApi>().SingleInstance();
-            builder.RegisterType<FirebaseConfigurartionProvider>().As<IConfigurationProvider>().SingleInstance();
+            builder.RegisterType<FirebaseConfigurationProvider>().As<IConfigurationProvider>().SingleInstance();
             builder.RegisterType<AppCenterAnalytics>().As<IAppCenterAnalytics>().SingleInstance();
         }
 

@@ -155,7 +155,7 @@ namespace Obdeno
 
                 // Navigating before the tabs exist would have no screen to route to, so the data
                 // is copied and handled once the tabbed page is initialized.
-                if (App.IsTabbedPageInitalized)
+                if (App.IsTabbedPageInitialized)
                 {
                     await HandleDeferredLinks(data);
                 }

@@ -57,7 +57,7 @@ namespace Obdeno
         public async Task<CollectPoint> PresentCollectPointPage()
         {
             var page = await ContinueToNext(() => new CollectPointPage());
-            return await page.CollectPontTask;
+            return await page.CollectPointTask;
         }
 
         public async Task<Tuple<Address, IEnumerable<Address>>> PresentBillingAddressPage()

@@ -125,7 +125,7 @@ namespace Obdeno
             await ContinueShippingMethod();
         }
 
-        public static async Task CancePaymentMethod()
+        public static async Task CancelPaymentMethod()
         {
             await CheckoutNavService.PresentCheckoutSheet();
         }
@@ -317,7 +317,7 @@ namespace Obdeno
 
             if (result.Payment == null)
             {
-                await CancePaymentMethod();
+                await CancelPaymentMethod();
             }
             else
             {
@@ -623,7 +623,7 @@ namespace Obdeno
             await BagMgr.RefreshBillingAddress();
 
             // If the Klarna session cannot start, the default result is returned.
-            if (await KlarnaPayService.InitalizeSession())
+            if (await KlarnaPayService.InitializeSession())
             {
                 Payment payment = await CheckoutNavService.PresentKlarnaPage();
 

@@ -19,10 +19,10 @@ namespace Obdeno
         public CollectPointPage()
         {
 			ViewModel = new CollectPointPageViewModel();
-            var selectDateView = FindByName("selectAddressView") as SelectAddressView;
+            var selectAddressView = FindByName("selectAddressView") as SelectAddressView;
             // The address picker gets its own view model rather than inheriting the page's binding
             // context.
-            selectDateView.BindingContext = ViewModel.SelectAddressViewModel;
+            selectAddressView.BindingContext = ViewModel.SelectAddressViewModel;
             // The three entries are looked up by name once; a renamed or missing element leaves
             // the field null and the handlers below fail when attached.
             _firstNameEntry = this.FindByName<ObdenoLabeledEntry>("_firstNameEntry");
@@ -33,7 +33,7 @@ namespace Obdeno
         /// <summary>
         /// Task associated to page interaction.
         /// </summary>
-        public Task<CollectPoint> CollectPontTask
+        public Task<CollectPoint> CollectPointTask
         {
             get
             {

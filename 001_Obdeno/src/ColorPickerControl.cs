@@ -28,7 +28,7 @@ namespace Obdeno
                 ActionSheetTitle = Text,
                 Items = Values,
                 ValueResultCommand = ApplyValueChangeCommand,
-                AutoDimissOnItemSelected = true
+                AutoDismissOnItemSelected = true
             });
         }
     }

@@ -11,7 +11,7 @@ namespace Obdeno
     /// value is null or could not be parsed; most then fall back to an empty result so callers
     /// never see null.
     /// </summary>
-    public class FirebaseConfigurartionProvider : IConfigurationProvider
+    public class FirebaseConfigurationProvider : IConfigurationProvider
     {
         /// <summary>
         /// Resolved from the container on every access, so each getter sees the currently

@@ -150,7 +150,7 @@ namespace Obdeno
         /// </summary>
         public async Task Handle(string action)
         {
-            if (!App.IsTabbedPageInitalized)
+            if (!App.IsTabbedPageInitialized)
             {
                 await _pendingQueueSemaphore.WaitAsync();
 
@@ -158,7 +158,7 @@ namespace Obdeno
                 {
                     // Checked again under the semaphore: a replay that ran while this call waited
                     // has already emptied the queue, so the link is handled now instead.
-                    if (!App.IsTabbedPageInitalized)
+                    if (!App.IsTabbedPageInitialized)
                     {
                         Logging.Log($"DeepLinkService.Handle: Enqueueing action: {action}");
                         _pendingQueue.Enqueue(action);
@@ -519,7 +519,7 @@ namespace Obdeno
         {
             // Handle already guarantees this when called through the handler list. The check
             // guards other callers.
-            if (App.IsTabbedPageInitalized)
+            if (App.IsTabbedPageInitialized)
             {
                 string scanPass = arguments.ElementAtOrDefault(0);
                 LoyaltyMainPageViewModel.LoyaltyTabType tab = GetTabFromArg(scanPass);

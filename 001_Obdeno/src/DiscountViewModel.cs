@@ -5,7 +5,7 @@ namespace Obdeno
 {
     public class DiscountViewModel : ViewModelBase
     {
-        string _appyButtonText;
+        string _applyButtonText;
 
         public DiscountViewModel(Discount discount)
         {
@@ -21,8 +21,8 @@ namespace Obdeno
 
         public string ApplyButtonText
         {
-            get => _appyButtonText;
-            set => SetProperty(ref _appyButtonText, value);
+            get => _applyButtonText;
+            set => SetProperty(ref _applyButtonText, value);
         }
 
         /// <summary>

@@ -52,7 +52,7 @@ namespace Obdeno
         /// <summary>
         /// A Klarna session must exist before UpdateKlarnaSession or AuthorizeKlarnaPayment.
         /// </summary>
-        Task<Bag> InitalizeKlarnaSession(Payment payment, string bagId);
+        Task<Bag> InitializeKlarnaSession(Payment payment, string bagId);
         Task<Bag> UpdateKlarnaSession(string bagId);
         Task AuthorizeKlarnaPayment(Payment payment, string bagId);
         // Catalog
@@ -96,7 +96,7 @@ namespace Obdeno
         /// With no shipping address, only the method is set on the new shipment.
         /// </summary>
         Task<Bag> AddShipment(string shippingMethodId, string bagId, Address shippingAddress = null);
-        Task<Bag> DeleteShipment(string shipmentdId, string bagId);
+        Task<Bag> DeleteShipment(string shipmentId, string bagId);
         /// <summary>
         /// Moves an item from its current shipment to the given one.
         /// </summary>

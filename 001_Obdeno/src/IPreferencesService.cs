@@ -29,7 +29,7 @@ namespace Obdeno
         /// </summary>
         void PostponeAskNotificationsPermission();
         bool MustAskNotificationsPermission();
-        void SetIsBopisVisible(bool isHidden);
+        void SetIsBopisVisible(bool isVisible);
         bool GetIsBopisVisible();
     }
 }

@@ -5,7 +5,7 @@ namespace Obdeno
     /// </summary>
     public static class ImageUrlBuilder
     {
-        private static readonly IImageUrlBuilerImp Builder = new ImageUrlBuilderImp();
+        private static readonly IImageUrlBuilderImp Builder = new ImageUrlBuilderImp();
 
         public static string GetThumbnailImageUrl(string baseUrl, string image)
             => Builder.GetThumbnailImageUrl(baseUrl, image);

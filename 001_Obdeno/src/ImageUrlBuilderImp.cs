@@ -7,7 +7,7 @@ namespace Obdeno
     /// images are "{base}upload/f_auto,q_auto/NA/Style/ECOMM/{name}", as the bag builds them;
     /// sizing is a query string (w, h, crop, fit).
     /// </summary>
-    class ImageUrlBuilderImp : IImageUrlBuilerImp
+    class ImageUrlBuilderImp : IImageUrlBuilderImp
     {
         private const string PRODUCT_IMAGE_FORMAT = "{0}upload/f_auto,q_auto/NA/Style/ECOMM/{1}";
         private const string SWATCH_IMAGE_FORMAT = "{0}upload/f_auto,q_auto/NA/Swatch/ECOMM/{1}";

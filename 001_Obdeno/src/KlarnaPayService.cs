@@ -12,9 +12,9 @@ namespace Obdeno
     public static class KlarnaPayService
     {
         /// <summary>
-        /// Recreated by InitalizeSession for each checkout; Authorize awaits it and
+        /// Recreated by InitializeSession for each checkout; Authorize awaits it and
         /// FinishAuthorization or a failed initialization completes it, so Authorize before
-        /// InitalizeSession awaits whatever source is current.
+        /// InitializeSession awaits whatever source is current.
         /// </summary>
         static TaskCompletionSource<bool> _authCompletionSource = new TaskCompletionSource<bool>();
 
@@ -60,7 +60,7 @@ namespace Obdeno
         /// Returns false instead of throwing; on failure the pending authorization is completed
         /// with false so an awaiting Authorize cannot hang.
         /// </summary>
-        public static async Task<bool> InitalizeSession()
+        public static async Task<bool> InitializeSession()
         {
             // Must come first so any later failure or callback completes the source belonging to
             // this session.
@@ -158,7 +158,7 @@ namespace Obdeno
         {
             // Existing payments are cleared before the new session is created.
             await BagMgr.ClearPayments(null);
-            return await OcapiApi.InitalizeKlarnaSession(KlarnaPayment, BagMgr.MyBag.BagId);
+            return await OcapiApi.InitializeKlarnaSession(KlarnaPayment, BagMgr.MyBag.BagId);
         }
 
         private static async Task<Bag> ReuseSession()

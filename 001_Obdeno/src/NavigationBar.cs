@@ -28,12 +28,12 @@ namespace Obdeno
 			// The XAML binds to this control's own properties and commands.
 			this.BindingContext = this;
 
-			var statusBarHeigh = AppContainer.Resolve<IScreen>().NavBarOffset;
+			var statusBarHeight = AppContainer.Resolve<IScreen>().NavBarOffset;
 
 			// Top padding keeps content below the status bar.
-			this.Padding = new Thickness(0, statusBarHeigh, 0, 0);
+			this.Padding = new Thickness(0, statusBarHeight, 0, 0);
 			// For example, if scaling gives 84 and the offset is 20, the request is 104.
-			this.HeightRequest = VisualDesign.ScaleHeight(HEIGHT) + statusBarHeigh;
+			this.HeightRequest = VisualDesign.ScaleHeight(HEIGHT) + statusBarHeight;
 
 			// Stops layout from shrinking the bar into the status-bar area.
 			this.MinimumHeightRequest = this.HeightRequest;

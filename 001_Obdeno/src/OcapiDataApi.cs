@@ -29,7 +29,7 @@ namespace Obdeno
                     "&locale=" + Locale;
                 var headers = await GetHeaders();
                 var productSets =
-                    (await HttpHelper.ExecuteRequest<PoductSetResponseDto>(DataUrl, resource, null, null,
+                    (await HttpHelper.ExecuteRequest<ProductSetResponseDto>(DataUrl, resource, null, null,
                         headers, _responseHandler)).ProductSets;
                 // A null set list yields null here, which becomes an empty sequence below;
                 // DateTime.Parse throws on an unparsable date, which the catch turns into an empty
@@ -58,7 +58,7 @@ namespace Obdeno
                                "&expand=images" + "&locale=" + Locale;
                 var headers = await GetHeaders();
                 var orderProductDetails =
-                    await HttpHelper.ExecuteRequest<OrrderProductDetailsDto>(DataUrl, resource, null, null,
+                    await HttpHelper.ExecuteRequest<OrderProductDetailsDto>(DataUrl, resource, null, null,
                         headers, _responseHandler);
                 // Keeps only the last path segment of the image URL, for example
                 // "…/images/abc.jpg" becomes "abc.jpg".

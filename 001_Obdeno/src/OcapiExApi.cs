@@ -21,14 +21,14 @@ namespace Obdeno
         {
             // The customer is also added to the mailing list ("addguesslist") when the card is
             // assigned.
-            var loyaltyReques = new Dictionary<string, object>
+            var loyaltyRequest = new Dictionary<string, object>
             {
                 {"customerNo", user.CustomerNo},
                 {"addguesslist", true},
                 {"guessemail", user.Email}
             };
             var result =
-                await ExecuteExRequest<OcapiUserDto>("loyaltyAccount", HttpMethod.Post, "", loyaltyReques);
+                await ExecuteExRequest<OcapiUserDto>("loyaltyAccount", HttpMethod.Post, "", loyaltyRequest);
             return OcapiUtils.GetLoyaltyDataFromDto(result);
         }
 

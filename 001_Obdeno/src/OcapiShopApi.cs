@@ -406,7 +406,7 @@ namespace Obdeno
             return OcapiUtils.GetBagFromDto(basket);
         }
 
-        public async Task<Bag> InitalizeKlarnaSession(Payment payment, string bagId)
+        public async Task<Bag> InitializeKlarnaSession(Payment payment, string bagId)
         {
             string resource = $"{BASKETS}/{bagId}/payment_instruments?locale={Locale}";
             var headers = await GetAuthHeaders();
@@ -730,9 +730,9 @@ namespace Obdeno
             return OcapiUtils.GetBagFromDto(response);
         }
 
-        public async Task<Bag> DeleteShipment(string shipmentdId, string bagId)
+        public async Task<Bag> DeleteShipment(string shipmentId, string bagId)
         {
-            string resource = $"{BASKETS}/{bagId}/shipments/{shipmentdId}";
+            string resource = $"{BASKETS}/{bagId}/shipments/{shipmentId}";
             var headers = await GetAuthHeaders();
             AddMethodOverrideHeader(headers, DELETE);
             var response = await HttpHelper.ExecuteRequest<BasketDto>(Url, resource, HttpMethod.Post, null, headers, ResponseHandler);

@@ -356,7 +356,7 @@ namespace Obdeno
         /// </summary>
         private static async Task HandleAlreadyReceivedOffer()
         {
-            if (App.IsTabbedPageInitalized)
+            if (App.IsTabbedPageInitialized)
             {
                 await DisplayAlreadyReceivedOfferDialog();
             }

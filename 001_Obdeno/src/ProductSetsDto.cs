@@ -6,7 +6,7 @@ namespace Obdeno
     /// <summary>
     /// Wrapper for the "product_sets" array of the product set response.
     /// </summary>
-    class PoductSetResponseDto
+    class ProductSetResponseDto
     {
         [JsonProperty("product_sets")]
         public IEnumerable<ProductSetDto> ProductSets { get; set; }

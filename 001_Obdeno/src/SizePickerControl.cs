@@ -29,7 +29,7 @@ namespace Obdeno
                 ActionSheetTitle = Text,
                 Items = Values,
                 ValueResultCommand = ApplyValueChangeCommand,
-                AutoDimissOnItemSelected = true
+                AutoDismissOnItemSelected = true
             });
         }
     }

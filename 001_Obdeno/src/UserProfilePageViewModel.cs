@@ -151,13 +151,13 @@ namespace Obdeno
                 DOBHelpText = $"{Localized["DateOfBirth"]} {DateOfBirth}";
                 GenderHelpText = $"{Localized["Gender"]} {Gender}";
 
-                // Managers must finish initializing before LoadAdresses and LoadPayments read
+                // Managers must finish initializing before LoadAddresses and LoadPayments read
                 // their lists.
                 await AddressManager.Initialize();
                 await PaymentMgr.Initialize();
                 await BillingMgr.Initialize();
 
-                LoadAdresses();
+                LoadAddresses();
                 LoadPayments();
             }
             catch (Exception ex)
@@ -247,7 +247,7 @@ namespace Obdeno
                         await NavService.PopPageAsync();
 
                         await AddressManager.AddAddress(result.Address);
-                        LoadAdresses();
+                        LoadAddresses();
                     }
                     else
                     {
@@ -292,7 +292,7 @@ namespace Obdeno
                         IsBusy = true;
 
                         await AddressManager.UpdateAddress(edited);
-                        LoadAdresses();
+                        LoadAddresses();
 
                         SelectAddressViewModel.SelectAddress(existing.Id);
                     }
@@ -320,7 +320,7 @@ namespace Obdeno
                 AddressItemViewModel selected = SelectAddressViewModel.Addresses.FirstOrDefault(a => a.IsSelected);
                 await AddressManager.DeleteAddress(selected.Address);
 
-                LoadAdresses();
+                LoadAddresses();
 
                 UpdateIsEditAddressEnabled();
             }
@@ -477,7 +477,7 @@ namespace Obdeno
 
         #endregion
 
-        void LoadAdresses()
+        void LoadAddresses()
         {
             SelectAddressViewModel.RefreshAddresses(AddressManager.Addresses);
         }

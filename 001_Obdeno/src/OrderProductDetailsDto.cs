@@ -5,7 +5,7 @@ namespace Obdeno
     /// <summary>
     /// OCAPI Data API product document read for an order line: image, colour and size.
     /// </summary>
-    class OrrderProductDetailsDto
+    class OrderProductDetailsDto
     {
         [JsonProperty("image")]
         public ProductSetImageDto Image { get; set; }

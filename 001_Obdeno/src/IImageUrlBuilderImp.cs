@@ -3,7 +3,7 @@ namespace Obdeno
     /// <summary>
     /// Builds image URLs; sizing and crop flags are added as query parameters.
     /// </summary>
-    interface IImageUrlBuilerImp
+    interface IImageUrlBuilderImp
     {
         string AddImageUrlSizing(string url, int width, int height, bool enableCrop, bool enableFitCrop);
         string GetImageUrl(string format, string baseUrl, string imageName);
