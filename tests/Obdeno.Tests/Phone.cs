@@ -19,7 +19,7 @@ namespace Obdeno.Tests
     public sealed class Phone : IDisposable
     {
         private static readonly string Root = TestServer.Root;
-        private static readonly string AppDll = Path.Combine(Root, "003_ObdenoDroid", "bin",
+        private static readonly string AppDll = Path.Combine(Root, "ObdenoDroid", "bin",
             AppContext.BaseDirectory.Contains($"{Path.DirectorySeparatorChar}Release{Path.DirectorySeparatorChar}") ? "Release" : "Debug", "net10.0", "ObdenoDroid.dll");
         private readonly TestServer _server = new TestServer();
 

@@ -36,7 +36,7 @@ namespace Obdeno.Tests
         /// </summary>
         public JArray StaticValues()
         {
-            var defaults = JObject.Parse(File.ReadAllText(Path.Combine(Root, "003_ObdenoDroid", "Assets", "ConfigDefaultsFactory.json")));
+            var defaults = JObject.Parse(File.ReadAllText(Path.Combine(Root, "ObdenoDroid", "Assets", "ConfigDefaultsFactory.json")));
             return JArray.Parse(defaults["StaticValues"].ToString().Replace("http://127.0.0.1:5080", Url));
         }
 
