@@ -705,7 +705,7 @@ namespace Obdeno
             {
                 OnLanguageChanged();
             });
-            MessagingCenter.Subscribe<Application>(this, Messages.LOCATION_CHANGED, OnlocationChanged);
+            MessagingCenter.Subscribe<Application>(this, Messages.LOCATION_CHANGED, OnLocationChanged);
             MessagingCenter.Subscribe<Application, PermissionStatusPref>(this, Messages.LOCATION_PERMISSION_CHANGED, OnLocationStatusChanged);
             MessagingCenter.Subscribe<UserManager>(this, Messages.BEGIN_LOCAL_AUTH, (um) =>
             {
@@ -1494,7 +1494,7 @@ namespace Obdeno
             }
         }
 
-        private async void OnlocationChanged(Application application)
+        private async void OnLocationChanged(Application application)
         {
             await UpdateStores();
         }
